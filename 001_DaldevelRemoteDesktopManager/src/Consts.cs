@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Daldevel.RemoteDesktopManager.Business.DataObject;
 
 namespace Daldevel.RemoteDesktopManager
 {

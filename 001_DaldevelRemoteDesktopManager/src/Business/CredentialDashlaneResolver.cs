@@ -2,7 +2,7 @@
 
 using System;
 using System.Linq;
-using Daldevel.RemoteDesktopManager.Kernel;
+using static Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.Utils;
 using PasswordManagerAccess.Dashlane;

@@ -1,7 +1,7 @@
 #region
 
 using RemoteDesktopManager.AddOn;
-using Daldevel.RemoteDesktopManager.Kernel;
+using static Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.UI.WinForms;
 using Path = System.IO.Path;

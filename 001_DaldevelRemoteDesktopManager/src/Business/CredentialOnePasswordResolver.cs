@@ -1,6 +1,6 @@
 using System;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Kernel;
+using static Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Properties;
 using OnePasswordManagement;
 using PasswordManagerAccess.OnePassword;

@@ -1,5 +1,5 @@
 using Daldevel.RemoteDesktopManager;
-using Daldevel.RemoteDesktopManager.Kernel;
+using static Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Security;
 using Core;
 using Daldevel.RemoteDesktopManager.Properties;

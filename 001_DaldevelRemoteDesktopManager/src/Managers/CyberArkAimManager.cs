@@ -1,5 +1,5 @@
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Kernel;
+using static Daldevel.RemoteDesktopManager.Kernel;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;

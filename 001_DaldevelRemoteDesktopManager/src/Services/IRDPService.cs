@@ -1,3 +1,4 @@
+using System.Data;
 using Core;
 using Daldevel.RemoteDesktopManager.Business;
 

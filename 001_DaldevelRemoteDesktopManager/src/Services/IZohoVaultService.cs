@@ -4,7 +4,6 @@ using System.Windows.Forms;
 
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Entities;
-using Daldevel.RemoteDesktopManager.Business.Helpers;
 
 using Daldevel.RemoteDesktopManager.Settings;
 

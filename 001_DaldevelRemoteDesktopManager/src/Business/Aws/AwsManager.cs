@@ -7,7 +7,7 @@ using Amazon.S3;
 using Daldevel.RemoteDesktopManager.Business;
 using Amazon.EC2.Model;
 using Daldevel.RemoteDesktopManager.Resources;
-using Daldevel.RemoteDesktopManager.Kernel;
+using static Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Business.Logs;
 using Amazon;
 using System.IO;

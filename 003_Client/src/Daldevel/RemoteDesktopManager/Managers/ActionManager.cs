@@ -54,7 +54,7 @@ using Client.Windows.Select;
 using Client.Windows.Standalone;
 using Core.Images;
 using Daldevel.RemoteDesktopManager.Business.TileConnectors.CustomConnectors;
-using Daldevel.RemoteDesktopManager.Kernel;
+using static Daldevel.RemoteDesktopManager.Kernel;
 using DataEntryTypeManager = Daldevel.RemoteDesktopManager.Business.Managers.PublicDataEntryManager.DataEntryTypeManager;
 using DatabaseTypeViewer = Daldevel.RemoteDesktopManager.Business.DatabaseTypeViewer;
 using Daldevel.RemoteDesktopManager.Business.Managers.FilteredSearchManager;

@@ -1,0 +1,445 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Serialization;
+using Core.Graphics;
+using Daldevel.RemoteDesktopManager.Managers;
+
+namespace Daldevel.RemoteDesktopManager.Business
+{
+    /// <summary>
+    /// One entry of a data source: a session, a folder (Group), a credential or a data entry.
+    /// Group holds the folder path with backslashes; for a folder entry it is its own full path.
+    /// Sub-entries are held in Children and point back through Parent.
+    /// </summary>
+    [Serializable]
+    public class Connection
+    {
+        private List<Connection> children = new List<Connection>();
+
+        public Guid ID { get; set; } = Guid.NewGuid();
+
+        public string Name { get; set; } = string.Empty;
+
+        public string Group { get; set; } = string.Empty;
+
+        public ConnectionType ConnectionType { get; set; }
+
+        public string ConnectionSubType { get; set; } = string.Empty;
+
+        public string Host { get; set; }
+
+        public int HostPort { get; set; }
+
+        public string HostUserName { get; set; }
+
+        public string HostPassword { get; set; }
+
+        public string HostDomain { get; set; }
+
+        public string CredentialConnectionID { get; set; }
+
+        public string CommandLine { get; set; }
+
+        public string Description { get; set; }
+
+        public int SubMode { get; set; }
+
+        public bool AllowClipboard { get; set; } = true;
+
+        public bool AllowPasswordVariable { get; set; } = true;
+
+        public bool IsRemoteApp { get; set; }
+
+        public Guid SecurityGroup { get; set; }
+
+        public string RepositoryID { get; set; }
+
+        public RDPConfiguration RDP { get; set; } = new RDPConfiguration();
+
+        public VNCConfiguration VNC { get; set; } = new VNCConfiguration();
+
+        public TerminalConfiguration Terminal { get; set; } = new TerminalConfiguration();
+
+        public GroupDetails GroupDetails { get; set; } = new GroupDetails();
+
+        public CredentialsConnection Credentials { get; set; } = new CredentialsConnection();
+
+        public DataEntryConnection DataEntry { get; set; } = new DataEntryConnection();
+
+        public ToolsConnection Tools { get; set; } = new ToolsConnection();
+
+        public SyncConnection Sync { get; set; } = new SyncConnection();
+
+        public MetaInformation MetaInformation { get; set; } = new MetaInformation();
+
+        [XmlArray("SubConnections")]
+        [XmlArrayItem("Connection")]
+        public Connection[] Children
+        {
+            get => this.children.ToArray();
+            set
+            {
+                this.children = new List<Connection>();
+                foreach (Connection child in value ?? new Connection[0])
+                {
+                    this.AddChild(child);
+                }
+            }
+        }
+
+        [XmlIgnore]
+        public Connection Parent { get; set; }
+
+        [XmlIgnore]
+        public Guid DataSourceID { get; set; }
+
+        [XmlIgnore]
+        public bool IsPrivate { get; set; }
+
+        [XmlIgnore]
+        public bool IsChild => this.Parent != null;
+
+        [XmlIgnore]
+        public bool IsExternalRepository => false;
+
+        [XmlIgnore]
+        public bool IsShortcut => false;
+
+        /// <summary>
+        /// Folder paths this entry stands in; entries of this source stand in one only.
+        /// </summary>
+        [XmlIgnore]
+        public string[] Groups => string.IsNullOrEmpty(this.Group) ? new string[0] : new[] { this.Group };
+
+        [XmlIgnore]
+        public string GroupMain => this.Groups.FirstOrDefault() ?? string.Empty;
+
+        /// <summary>
+        /// The folder that holds this entry: for a folder entry its path less its own name.
+        /// </summary>
+        [XmlIgnore]
+        public string ParentGroupName
+        {
+            get
+            {
+                if (this.ConnectionType != ConnectionType.Group)
+                {
+                    return this.GroupMain;
+                }
+                int index = this.GroupMain.LastIndexOf('\\');
+                return index < 0 ? string.Empty : this.GroupMain.Substring(0, index);
+            }
+        }
+
+        [XmlIgnore]
+        public string GroupNameFormatted => this.GroupMain.Replace("\\", " \\ ");
+
+        [XmlIgnore]
+        public string NameExpanded => VariableManager.ReplaceVariables(this.Name, this);
+
+        [XmlIgnore]
+        public IImage SmallImage => ImageManager.GetSmallImage(ImageManager.GetImageIndex(this, false));
+
+        [XmlIgnore]
+        public IImage LargeImage => ImageManager.GetLargeImage(ImageManager.GetImageIndex(this, false));
+
+        public void AddChild(Connection child)
+        {
+            child.Parent = this;
+            child.DataSourceID = this.DataSourceID;
+            this.children.Add(child);
+        }
+
+        public void RemoveChild(Connection child)
+        {
+            this.children.Remove(child);
+            child.Parent = null;
+        }
+
+        /// <summary>
+        /// Moves the entry when its folder is oldValue or lies below it; answers whether it moved.
+        /// </summary>
+        public bool ReplaceGroup(string oldValue, string newValue)
+        {
+            if (string.IsNullOrEmpty(this.Group) || string.IsNullOrEmpty(oldValue))
+            {
+                return false;
+            }
+            if (this.Group == oldValue)
+            {
+                this.Group = newValue;
+                return true;
+            }
+            if (this.Group.StartsWith(oldValue + "\\", StringComparison.Ordinal))
+            {
+                this.Group = newValue + this.Group.Substring(oldValue.Length);
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// A deep copy through serialization. keepIds keeps the identifiers of the entry and its
+        /// sub-entries; withChildren copies the sub-entries too.
+        /// </summary>
+        public Connection Clone(bool keepIds, bool withChildren)
+        {
+            Connection clone = SerializationManager.LoadObjectFromString<Connection>(SerializationManager.SaveObjectToString(this));
+            clone.Parent = this.Parent;
+            clone.DataSourceID = this.DataSourceID;
+            clone.IsPrivate = this.IsPrivate;
+            if (!withChildren)
+            {
+                clone.Children = new Connection[0];
+            }
+            if (!keepIds)
+            {
+                clone.ID = Guid.NewGuid();
+                foreach (Connection child in clone.Children)
+                {
+                    child.ID = Guid.NewGuid();
+                }
+            }
+            foreach (Connection child in clone.Children)
+            {
+                child.DataSourceID = clone.DataSourceID;
+                child.IsPrivate = clone.IsPrivate;
+            }
+            return clone;
+        }
+
+        public override string ToString() => this.Name;
+    }
+
+    [Serializable]
+    public class RDPConfiguration
+    {
+        public string GatewayHostname { get; set; }
+
+        public string GatewayUserName { get; set; }
+
+        public string GatewayDomain { get; set; }
+
+        public string GatewayPassword { get; set; }
+
+        public string GatewayCredentialConnectionID { get; set; }
+
+        public bool RDPLogOffWhenDisconnecting { get; set; }
+    }
+
+    [Serializable]
+    public class VNCConfiguration
+    {
+        public string Host { get; set; }
+
+        public int Port { get; set; }
+
+        public string Password { get; set; }
+
+        public string MsUser { get; set; }
+
+        public string MsDomain { get; set; }
+
+        public string MsPassword { get; set; }
+
+        public VNCEncoding PreferredEncoding { get; set; }
+
+        public VNCAuthentificationType AuthentificationType { get; set; }
+
+        public bool Scaled { get; set; } = true;
+
+        public bool DisableClipboard { get; set; }
+
+        public bool ViewOnly { get; set; }
+
+        public bool EmulateThreeButton { get; set; }
+
+        public bool SwapMouseButtons { get; set; }
+
+        public bool TrackMouseMovement { get; set; } = true;
+
+        public string ProxyHost { get; set; }
+
+        public int CtrlKeySymbol { get; set; }
+
+        public int AltKeySymbol { get; set; }
+
+        public int ShiftKeySymbol { get; set; }
+
+        public int WindowskeySymbol { get; set; }
+    }
+
+    [Serializable]
+    public class TerminalConfiguration
+    {
+        public bool AlwaysAcceptFingerprint { get; set; }
+
+        public bool CloseOnDisconnect { get; set; }
+
+        public bool EnableLogging { get; set; }
+
+        public string LogPath { get; set; }
+
+        public TerminalLogMode LogMode { get; set; }
+
+        public TerminalLogOverwriteMode LogOverwriteMode { get; set; }
+
+        public string PrivateKeyData { get; set; }
+
+        public string PrivateKeyFileName { get; set; }
+
+        public string[] AfterConnectMacros { get; set; }
+
+        public int AfterConnectMacroDelay { get; set; }
+
+        public bool AfterConnectMacroEnterAfterCommand { get; set; }
+    }
+
+    [Serializable]
+    public class GroupDetails
+    {
+        public GroupType GroupType { get; set; }
+
+        public string ConnectionSubType { get; set; } = string.Empty;
+
+        public bool AllowAddEntryInGroup { get; set; } = true;
+
+        public string Domain { get; set; }
+
+        public ConnectionStringDataSourceType DataSourceType { get; set; }
+
+        public ConnectionStringDataProviderType DataProviderType { get; set; }
+
+        public string ConnectionString { get; set; }
+    }
+
+    [Serializable]
+    public class CredentialsConnection
+    {
+        public CredentialResolverConnectionType CredentialType { get; set; }
+
+        public string ConnectionSubType { get; set; } = string.Empty;
+
+        public string UserName { get; set; }
+
+        public string Domain { get; set; }
+
+        public string Password { get; set; }
+    }
+
+    [Serializable]
+    public class DataEntryConnection
+    {
+        public DataEntryConnectionType ConnectionType { get; set; }
+
+        public string ConnectionSubType { get; set; } = string.Empty;
+
+        public string Url { get; set; }
+
+        public string WebUserName { get; set; }
+
+        public string WebPassword { get; set; }
+
+        public bool WebPasswordForAdministrator { get; set; }
+
+        public string UserName { get; set; }
+
+        public string Password { get; set; }
+
+        public bool PasswordForAdministrator { get; set; }
+
+        public string Email { get; set; }
+
+        public string EmailPOP3Password { get; set; }
+
+        public string EmailIMAPPassword { get; set; }
+
+        public string EmailSMTPPassword { get; set; }
+
+        public string WifiWirelessNetworkPassword { get; set; }
+
+        public string WifiBaseStationPassword { get; set; }
+
+        public string CredentialConnectionID { get; set; }
+
+        public string PersonalConnectionID { get; set; }
+
+        public DataEntryConnectionType CommonConnectionType() => this.ConnectionType;
+
+        public string CommonConnectionSubType() => this.ConnectionSubType;
+
+        public bool HasType(DataEntryConnectionType type) => this.ConnectionType == type;
+    }
+
+    [Serializable]
+    public class ToolsConnection
+    {
+        public SessionToolType ConnectionType { get; set; }
+
+        public string ConnectionSubType { get; set; } = string.Empty;
+    }
+
+    [Serializable]
+    public class SyncConnection
+    {
+        public SyncType SyncType { get; set; }
+
+        public string ConnectionSubType { get; set; } = string.Empty;
+    }
+
+    [Serializable]
+    public class MetaInformation
+    {
+        public ContactType ContactType { get; set; }
+
+        public string ConnectionSubType { get; set; } = string.Empty;
+    }
+
+    public enum GroupType
+    {
+        Folder,
+        Domain,
+        Database,
+        Company,
+        Site
+    }
+
+    public enum CredentialResolverConnectionType
+    {
+        Default,
+        Prompt,
+        PrivateKey
+    }
+
+    public enum VNCEncoding
+    {
+        Default,
+        Raw,
+        ZRLE,
+        Tight,
+        Hextile
+    }
+
+    public enum VNCAuthentificationType
+    {
+        Default,
+        VncAuth,
+        AppleRemoteDesktop
+    }
+
+    public enum SessionToolType
+    {
+        None
+    }
+
+    public enum SyncType
+    {
+        None
+    }
+
+    public enum ContactType
+    {
+        None
+    }
+}

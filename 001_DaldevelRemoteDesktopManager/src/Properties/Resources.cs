@@ -1,0 +1,85 @@
+namespace Daldevel.RemoteDesktopManager.Properties
+{
+    /// <summary>
+    /// Plain English texts of the program.
+    /// </summary>
+    public static class UIResources
+    {
+        public static string butCancel => "Cancel";
+        public static string butCloseAndDontAskAgain => "Close and dont ask again";
+        public static string butNewEntry => "New entry";
+        public static string butNewSubConnection => "New sub connection";
+        public static string butNo => "No";
+        public static string butYes => "Yes";
+        public static string gbSessionList => "Vault";
+        public static string lblAdvanced => "Advanced";
+        public static string lblDefault => "Default";
+        public static string lblDisconnected => "Disconnected";
+        public static string lblDoYouReallyWantToCloseTheApplication => "Do you really want to close the application";
+        public static string lblFavorites => "Favorites";
+        public static string lblFavoritesOnly => "Favorites only";
+        public static string lblFilteredWithParenthesis => "(filtered)";
+        public static string lblGeneral => "General";
+        public static string lblLocked => "Locked";
+        public static string lblNoEnterpriseLicenseFound => "No enterprise license found";
+        public static string lblNone => "None";
+        public static string lblNotConnected => "Not connected";
+        public static string lblOneConnection => "1 session";
+        public static string lblOneSubConnection => "One sub connection";
+        public static string lblSessionsAreCheckedOut => "Sessions are checked out";
+        public static string lblSessionsAreOpened => "Sessions are opened";
+        public static string mnuAddConnection => "Add connection";
+        public static string mnuAddCredential => "Add credential";
+        public static string mnuAddDataEntry => "Add data entry";
+        public static string mnuAddEntry => "Add entry";
+        public static string mnuAddGroup => "Add group";
+        public static string mnuClose => "Close";
+        public static string mnuDatabaseSettings => "Database settings";
+        public static string mnuEditConnection => "Edit connection";
+        public static string mnuOpenConnection => "Open connection";
+        public static string mnuPrivateVault => "My vault";
+    }
+
+    /// <summary>
+    /// Plain English texts of the program.
+    /// </summary>
+    public static class MsgResources
+    {
+        public static string TheLicenceServerRefusedThisSerial => "The licence server refused this serial.";
+        public static string AccessDenied => "Access denied.";
+        public static string AddingEntryIsNotAllowedInThisGroup => "Adding entry is not allowed in this group.";
+        public static string AndWithSpaces => " and ";
+        public static string AppendToTheExistingFile => "Append to the existing file.";
+        public static string AreYouSureYouWantToExportAllEntries => "Are you sure you want to export all entries.";
+        public static string Cancel => "Cancel.";
+        public static string Disconnected => "Disconnected.";
+        public static string DoYouReallyWantToDeleteTheGroupX => "Do you really want to delete the group {0}";
+        public static string DoYouReallyWantToDeleteTheSessionX => "Do you really want to delete the session {0}";
+        public static string DoYouWantToDuplicateTheSubConnections => "Do you want to duplicate the sub connections.";
+        public static string DoYouWantToQuit => "Do you want to quit {0}?";
+        public static string OverwriteTheExistingFile => "Overwrite the existing file.";
+        public static string PleaseChooseEitherToCreateASubConnectionOfXOrANewSession => "Please choose either to create a sub connection of {0} or a new session.";
+        public static string TheEntryXHasShortcutsItIsInYDifferentGroupsYouHaveToChooseToDeleteTheSelectedEntryOrAllOfThem => "The entry {0} has shortcuts it is in {1} different groups you have to choose to delete the selected entry or all of them.";
+        public static string TheLogFileAlreadyExistsWhatDoYouWantToDo => "The log file already exists what do you want to do.";
+        public static string TheSessionXIsCurrentlyBeingEditedByY => "The session {0} is currently being edited by {1}";
+        public static string ThisGroupContains => "This group contains.";
+        public static string ThisSessionContains => "This session contains.";
+        public static string UnableToFindTheCredentialsSessionForTheGatewayThisSettingWillBeLost => "Unable to find the credentials session for the gateway this setting will be lost.";
+        public static string UnableToReconnect => "Unable to reconnect.";
+        public static string VaultNotAvailableOffline => "Vault not available offline.";
+        public static string XConnections => "{0} connections.";
+        public static string XEntries => "{0} entries.";
+        public static string XEntry => "{0} entry.";
+        public static string XSubConnections => "{0} sub connections.";
+        public static string YouWillLoseAllYourOfflineModificationsDoYouWantToContinue => "You will lose all your offline modifications do you want to continue.";
+        public static string YoureAboutToClearYourOfflineCacheAreYouSureYouWantToContinue => "Youre about to clear your offline cache are you sure you want to continue.";
+    }
+
+    /// <summary>
+    /// Plain English texts of the program.
+    /// </summary>
+    public static class Resources
+    {
+        public static string lblPromptOnConnection => "Prompt on connection";
+    }
+}

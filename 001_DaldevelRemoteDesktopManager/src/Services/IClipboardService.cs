@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    /// <summary>
+    /// Contract for the clipboard service.
+    /// </summary>
+    public interface IClipboardService : IService
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    /// <summary>
+    /// Contract for the drop box service.
+    /// </summary>
+    public interface IDropBoxService : IService
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    /// <summary>
+    /// Contract for the error service.
+    /// </summary>
+    public interface IErrorService : IService
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    /// <summary>
+    /// Contract for the security service.
+    /// </summary>
+    public interface ISecurityService : IService
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    /// <summary>
+    /// Contract for the send key service.
+    /// </summary>
+    public interface ISendKeyService : IService
+    {
+    }
+}

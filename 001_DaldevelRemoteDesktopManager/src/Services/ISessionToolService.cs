@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    /// <summary>
+    /// Contract for the session tool service.
+    /// </summary>
+    public interface ISessionToolService : IService
+    {
+    }
+}

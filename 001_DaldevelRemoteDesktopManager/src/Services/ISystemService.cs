@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    /// <summary>
+    /// Contract for the system service.
+    /// </summary>
+    public interface ISystemService : IService
+    {
+    }
+}

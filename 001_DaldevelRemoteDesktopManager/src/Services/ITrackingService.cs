@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    /// <summary>
+    /// Contract for the tracking service.
+    /// </summary>
+    public interface ITrackingService : IService
+    {
+    }
+}

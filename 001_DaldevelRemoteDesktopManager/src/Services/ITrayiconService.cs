@@ -1,0 +1,9 @@
+namespace Daldevel.RemoteDesktopManager.Services
+{
+    /// <summary>
+    /// Contract for the trayicon service.
+    /// </summary>
+    public interface ITrayiconService : IService
+    {
+    }
+}
