@@ -1,6 +1,6 @@
 using Daldevel.RemoteDesktopManager.Business;
 
-namespace Daldevel.RemoteDesktopManager.Forms
+namespace Daldevel.RemoteDesktopManager
 {
     /// <summary>
     /// A window of the program.
@@ -9,6 +9,30 @@ namespace Daldevel.RemoteDesktopManager.Forms
     {
     }
 
+    /// <summary>
+    /// A node of a tree list, with its children.
+    /// </summary>
+    public interface ITreeListNode
+    {
+        ITreeListNode[] Nodes { get; }
+    }
+
+    /// <summary>
+    /// A node that carries a tag: a folder path, or an entry.
+    /// </summary>
+    public interface ITagNode
+    {
+        object Tag { get; }
+    }
+
+    public interface ITreeList
+    {
+        ITreeListNode[] Nodes { get; }
+    }
+}
+
+namespace Daldevel.RemoteDesktopManager.Forms
+{
     /// <summary>
     /// What the core asks of the main window.
     /// </summary>

@@ -1,3 +1,4 @@
+using Daldevel.RemoteDesktopManager.Services.Local;
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;

@@ -1,3 +1,4 @@
+using Daldevel.RemoteDesktopManager.Services.Local;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Services;
 

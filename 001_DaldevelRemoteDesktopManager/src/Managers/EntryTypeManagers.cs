@@ -1,3 +1,4 @@
+using Daldevel.RemoteDesktopManager.Services.Local;
 using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
 
@@ -75,7 +76,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static bool IsSessionType(Connection connection, bool includeSubType = false) => connection != null && IsSessionType(connection.ConnectionType);
 
-        public static bool IsSessionType(ConnectionType connectionType) => Services.ConnectionTypeService.Sessions.Any(d => d.ConnectionType == connectionType);
+        public static bool IsSessionType(ConnectionType connectionType) => Services.Local.ConnectionTypeService.Sessions.Any(d => d.ConnectionType == connectionType);
     }
 
     /// <summary>

@@ -1,3 +1,4 @@
+using Daldevel.RemoteDesktopManager.Services.Local;
 using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Services;

@@ -1,3 +1,4 @@
+using Daldevel.RemoteDesktopManager.Services.Local;
 using System;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;

@@ -6,7 +6,7 @@ using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 
-namespace Daldevel.RemoteDesktopManager.Services
+namespace Daldevel.RemoteDesktopManager.Services.Local
 {
     /// <summary>
     /// Holds the entries of the current data source, loaded when the source is set and again on

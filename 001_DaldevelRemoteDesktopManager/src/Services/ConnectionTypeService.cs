@@ -1,7 +1,7 @@
 using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
 
-namespace Daldevel.RemoteDesktopManager.Services
+namespace Daldevel.RemoteDesktopManager.Services.Local
 {
     /// <summary>
     /// The kinds of session the program opens, and the other kinds of entry it keeps.

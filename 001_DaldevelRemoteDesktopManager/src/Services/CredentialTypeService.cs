@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
 
-namespace Daldevel.RemoteDesktopManager.Services
+namespace Daldevel.RemoteDesktopManager.Services.Local
 {
     /// <summary>
     /// The kinds of credential entry, and the credential entry a session takes its credentials

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace Daldevel.RemoteDesktopManager.Services
+namespace Daldevel.RemoteDesktopManager.Services.Local
 {
     /// <summary>
     /// Writes the application log to a file in the user's data folder.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
 
-namespace Daldevel.RemoteDesktopManager.Services
+namespace Daldevel.RemoteDesktopManager.Services.Local
 {
     /// <summary>
     /// The sessions that are open; the session tabs add and remove themselves.

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Daldevel.RemoteDesktopManager.Managers;
 
-namespace Daldevel.RemoteDesktopManager.Services
+namespace Daldevel.RemoteDesktopManager.Services.Local
 {
     /// <summary>
     /// Registration state of this copy, derived from the serial stored in the user's

@@ -1,6 +1,6 @@
 using Daldevel.RemoteDesktopManager.Business;
 
-namespace Daldevel.RemoteDesktopManager.Services
+namespace Daldevel.RemoteDesktopManager.Services.Local
 {
     /// <summary>
     /// The root entry of the tree. A local data source keeps no settings on its root, so the

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using Daldevel.RemoteDesktopManager.Managers;
 
-namespace Daldevel.RemoteDesktopManager.Services
+namespace Daldevel.RemoteDesktopManager.Services.Local
 {
     /// <summary>
     /// Reads the version manifest at the address of the options (an XML document whose root has

@@ -1,6 +1,5 @@
 using System;
 
-using Daldevel.Resources;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;

@@ -4,10 +4,8 @@ using Client.Views.Connections.ConnectionSettings;
 using Client.Views.Connections.CredentialSettings;
 using Client.Views.Connections.DataEntrySettings;
 using Client.Views.Connections.GroupSettings;
-using Client.Views.Connections.SessionSettings;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Business.ConnectionTypes;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gtk;
@@ -95,8 +93,7 @@ namespace Client.Windows
 			}
 			else if (ConnectionDefinitionManager.IsSessionType(connection.ConnectionType))
 			{
-				// A session without a group is given its own name as the group argument.
-				return new ConnectionGeneralSettingsView(connection, connection.Group == string.Empty ? connection.Name : connection.Group);
+				return new ConnectionGeneralSettingsView(connection, connection.Group);
 			}
 
 			return null;

@@ -1,6 +1,5 @@
 using System;
 using Client.Helpers;
-using Client.Properties;
 using Client.Views.Dashboard;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;

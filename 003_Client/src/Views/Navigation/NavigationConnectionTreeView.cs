@@ -9,7 +9,6 @@ using Daldevel.RemoteDesktopManager.Business.Entities;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
 using Gtk;
-using IContainer = Daldevel.RemoteDesktopManager.Services.IContainer;
 
 namespace Client.Views.Navigation
 {

@@ -3,8 +3,6 @@ using static Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Services;
 using Daldevel.Utils;
 using Daldevel.RemoteDesktopManager;
-using Daldevel.RemoteDesktopManager.Services.Helpers;
-using Daldevel.Resources.Localization;
 using Client.Views.Controls;
 
 namespace Daldevel.RemoteDesktopManager.Managers

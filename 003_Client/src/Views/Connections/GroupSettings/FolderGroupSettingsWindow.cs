@@ -8,7 +8,6 @@ using Gdk;
 using Gtk;
 
 using BuilderHelper = Client.Helpers.BuilderHelper;
-using UI = Client.Helpers.UI;
 
 namespace Client.Views.Connections.GroupSettings
 {

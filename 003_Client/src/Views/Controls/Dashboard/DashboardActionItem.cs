@@ -9,7 +9,6 @@ using Gdk;
 using Gtk;
 using Client.Enums;
 using Client.Helpers;
-using UI = Client.Helpers.UI;
 using Action = System.Action;
 
 namespace Client.Views.Controls.Dashboard
