@@ -164,6 +164,11 @@ namespace Daldevel.RemoteDesktopManager
         ServerRefused
     }
 
+    public enum OpenedConnectionSource
+    {
+        Local
+    }
+
     public enum RepositoryLocation
     {
         NavigationPane,

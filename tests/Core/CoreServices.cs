@@ -18,6 +18,8 @@ namespace Tests.Core
         {
             string folder = Path.Combine(Path.GetTempPath(), "rdm-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(folder, "config"));
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(folder, "data"));
             ServiceContainer.Register(typeof(IOptionService), new OptionService());
             ServiceContainer.Register(typeof(ILogService), new LogService());
             ServiceContainer.Register(typeof(IConnectionService), new ConnectionService());

@@ -26,7 +26,7 @@ namespace Tests.Core
             ConnectionManager.DataSource = new BaseXmlConnectionDataSource { Name = "First", FileName = first.FileName };
             Assert.Equal(new[] { "Servers", "web" }, ConnectionManager.Connections.Select(c => c.Name).OrderBy(n => n));
             Assert.Equal("Servers\\Linux", ConnectionManager.Connections.Single(c => c.Name == "web").Group);
-            Assert.Single(ConnectionManager.FindConnectionsInGroup("Servers").Where(c => c.Name == "web"));
+            Assert.Single(ConnectionManager.FindConnectionsInGroup("Servers"), c => c.Name == "web");
 
             ConnectionManager.DataSource = new BaseXmlConnectionDataSource { Name = "Second", FileName = second.FileName };
             Assert.Equal("desktop", ConnectionManager.Connections.Single().Name);

@@ -49,7 +49,6 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public bool AllowPasswordVariable { get; set; } = true;
 
-        public bool IsRemoteApp { get; set; }
 
         public Guid SecurityGroup { get; set; }
 
@@ -143,6 +142,12 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         [XmlIgnore]
         public IImage LargeImage => ImageManager.GetLargeImage(ImageManager.GetImageIndex(this, false));
+
+        /// <summary>
+        /// Whether the entry opened under that remote application name; this client opens no
+        /// remote applications, so only an empty name matches.
+        /// </summary>
+        public bool IsRemoteApp(string remoteAppName) => string.IsNullOrEmpty(remoteAppName);
 
         public void AddChild(Connection child)
         {

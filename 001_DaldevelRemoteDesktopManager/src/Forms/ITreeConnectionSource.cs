@@ -25,7 +25,10 @@ namespace Daldevel.RemoteDesktopManager.Forms
     {
         Connection CurrentConnection { get; }
     }
+}
 
+namespace Daldevel.RemoteDesktopManager
+{
     /// <summary>
     /// What a tree of entries shows.
     /// </summary>

@@ -26,5 +26,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
     public class LocalizationSource
     {
         public string GetTranslationWithNull(string key, CultureInfo culture) => null;
+
+        /// <summary>
+        /// The translation, or the English words of the key without its prefix ("lblFolder"
+        /// gives "Folder").
+        /// </summary>
+        public string GetTranslation(string key, CultureInfo culture)
+        {
+            return this.GetTranslationWithNull(key, culture) ?? LocalizationManager.SplitWords(Regex.Replace(key, "^(lbl|mnu|but)", string.Empty));
+        }
     }
 }

@@ -18,6 +18,7 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string lblDoYouReallyWantToCloseTheApplication => "Do you really want to close the application";
         public static string lblFavorites => "Favorites";
         public static string lblFavoritesOnly => "Favorites only";
+        public static string lblFeatureNotSupported => "This feature is not supported.";
         public static string lblFilteredWithParenthesis => "(filtered)";
         public static string lblGeneral => "General";
         public static string lblLocked => "Locked";

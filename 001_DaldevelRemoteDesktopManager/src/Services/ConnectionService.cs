@@ -25,10 +25,6 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
             set
             {
                 this.dataSource = value;
-                if (value != null)
-                {
-                    OptionManager.Options.LastDataSourceID = value.ID;
-                }
                 this.Load();
                 this.DataSourceChanged?.Invoke(this, EventArgs.Empty);
             }

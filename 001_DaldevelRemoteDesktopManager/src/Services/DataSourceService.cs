@@ -37,7 +37,7 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
                 OptionManager.SaveOptions(false);
             }
             BaseConnectionDataSource last = OptionManager.Options.ReOpenLastDatasource
-                ? OptionManager.Options.DataSourceList.FirstOrDefault(d => d.ID == OptionManager.Options.LastDataSourceID)
+                ? OptionManager.Options.DataSourceList.FirstOrDefault(d => d.IsDefault)
                 : null;
             return last ?? OptionManager.Options.DataSourceList[0];
         }

@@ -5,11 +5,12 @@ using Daldevel.RemoteDesktopManager.Business;
 namespace Daldevel.RemoteDesktopManager.Services.Local
 {
     /// <summary>
-    /// Lists the folder paths that a list of entries uses, sorted.
+    /// Lists the folders that a list of entries uses, sorted by path: the folder entry of each
+    /// path, or a folder made up for a path that has none.
     /// </summary>
     public class GroupConnectionService : IGroupConnectionService
     {
-        public string[] GetConnectionGroupList(Connection[] connections, bool includeEmpty, bool includeParents)
+        public Connection[] GetConnectionGroupList(Connection[] connections, bool includeEmpty, bool includeParents)
         {
             SortedSet<string> groups = new SortedSet<string>();
             foreach (Connection connection in connections)
@@ -33,7 +34,7 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
                     }
                 }
             }
-            return groups.ToArray();
+            return groups.Select(g => connections.FirstOrDefault(c => c.ConnectionType == ConnectionType.Group && c.Group == g) ?? Kernel.ConnectionService.CreateVirtualGroupConnection(g)).ToArray();
         }
     }
 }

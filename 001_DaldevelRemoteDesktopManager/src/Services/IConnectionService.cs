@@ -28,7 +28,7 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         Connection[] FindConnectionsInGroup(string group);
 
-        void SaveConnection(BaseConnectionDataSource dataSource, Connection connection, Connection original, ConnectionDataSourceDestination destination, bool refresh);
+        void SaveConnection(BaseConnectionDataSource dataSource, Connection connection, Connection original = null, ConnectionDataSourceDestination destination = ConnectionDataSourceDestination.Auto, bool refresh = true);
 
         bool RefreshConnections();
 

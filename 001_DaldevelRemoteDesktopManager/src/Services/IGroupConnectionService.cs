@@ -7,6 +7,6 @@ namespace Daldevel.RemoteDesktopManager.Services
     /// </summary>
     public interface IGroupConnectionService : IService
     {
-        string[] GetConnectionGroupList(Connection[] connections, bool includeEmpty, bool includeParents);
+        Connection[] GetConnectionGroupList(Connection[] connections, bool includeEmpty, bool includeParents);
     }
 }

@@ -1,4 +1,5 @@
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.Exceptions;
 
 namespace Daldevel.RemoteDesktopManager.Services.Local
 {
@@ -20,7 +21,14 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
 
         public Connection RootConnection
         {
-            get => this.rootConnection ?? new Connection { ConnectionType = ConnectionType.Group, Name = Kernel.ConnectionService.DataSource?.Name ?? string.Empty };
+            get
+            {
+                if (Kernel.ConnectionService.DataSource == null)
+                {
+                    throw new RootException("No data source is loaded.");
+                }
+                return this.rootConnection ?? new Connection { ConnectionType = ConnectionType.Group, Name = Kernel.ConnectionService.DataSource.Name };
+            }
             set => this.rootConnection = value;
         }
 

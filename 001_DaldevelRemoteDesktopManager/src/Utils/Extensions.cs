@@ -11,6 +11,14 @@ namespace Daldevel.Utils
         public static bool IsNullOrEmpty<T>(T[] array) => array == null || array.Length == 0;
     }
 
+    public static class StringUtils
+    {
+        /// <summary>
+        /// Removes the dots at the end, as in a menu label that opens a dialog.
+        /// </summary>
+        public static string TrimDots(this string value) => value?.TrimEnd('.', '\u2026').TrimEnd();
+    }
+
     public static class Extensions
     {
         public static bool IsNullOrEmpty<T>(this IEnumerable<T> items) => items == null || !items.Any();
@@ -24,11 +32,6 @@ namespace Daldevel.Utils
                 action(item);
             }
         }
-
-        /// <summary>
-        /// Removes the dots at the end, as in a menu label that opens a dialog.
-        /// </summary>
-        public static string TrimDots(this string value) => value?.TrimEnd('.', '\u2026').TrimEnd();
 
         public static SecureString ToSecureString(this string value)
         {

@@ -59,6 +59,8 @@ namespace Client.Interfaces
 
 		void SelectConnection(Connection connection);
 
+		void SelectGroup(string group);
+
 		void SelectConnection(Connection connection, bool extendSelection);
 
 		void ApplyFilter();

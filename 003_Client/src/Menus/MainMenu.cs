@@ -8,6 +8,7 @@ using Daldevel.Utils;
 
 using Gtk;
 
+using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 using Client.Windows;
 using Client.Helpers;
 using Client.Views.Controls;

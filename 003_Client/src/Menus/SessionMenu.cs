@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Gtk;
 
+using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using static Daldevel.RemoteDesktopManager.Kernel;

@@ -8,6 +8,7 @@ using Daldevel.RemoteDesktopManager.Forms;
 using static Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Gtk;
+using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 using System;
 using System.Collections.Generic;
 using GLib;
@@ -100,6 +101,7 @@ namespace Client.Windows
 		/// </summary>
 		public void SelectConnection(Connection connection, bool extendSelection) => this.connectionTreeView.ConnectionTree.SelectConnection(connection, extendSelection);
 		public void SelectConnection(Connection connection) => this.SelectConnection(connection, false);
+		public void SelectGroup(string group) => this.SelectConnection(ConnectionManager.GetVirtualGroupConnection(group));
 
 		public void ApplyFilter()
 		{

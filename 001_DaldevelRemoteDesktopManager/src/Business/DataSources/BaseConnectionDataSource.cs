@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using Core.Graphics;
 using Daldevel.RemoteDesktopManager.Business.Entities;
-using Daldevel.RemoteDesktopManager.Properties;
 
 namespace Daldevel.RemoteDesktopManager.Business.DataSources
 {
@@ -21,6 +20,11 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
         public string RepositoryID { get; set; }
 
         public bool MasterPasswordEnabled { get; set; }
+
+        /// <summary>
+        /// The source opened at start when the last one is reopened.
+        /// </summary>
+        public bool IsDefault { get; set; }
 
         [XmlIgnore]
         public RepositoryEntity Repository { get; set; }
@@ -66,7 +70,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         public abstract Connection[] GetConnections();
 
-        public abstract void SaveConnection(Connection connection, ConnectionDataSourceDestination destination);
+        public abstract void SaveConnection(Connection connection, ConnectionDataSourceDestination destination = ConnectionDataSourceDestination.Auto);
 
         public abstract void DeleteConnection(Connection connection);
 

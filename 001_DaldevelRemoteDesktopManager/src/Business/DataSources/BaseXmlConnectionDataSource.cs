@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Security;
 using System.Xml.Serialization;
 using Daldevel.RemoteDesktopManager.Managers;
 
@@ -19,6 +20,21 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         public string FileName { get; set; }
 
+        /// <summary>
+        /// Master key of the file. The file is written as plain XML; these members serve
+        /// ActionManager.ChangeMasterKey, which no menu offers.
+        /// </summary>
+        [XmlIgnore]
+        public SecureString MasterKey { get; set; }
+
+        [XmlIgnore]
+        public SecureString OldMasterKey { get; set; }
+
+        public bool PromptForMasterKeyPassword { get; set; } = true;
+
+        [XmlIgnore]
+        public string MasterKeyPassword { get; set; }
+
         [XmlIgnore]
         public override DataSourceType DataSourceType => DataSourceType.Xml;
 
@@ -31,9 +47,15 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             return this.connections.Select(c => this.Attach(c.Clone(true, true))).ToArray();
         }
 
-        public override void SaveConnection(Connection connection, ConnectionDataSourceDestination destination)
+        public override void SaveConnection(Connection connection, ConnectionDataSourceDestination destination = ConnectionDataSourceDestination.Auto)
         {
             this.Load();
+            if (connection == null)
+            {
+                // Writes the file again as it is.
+                this.Write();
+                return;
+            }
             Connection copy = connection.Clone(true, true);
             copy.Parent = null;
             Connection root = connection.Parent;

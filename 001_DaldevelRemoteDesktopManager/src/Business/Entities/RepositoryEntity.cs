@@ -1,6 +1,5 @@
 using System;
 using Core.Graphics;
-using Daldevel.RemoteDesktopManager.Properties;
 
 namespace Daldevel.RemoteDesktopManager.Business.Entities
 {

@@ -39,8 +39,6 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
 
         public bool ReOpenLastDatasource { get; set; } = true;
 
-        public Guid LastDataSourceID { get; set; }
-
         public bool AutoCloseTabOnDisconnect { get; set; }
 
         public bool AutoFocusItemOnTabSelect { get; set; } = true;
@@ -58,9 +56,9 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
         public bool RDPLogOffWhenDisconnecting { get; set; }
 
         /// <summary>
-        /// Seconds between two refreshes of the opened sessions list.
+        /// Milliseconds between two refreshes of the opened sessions list.
         /// </summary>
-        public int OpenedConnectionAutoRefreshInterval { get; set; } = 5;
+        public int OpenedConnectionAutoRefreshInterval { get; set; } = 5000;
 
         public Guid[] LastOpenedConnections { get; set; } = new Guid[0];
 

@@ -2,6 +2,7 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Gtk;
 
+using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 namespace Client.Views.Connections
 {
 	/// <summary>

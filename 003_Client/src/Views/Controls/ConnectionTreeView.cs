@@ -1,6 +1,7 @@
 using Core.Graphics;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.Exceptions;
 using Daldevel.RemoteDesktopManager.Forms;
 using static Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
@@ -143,7 +144,7 @@ namespace Client.Views.Controls
                 // connection.
                 if (string.IsNullOrEmpty(currentGroup))
                 {
-                    if (UIService.ViewMode != ViewMode.PrivateData)
+                    if (UIService.ViewMode != Daldevel.RemoteDesktopManager.ViewMode.PrivateData)
                         return ConnectionManager.GetVirtualGroupConnection(currentGroup);
 
                     return ConnectionService.CreateVirtualGroupConnection(currentGroup);
@@ -154,7 +155,7 @@ namespace Client.Views.Controls
                 if (conn != null)
                     return conn;
 
-                if (UIService.ViewMode != ViewMode.PrivateData)
+                if (UIService.ViewMode != Daldevel.RemoteDesktopManager.ViewMode.PrivateData)
                     return ConnectionManager.GetVirtualGroupConnection(currentGroup);
 
                 return ConnectionService.CreateVirtualGroupConnection(currentGroup);
@@ -387,7 +388,7 @@ namespace Client.Views.Controls
                         this.LoadConnectionInTreeNode(this.SessionsRoot, TreeIter.Zero, conn);
                         break;
                     default:
-                        Kernel.LogService.LogDebug(conn.ConnectionType == ConnectionType.ConnectionGroup
+                        Kernel.LogService.LogDebug(conn.ConnectionType == ConnectionType.Group
                             ? $"Loading Group {conn.Name} [{conn.ID}]"
                             : $"Loading Connection {conn.Name} [{conn.ID}]", DebugLevel.I);
                         var rootGroup = GetGroupRoot(conn);
@@ -469,7 +470,7 @@ namespace Client.Views.Controls
             if (connection == null)
                 return null;
 
-            if (connection.ConnectionType != ConnectionType.ConnectionGroup)
+            if (connection.ConnectionType != ConnectionType.Group)
                 return null;
 
             return connection;
@@ -558,7 +559,7 @@ namespace Client.Views.Controls
 
         private Connection FindConnectionGroup(string currentGroup, bool allowNull = true)
         {
-            if (UIService.ViewMode == ViewMode.PrivateData)
+            if (UIService.ViewMode == Daldevel.RemoteDesktopManager.ViewMode.PrivateData)
                 return PrivateConnectionManager.FindConnectionGroup(currentGroup, allowNull);
 
             return ConnectionManager.FindConnectionGroup(currentGroup, allowNull);
@@ -836,14 +837,14 @@ namespace Client.Views.Controls
 
                 // A group entry only makes sure its folder row exists. It gets no leaf row of its
                 // own.
-                if (connection.ConnectionType == ConnectionType.ConnectionGroup)
+                if (connection.ConnectionType == ConnectionType.Group)
                     return;
 
                 curnode = store.AppendValues(rootNode, connection.SmallImage.ToPixbuf(), connection.Name, connection, true);
             }
             else
             {
-                if (connection.ConnectionType == ConnectionType.ConnectionGroup)
+                if (connection.ConnectionType == ConnectionType.Group)
                     return;
 
                 curnode = store.AppendValues(parent, connection.SmallImage.ToPixbuf(), connection.Name, connection, true);

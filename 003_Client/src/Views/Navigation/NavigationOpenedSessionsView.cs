@@ -9,6 +9,7 @@ using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services;
 using Gtk;
 
+using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 namespace Client.Views.Navigation
 {
     public partial class NavigationOpenedSessionsView : Box

@@ -713,7 +713,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        public static ConnectionResult OpenConnection(Connection connection, OpenConnectionMode openConnectionMode)
+        public static ConnectionResult OpenConnection(Connection connection, OpenConnectionMode openConnectionMode = OpenConnectionMode.Auto)
         {
             try
             {
@@ -737,7 +737,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             return res;
         }
 
-        public static void ExportConnection(Connection connection, bool isXml)
+        public static void ExportConnection(Connection connection, bool isXml = false)
         {
             string name = FileManager.ReplaceInvalidChars(connection.NameExpanded) + ApplicationManager.Descriptor.DefaultExtension;
             if (isXml)
@@ -752,7 +752,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             });
         }
 
-        public static void ExportAllConnections(bool isXml)
+        public static void ExportAllConnections(bool isXml = false)
         {
             Connection[] connectionsNoChild = PrivateConnectionManager.IsCurrent ? PrivateConnectionManager.Connections : ConnectionManager.Connections;
             if (connectionsNoChild.Length == 0)
@@ -1022,7 +1022,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        public static void AddCredential(Connection connection, bool refresh)
+        public static void AddCredential(Connection connection, bool refresh = true)
         {
             if (!SecurityManager.AllowAdd || !ConnectionManager.IsReady)
             {
@@ -1067,7 +1067,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        public static void AddDataEntry(Connection connection, bool refresh)
+        public static void AddDataEntry(Connection connection, bool refresh = true)
         {
             if (!SecurityManager.AllowAdd || !ConnectionManager.IsReady)
             {
@@ -1110,7 +1110,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        public static void AddConnection(Connection connection, bool refresh)
+        public static void AddConnection(Connection connection, bool refresh = true)
         {
             if (!SecurityManager.AllowAdd || !ConnectionManager.IsReady)
             {
@@ -1155,7 +1155,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        public static void AddEntry(Connection connection, bool refresh)
+        public static void AddEntry(Connection connection, bool refresh = true)
         {
             if (!SecurityManager.AllowAdd || !ConnectionManager.IsReady)
             {
@@ -1276,7 +1276,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             }
         }
 
-        public static void AddGroup(Connection connection, bool refresh)
+        public static void AddGroup(Connection connection, bool refresh = true)
         {
             if (!SecurityManager.AllowAdd || !ConnectionManager.IsReady)
             {

@@ -7,6 +7,7 @@ using Client.Interfaces;
 using Gdk;
 using Gtk;
 
+using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 using BuilderHelper = Client.Helpers.BuilderHelper;
 
 namespace Client.Views.Connections.GroupSettings

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Gdk;
 using Gtk;
 
+using Key = Gdk.Key;
 namespace Client.Views.Controls.Editor
 {
 	/// <summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Core.Graphics;
 using Gdk;
 
-namespace Daldevel.RemoteDesktopManager.Properties
+namespace Daldevel.RemoteDesktopManager.Business
 {
     /// <summary>
     /// The program's images. The artwork is missing, so each one is a blank (transparent)

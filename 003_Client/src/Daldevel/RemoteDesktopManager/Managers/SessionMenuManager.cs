@@ -1,0 +1,67 @@
+using System;
+using System.Security;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.Utils;
+using Gtk;
+
+namespace Daldevel.RemoteDesktopManager.Managers
+{
+	/// <summary>
+	/// Commands shared by the menus.
+	/// </summary>
+	public static class SessionMenuManager
+	{
+		/// <summary>
+		/// Asks for a file of exported entries, and its master key when it has one, then adds its
+		/// entries to the current data source with new identifiers.
+		/// </summary>
+		public static void DoImport()
+		{
+			string fileName;
+			using (FileChooserDialog chooser = new FileChooserDialog("Import", UIManager.FrmMain as Window, FileChooserAction.Open, "Cancel", ResponseType.Cancel, "Import", ResponseType.Accept))
+			{
+				fileName = chooser.Run() == (int)ResponseType.Accept ? chooser.Filename : null;
+				chooser.Destroy();
+			}
+			if (fileName == null)
+			{
+				return;
+			}
+			SecureString masterKey = null;
+			if (Kernel.ImportExportService.IsEncrypted(fileName))
+			{
+				string key = Kernel.UIService.ShowLoginPassword();
+				if (string.IsNullOrEmpty(key))
+				{
+					return;
+				}
+				masterKey = key.ToSecureString();
+			}
+			Connection[] connections;
+			try
+			{
+				connections = Kernel.ImportExportService.ImportFromFile(fileName, masterKey);
+			}
+			catch (Exception ex)
+			{
+				LogManager.LogDebug("Import failed: " + ex.Message);
+				UIManager.ShowErrorMessage(ex.Message);
+				return;
+			}
+			ConnectionManager.DataSource.BeginBatch();
+			try
+			{
+				foreach (Connection connection in connections)
+				{
+					ConnectionManager.SaveConnection(ConnectionManager.DataSource, connection.Clone(false, true), null, ConnectionDataSourceDestination.RootConnections, false);
+				}
+			}
+			finally
+			{
+				ConnectionManager.DataSource.EndBatch();
+			}
+			ConnectionManager.RefreshConnections();
+			UIManager.FrmMain.RefreshView(false);
+		}
+	}
+}
