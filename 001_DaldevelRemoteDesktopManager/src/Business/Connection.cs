@@ -131,8 +131,11 @@ namespace Daldevel.RemoteDesktopManager.Business
             }
         }
 
+        /// <summary>
+        /// The name shown for a folder: a folder entry's own name, else the last part of the path.
+        /// </summary>
         [XmlIgnore]
-        public string GroupNameFormatted => this.GroupMain.Replace("\\", " \\ ");
+        public string GroupNameFormatted => this.ConnectionType == ConnectionType.Group ? this.NameExpanded : this.GroupMain.Split('\\').Last();
 
         [XmlIgnore]
         public string NameExpanded => VariableManager.ReplaceVariables(this.Name, this);

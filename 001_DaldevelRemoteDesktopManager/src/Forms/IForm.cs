@@ -49,5 +49,9 @@ namespace Daldevel.RemoteDesktopManager.Forms
         void RefreshView(bool checkOnline);
 
         void SetControlStates();
+
+        void RefreshSelectedDataSource();
+
+        void RefreshDashboard();
     }
 }

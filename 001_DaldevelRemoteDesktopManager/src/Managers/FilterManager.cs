@@ -13,14 +13,18 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static string LastAppliedFilter { get; set; } = string.Empty;
 
         /// <summary>
-        /// An entry matches when its name, host or folder contains the filter, ignoring case.
-        /// withGroup also matches on the folder path.
+        /// An entry matches when its name or host contains the filter, ignoring case. withGroup
+        /// also matches on the folder path. No entry (such as the root row) does not match.
         /// </summary>
         public static bool Include(Connection connection, bool withGroup)
         {
             if (string.IsNullOrEmpty(Filter))
             {
                 return true;
+            }
+            if (connection == null)
+            {
+                return false;
             }
             return Contains(connection.Name) || Contains(connection.Host) || (withGroup && Contains(connection.Group));
         }

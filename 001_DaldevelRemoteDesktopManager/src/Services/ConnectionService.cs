@@ -4,6 +4,7 @@ using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
+using Daldevel.RemoteDesktopManager.Forms;
 using Daldevel.RemoteDesktopManager.Managers;
 
 namespace Daldevel.RemoteDesktopManager.Services.Local
@@ -17,8 +18,6 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
         private BaseConnectionDataSource dataSource;
         private Connection[] connections = new Connection[0];
 
-        public event EventHandler DataSourceChanged;
-
         public BaseConnectionDataSource DataSource
         {
             get => this.dataSource;
@@ -26,7 +25,14 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
             {
                 this.dataSource = value;
                 this.Load();
-                this.DataSourceChanged?.Invoke(this, EventArgs.Empty);
+                if (!Kernel.DataSourceService.DisableDataSourceChanged && Kernel.UIService?.FrmMain is IMainForm form)
+                {
+                    // The main window shows the entries of the new current source.
+                    form.RefreshSelectedDataSource();
+                    form.LoadAllConnectionView(false);
+                    form.SetControlStates();
+                    form.RefreshDashboard();
+                }
             }
         }
 
@@ -34,8 +40,12 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
 
         public Connection[] Connections => this.connections;
 
+        /// <summary>
+        /// A new entry goes to the personal vault while its pane is shown.
+        /// </summary>
         public void AddConnection(BaseConnectionDataSource dataSource, Connection connection)
         {
+            connection.IsPrivate = connection.IsPrivate || Kernel.PrivateConnectionService.IsCurrent;
             this.SaveConnection(dataSource, connection, null, ConnectionDataSourceDestination.Auto, true);
         }
 

@@ -69,8 +69,6 @@ namespace Client.Interfaces
 
 		void RefreshDataSources();
 
-		void RefreshDashboard();
-
 		void RefreshRepositories();
 
 		void RefreshSelectedDataSource();

@@ -40,7 +40,10 @@ namespace Client.Windows
 
 		public IEnumerable<BaseConnectionDataSource> DataSources => this.dataSources;
 
-		public BaseConnectionDataSource CurrentDataSource => this.Selected;
+		/// <summary>
+		/// The selected source, else the copy of the current one.
+		/// </summary>
+		public BaseConnectionDataSource CurrentDataSource => this.Selected ?? this.dataSources.FirstOrDefault(d => d.ID == DataSourceManager.DataSource?.ID);
 
 		private BaseConnectionDataSource Selected => this.list.Selection.GetSelected(out ITreeModel model, out TreeIter iter) ? (BaseConnectionDataSource)model.GetValue(iter, 2) : null;
 

@@ -86,7 +86,7 @@ namespace Client.Windows
 		public string FilterText => Filter;
 		public ITreeConnectionSource CurrentAllConnectionTree { get; }
 		public bool ExecutingFirstLoad { get; set; }
-		public string Filter { get; set; }
+		public string Filter { get => FilterManager.Filter; set => FilterManager.Filter = value; }
 		public ITreeConnectionSource TreeSource { get; }
 
 		public void RefreshView(bool checkOnline) => this.RefreshViewBase(checkOnline);
@@ -218,6 +218,7 @@ namespace Client.Windows
 				// The view's type name is the stack child name, so each kind of view is added once
 				// and found again by that name.
 				this.navigationStack.AddNamed(this.openedSessionsView, this.openedSessionsView.GetType().ToString());
+				this.RefreshOpenedConnectionView(true);
 			}
 
 			this.navigationStack.SetVisibleChildFull(this.openedSessionsView.GetType().ToString(), StackTransitionType.None);
@@ -238,6 +239,7 @@ namespace Client.Windows
 			{
 				this.personalConnectionTreeView = new NavigationPersonalConnectionTreeView();
 				this.navigationStack.AddNamed(this.personalConnectionTreeView, this.personalConnectionTreeView.GetType().ToString());
+				this.personalConnectionTreeView.LoadPersonalConnections();
 			}
 
 			this.navigationStack.SetVisibleChildFull(this.personalConnectionTreeView.GetType().ToString(), StackTransitionType.None);

@@ -41,6 +41,7 @@ namespace Client.Views.Controls
 			{
 				return false;
 			}
+			this.tree.CollapseAll();
 			this.tree.Model?.Foreach((model, path, iter) =>
 			{
 				if (this.expanded.Contains(Key(model, iter)))

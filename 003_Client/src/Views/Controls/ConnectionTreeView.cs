@@ -167,8 +167,8 @@ namespace Client.Views.Controls
             get
             {
                 // SessionsRoot is an iter of the child store, while the selection works with
-                // filter iters. The comparison relies on the two being equal for this row.
-                return this.Selection.GetSelected(out var model, out var iter) && iter.Equals(SessionsRoot);
+                // filter iters, so the selected iter is converted before the comparison.
+                return this.Selection.GetSelected(out var model, out var iter) && model is TreeModelFilter filter && filter.ConvertIterToChildIter(iter).Equals(SessionsRoot);
             }
         }
 

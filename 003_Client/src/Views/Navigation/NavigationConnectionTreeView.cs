@@ -87,7 +87,10 @@ namespace Client.Views.Navigation
                 return true;
             });
 
+            // The handler is detached so that selecting the current source does not load it again.
+            dataSourceList.Changed -= OnDataSourceChanged;
             dataSourceList.SetActiveIter(selectedEntry);
+            dataSourceList.Changed += OnDataSourceChanged;
         }
 
         public void RefreshDataSources()

@@ -689,8 +689,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     }
                     OptionManager.SaveOptions(false);
                     // The data source change event is suppressed only while the list is rebuilt,
-                    // and only when the current source changes. The switch is then made explicitly
-                    // afterwards.
+                    // and only when the current source changes. The current source is then replaced
+                    // by its clone explicitly afterwards, since the old instance was disposed.
                     bool forceReloadConnectionDS = newCurrentDS != null && ConnectionManager.DataSource.ID != newCurrentDS.ID;
                     DataSourceService.DisableDataSourceChanged = forceReloadConnectionDS;
                     try
@@ -701,7 +701,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     {
                         DataSourceManager.DisableDataSourceChanged = false;
                     }
-                    if (forceReloadConnectionDS)
+                    if (newCurrentDS != null)
                     {
                         ConnectionManager.DataSource = newCurrentDS;
                     }
