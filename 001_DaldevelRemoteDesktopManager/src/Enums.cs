@@ -33,10 +33,7 @@ namespace Daldevel.RemoteDesktopManager
         Normal,
         ConnectionTree,
         PersonalConnectionTree,
-        OpenedConnectionSessions,
-        SessionCurrent,
-        Private,
-        PrivateData
+        OpenedConnectionSessions
     }
 
     public enum OpenConnectionMode

@@ -15,10 +15,9 @@ namespace Tests.Client
         [Fact]
         public void FirstStartCreatesTheDefaultDataSourceAndShowsTheMainWindow()
         {
-            CoreServices.Register();
-            MainWindow window = Program.Start();
-            try
+            using (ClientSession session = new ClientSession())
             {
+                MainWindow window = session.Window;
                 Assert.Same(window, UIManager.FrmMain);
                 Assert.Equal(ViewMode.ConnectionTree, UIManager.ViewMode);
                 Assert.Equal("Local data source", ConnectionManager.DataSource.Name);
@@ -26,10 +25,6 @@ namespace Tests.Client
                 Assert.True(ConnectionManager.IsReady);
                 Assert.Equal(1, EmbeddedViewManager.TabContainer.NPages);
                 Assert.True(Kernel.UIService.MainFormReady);
-            }
-            finally
-            {
-                window.Destroy();
             }
         }
     }

@@ -17,6 +17,7 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
     {
         private BaseConnectionDataSource dataSource;
         private Connection[] connections = new Connection[0];
+        private bool changedSinceRefresh;
 
         public BaseConnectionDataSource DataSource
         {
@@ -80,6 +81,7 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
                 return;
             }
             (dataSource ?? this.dataSource).SaveConnection(connection, destination);
+            this.changedSinceRefresh = true;
             if (refresh)
             {
                 this.Load();
@@ -94,18 +96,22 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
                 return;
             }
             (dataSource ?? this.dataSource).DeleteConnection(connection);
+            this.changedSinceRefresh = true;
             this.Load();
         }
 
         /// <summary>
-        /// Reads the entries again; answers whether they changed.
+        /// Reads the entries again; answers whether they changed, in the source or through this
+        /// service, since the last refresh.
         /// </summary>
         public bool RefreshConnections()
         {
             string before = SerializationManager.SaveObjectToString(this.connections);
             (this.dataSource as BaseXmlConnectionDataSource)?.Reset();
             this.Load();
-            return before != SerializationManager.SaveObjectToString(this.connections);
+            bool changed = this.changedSinceRefresh || before != SerializationManager.SaveObjectToString(this.connections);
+            this.changedSinceRefresh = false;
+            return changed;
         }
 
         public ConnectionResult OpenConnection(Connection connection, OpenConnectionParameter parameter)

@@ -57,7 +57,7 @@ namespace Client.Menus
         /// The notebook wraps the native handle of the builder's "MainWidget" object, so the
         /// builder file must define an object with that exact id.
         /// </summary>
-        private MainMenu(Builder builder) : base(builder.GetObject("MainWidget").Handle)
+        private MainMenu(Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))
         {
             // Autoconnect must run first: it fills the [Builder.Object] fields and binds the On*
             // handlers by name, and every later step reads those fields.

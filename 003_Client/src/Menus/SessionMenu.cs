@@ -57,7 +57,7 @@ namespace Client.Menus
             var childSelection = new List<Connection>();
             // Children are looked up in the list for the current view mode, so private mode counts
             // only private entries.
-            var connections = UIService.ViewMode == ViewMode.Private ? PrivateConnectionManager.Connections : ConnectionManager.Connections;
+            var connections = UIService.ViewMode == ViewMode.PersonalConnectionTree ? PrivateConnectionManager.Connections : ConnectionManager.Connections;
 
             foreach (var connect2 in connections)
             {
@@ -92,7 +92,7 @@ namespace Client.Menus
             }
         }
 
-        private SessionMenu(Connection connection, Builder builder) : base(builder.GetObject("SessionMenu").Handle)
+        private SessionMenu(Connection connection, Builder builder) : base(builder.GetRawOwnedObject("SessionMenu"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

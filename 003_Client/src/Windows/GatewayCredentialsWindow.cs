@@ -38,7 +38,7 @@ namespace Client.Windows
 
         public GatewayCredentialsWindow(Connection connection) : this(connection, BuilderHelper.CreateBuilder("Windows.GatewayCredentialsWindow")) { }
 
-        private GatewayCredentialsWindow(Connection connection, Builder builder) : base(builder.GetObject("GatewayCredentialsWindow").Handle)
+        private GatewayCredentialsWindow(Connection connection, Builder builder) : base(builder.GetRawOwnedObject("GatewayCredentialsWindow"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

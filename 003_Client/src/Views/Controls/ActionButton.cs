@@ -1,4 +1,7 @@
 using System;
+using System.Collections;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Gtk;
@@ -7,11 +10,12 @@ namespace Client.Views.Controls
 {
 	/// <summary>
 	/// A command widget of a menu or dashboard whose visibility and sensitivity follow an
-	/// ActionState.
+	/// ActionState. It wraps a widget that a builder made, usually already wrapped to connect its
+	/// signals.
 	/// </summary>
 	public class ActionButton : Widget
 	{
-		public ActionButton(IntPtr raw) : base(raw)
+		public ActionButton(IntPtr raw) : base(Adopt(raw))
 		{
 		}
 
@@ -28,5 +32,34 @@ namespace Client.Views.Controls
 				this.Sensitive = this.ActionState.IsSensitive(connection);
 			}
 		}
+
+		/// <summary>
+		/// Takes a reference for this wrapper on the builder's (unowned) widget. A wrapper made
+		/// before keeps working on the widget but gives up its toggle reference and its place as
+		/// the widget's wrapper: two wrappers of one widget would each hold a toggle reference,
+		/// which GLib refuses when the widget is released.
+		/// </summary>
+		private static IntPtr Adopt(IntPtr raw)
+		{
+			GLib.Object existing = GLib.Object.TryGetObject(raw);
+			g_object_ref(raw);
+			if (existing == null)
+			{
+				return raw;
+			}
+			Type type = typeof(GLib.Object);
+			IDictionary objects = (IDictionary)type.GetField("Objects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			IDisposable toggleRef = (IDisposable)type.GetProperty("ToggleRef", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(existing);
+			lock (objects)
+			{
+				objects.Remove(raw);
+			}
+			GC.SuppressFinalize(existing);
+			toggleRef?.Dispose();
+			return raw;
+		}
+
+		[DllImport("libgobject-2.0.so.0")]
+		private static extern IntPtr g_object_ref(IntPtr raw);
 	}
 }

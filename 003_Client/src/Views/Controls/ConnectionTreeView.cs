@@ -144,7 +144,7 @@ namespace Client.Views.Controls
                 // connection.
                 if (string.IsNullOrEmpty(currentGroup))
                 {
-                    if (UIService.ViewMode != Daldevel.RemoteDesktopManager.ViewMode.PrivateData)
+                    if (UIService.ViewMode != Daldevel.RemoteDesktopManager.ViewMode.PersonalConnectionTree)
                         return ConnectionManager.GetVirtualGroupConnection(currentGroup);
 
                     return ConnectionService.CreateVirtualGroupConnection(currentGroup);
@@ -155,7 +155,7 @@ namespace Client.Views.Controls
                 if (conn != null)
                     return conn;
 
-                if (UIService.ViewMode != Daldevel.RemoteDesktopManager.ViewMode.PrivateData)
+                if (UIService.ViewMode != Daldevel.RemoteDesktopManager.ViewMode.PersonalConnectionTree)
                     return ConnectionManager.GetVirtualGroupConnection(currentGroup);
 
                 return ConnectionService.CreateVirtualGroupConnection(currentGroup);
@@ -559,7 +559,7 @@ namespace Client.Views.Controls
 
         private Connection FindConnectionGroup(string currentGroup, bool allowNull = true)
         {
-            if (UIService.ViewMode == Daldevel.RemoteDesktopManager.ViewMode.PrivateData)
+            if (UIService.ViewMode == Daldevel.RemoteDesktopManager.ViewMode.PersonalConnectionTree)
                 return PrivateConnectionManager.FindConnectionGroup(currentGroup, allowNull);
 
             return ConnectionManager.FindConnectionGroup(currentGroup, allowNull);

@@ -31,7 +31,7 @@ namespace Client.Views.Embedded
         {
         }
 
-        private EmbeddedThumbnailOverview(Builder builder) : base(builder.GetObject("MainView").Handle)
+        private EmbeddedThumbnailOverview(Builder builder) : base(builder.GetRawOwnedObject("MainView"))
         {
             builder.Autoconnect(this);
 

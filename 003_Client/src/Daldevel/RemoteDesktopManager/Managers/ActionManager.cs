@@ -1478,7 +1478,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static Connection FindConnectionGroup(string groupName)
         {
-            if (UIService.ViewMode == ViewMode.SessionCurrent)
+            if (UIService.ViewMode == ViewMode.PersonalConnectionTree)
             {
                 return PrivateConnectionManager.FindConnectionGroup(groupName, true);
             }
@@ -1487,7 +1487,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         private static Connection[] FindConnectionsInGroup(string groupName)
         {
-            if (UIService.ViewMode == ViewMode.SessionCurrent)
+            if (UIService.ViewMode == ViewMode.PersonalConnectionTree)
             {
                 return PrivateConnectionManager.FindConnectionsInGroup(groupName);
             }
@@ -1594,7 +1594,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             {
                 // Counts entries in the folder using a substring test on the group path, so paths
                 // merely containing this folder's path are counted too.
-                connsFound = (UIService.ViewMode == ViewMode.SessionCurrent ? PrivateConnectionManager.Connections : ConnectionManager.Connections).Where(conn => conn.ID != connection.ID && conn.Group.Contains(connection.Group)).ToList();
+                connsFound = (UIService.ViewMode == ViewMode.PersonalConnectionTree ? PrivateConnectionManager.Connections : ConnectionManager.Connections).Where(conn => conn.ID != connection.ID && conn.Group.Contains(connection.Group)).ToList();
                 int connInGrpCount = connsFound.Count;
                 if (connInGrpCount == 1)
                 {

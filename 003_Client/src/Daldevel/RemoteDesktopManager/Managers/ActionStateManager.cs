@@ -69,7 +69,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static ActionState DeleteConnectionState => deleteConnectionState ?? (deleteConnectionState = new ActionState
         {
             IsSensitive = (connection) => ConnectionManager.IsReady && !RegistrationManager.SubscriptionExpired && !RepositoryManager.IsLocked && connection != null &&
-                        SecurityManager.EnableDelete(connection.Parent)
+                        SecurityManager.EnableDelete(connection)
         });
 
         public static ActionState CloneConnectionState => cloneConnectionState ?? (cloneConnectionState = new ActionState

@@ -19,7 +19,21 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		private static EmbeddedDashboardView dashboard;
 		private static Widget logView;
 
-		public static Notebook TabContainer { get; set; }
+		private static Notebook tabContainer;
+
+		/// <summary>
+		/// The notebook of the main window; a new one starts without dashboard or log tab.
+		/// </summary>
+		public static Notebook TabContainer
+		{
+			get => tabContainer;
+			set
+			{
+				tabContainer = value;
+				dashboard = null;
+				logView = null;
+			}
+		}
 
 		public static IFormConnectionContainer[] SessionTabs => TabContainer?.Children.OfType<IFormConnectionContainer>().ToArray() ?? new IFormConnectionContainer[0];
 
@@ -49,8 +63,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			ConnectionDidChange(UIManager.FrmMain?.CurrentConnection);
 		}
 
+		/// <summary>
+		/// The selection changed: the dashboard and the ribbon follow it.
+		/// </summary>
 		public static void ConnectionDidChange(Connection connection)
 		{
+			UIManager.FrmMain?.SetControlStates();
 			if (dashboard != null)
 			{
 				dashboard.Connection = connection;

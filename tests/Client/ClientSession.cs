@@ -1,0 +1,79 @@
+using System;
+using System.Linq;
+using Client;
+using Client.Windows;
+using Gtk;
+using Tests.Core;
+
+namespace Tests.Client
+{
+    /// <summary>
+    /// Starts the client over fresh folders, as a user would, and answers its modal dialogs.
+    /// </summary>
+    public sealed class ClientSession : IDisposable
+    {
+        public ClientSession()
+        {
+            this.Folder = CoreServices.Register();
+            this.Window = Program.Start();
+        }
+
+        public string Folder { get; }
+
+        public MainWindow Window { get; }
+
+        /// <summary>
+        /// Runs the action on the next modal dialog of type T once it is shown.
+        /// </summary>
+        public static void When<T>(Action<T> action) where T : Gtk.Window
+        {
+            GLib.Timeout.Add(20, () =>
+            {
+                T dialog = Gtk.Window.ListToplevels().OfType<T>().FirstOrDefault(w => w.Visible && w.Modal);
+                if (dialog == null)
+                {
+                    return true;
+                }
+                action(dialog);
+                return false;
+            });
+        }
+
+        /// <summary>
+        /// Answers the next message box with the button of that response.
+        /// </summary>
+        public static void Answer(ResponseType response) => When<MessageDialog>(dialog => dialog.Respond(response));
+
+        /// <summary>
+        /// The widgets of type T below the widget, in order.
+        /// </summary>
+        public static System.Collections.Generic.IEnumerable<T> Find<T>(Widget widget) where T : Widget
+        {
+            if (widget is T found)
+            {
+                yield return found;
+            }
+            if (widget is Container container)
+            {
+                foreach (Widget child in container.Children)
+                {
+                    foreach (T descendant in Find<T>(child))
+                    {
+                        yield return descendant;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Clicks the button with that label below the widget.
+        /// </summary>
+        public static void Click(Widget widget, string label) => Find<Button>(widget).First(b => b.Label == label).Click();
+
+        public void Dispose()
+        {
+            this.Window.Destroy();
+            Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain = null;
+        }
+    }
+}

@@ -1,0 +1,87 @@
+using System.Linq;
+using Daldevel.RemoteDesktopManager;
+using Client.Windows;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
+using Daldevel.RemoteDesktopManager.Managers;
+using Gtk;
+using Xunit;
+
+namespace Tests.Client
+{
+    public class EntryTests
+    {
+        [Fact]
+        public void AddSessionPicksItsKindAndSavesTheSettingsToTheDataSource()
+        {
+            using (ClientSession session = new ClientSession())
+            {
+                ClientSession.When<AddConnectionWindow>(window =>
+                {
+                    TreeView list = ClientSession.Find<TreeView>(window).Single();
+                    list.Model.Foreach((model, path, iter) =>
+                    {
+                        if ((string)model.GetValue(iter, 0) == "SSH Shell")
+                        {
+                            list.Selection.SelectIter(iter);
+                        }
+                        return false;
+                    });
+                    window.Respond(ResponseType.Accept);
+                });
+                ClientSession.When<ConnectionSettingsWindow>(window =>
+                {
+                    Entry[] fields = ClientSession.Find<Entry>(window).ToArray();
+                    fields[0].Text = "web01";
+                    fields[1].Text = "Servers\\Linux";
+                    fields[2].Text = "web01.local";
+                    ClientSession.Click(window, "Save");
+                });
+                ActionManager.AddConnection(null, true);
+
+                Connection saved = new BaseXmlConnectionDataSource { FileName = ((BaseXmlConnectionDataSource)ConnectionManager.DataSource).FileName }.GetConnections().Single();
+                Assert.Equal(ConnectionType.SSHShell, saved.ConnectionType);
+                Assert.Equal("Servers\\Linux", saved.Group);
+                Assert.Equal("web01.local", saved.Host);
+            }
+        }
+
+        [Fact]
+        public void AnEmptyNameIsRefusedAndCancelSavesNothing()
+        {
+            using (ClientSession session = new ClientSession())
+            {
+                ClientSession.When<AddConnectionWindow>(window => window.Respond(ResponseType.Accept));
+                ClientSession.When<ConnectionSettingsWindow>(window =>
+                {
+                    ClientSession.Answer(ResponseType.Close);
+                    ClientSession.Click(window, "Save");
+                    Assert.True(window.Visible);
+                    ClientSession.Click(window, "Cancel");
+                });
+                ActionManager.AddConnection(null, true);
+
+                Assert.Empty(ConnectionManager.Connections);
+            }
+        }
+
+        [Fact]
+        public void DeleteAsksThenRemovesTheEntryFromTheDataSource()
+        {
+            using (new ClientSession())
+            {
+                Connection entry = ConnectionManager.CreateNewConnection("Servers", "web", ConnectionType.SSHShell);
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+
+                ClientSession.Answer(ResponseType.No);
+                ActionManager.RemoveConnection(ConnectionManager.FindConnection(entry.ID));
+                Assert.NotNull(ConnectionManager.FindConnection(entry.ID));
+
+                ClientSession.Answer(ResponseType.Yes);
+                ActionManager.RemoveConnection(ConnectionManager.FindConnection(entry.ID));
+                ConnectionManager.RefreshConnections();
+                Assert.Null(ConnectionManager.FindConnection(entry.ID));
+            }
+        }
+    }
+}
