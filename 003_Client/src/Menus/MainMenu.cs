@@ -57,7 +57,7 @@ namespace Client.Menus
         /// The notebook wraps the native handle of the builder's "MainWidget" object, so the
         /// builder file must define an object with that exact id.
         /// </summary>
-        private MainMenu(Builder builder) : base(builder.GetObject("MainWidget").Handle)
+        private MainMenu(Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))
         {
             // Autoconnect must run first: it fills the [Builder.Object] fields and binds the On*
             // handlers by name, and every later step reads those fields.
@@ -79,57 +79,57 @@ namespace Client.Menus
             // Each ActionButton wraps a raw builder object found by id; the id must exist in the
             // builder file. The ActionState decides when the button is enabled for a given
             // connection in SetControlStates.
-            this.mnuDatabaseSettings = new ActionButton(builder.GetRawObject("mnuDatabaseSettings"))
+            this.mnuDatabaseSettings = new ActionButton(builder.GetRawOwnedObject("mnuDatabaseSettings"))
             {
                 ActionState = ActionStateManager.DatabaseSettingsState
             };
-            this.mnuOpenConnection = new ActionButton(builder.GetRawObject("mnuOpenConnection"))
+            this.mnuOpenConnection = new ActionButton(builder.GetRawOwnedObject("mnuOpenConnection"))
             {
                 ActionState = ActionStateManager.OpenConnectionState
             };
-            this.mnuOpenEmbeddedConnection = new ActionButton(builder.GetRawObject("mnuOpenEmbeddedConnection"))
+            this.mnuOpenEmbeddedConnection = new ActionButton(builder.GetRawOwnedObject("mnuOpenEmbeddedConnection"))
             {
                 ActionState = ActionStateManager.OpenEmbeddedState
             };
-            this.mnuOpenFullScreenConnection = new ActionButton(builder.GetRawObject("mnuOpenFullScreenConnection"))
+            this.mnuOpenFullScreenConnection = new ActionButton(builder.GetRawOwnedObject("mnuOpenFullScreenConnection"))
             {
                 ActionState = ActionStateManager.OpenFullscreenState
             };
-            this.mnuRenameConnection = new ActionButton(builder.GetRawObject("mnuRenameConnection"))
+            this.mnuRenameConnection = new ActionButton(builder.GetRawOwnedObject("mnuRenameConnection"))
             {
                 ActionState = ActionStateManager.RenameConnectionState
             };
-            this.mnuDeleteConnection = new ActionButton(builder.GetRawObject("mnuDeleteConnection"))
+            this.mnuDeleteConnection = new ActionButton(builder.GetRawOwnedObject("mnuDeleteConnection"))
             {
                 ActionState = ActionStateManager.DeleteConnectionState
             };
-            this.mnuEditConnection = new ActionButton(builder.GetRawObject("mnuEditConnection"))
+            this.mnuEditConnection = new ActionButton(builder.GetRawOwnedObject("mnuEditConnection"))
             {
                 ActionState = ActionStateManager.EditConnetionState
             };
-            this.mnuCloneConnection = new ActionButton(builder.GetRawObject("mnuCloneConnection"))
+            this.mnuCloneConnection = new ActionButton(builder.GetRawOwnedObject("mnuCloneConnection"))
             {
                 ActionState = ActionStateManager.CloneConnectionState
             };
-            this.mnuImportConnection = new ActionButton(builder.GetRawObject("mnuImportConnection"))
+            this.mnuImportConnection = new ActionButton(builder.GetRawOwnedObject("mnuImportConnection"))
             {
                 ActionState = ActionStateManager.ImportConnectionState
             };
-            this.mnuExportSelection = new ActionButton(builder.GetRawObject("mnuExportSelection"))
+            this.mnuExportSelection = new ActionButton(builder.GetRawOwnedObject("mnuExportSelection"))
             {
                 ActionState = ActionStateManager.ExportSelectionState
             };
             // The XML export variant shares its enablement rule with the plain export, so both
             // stay in step.
-            this.mnuExportSelectionXml = new ActionButton(builder.GetRawObject("mnuExportSelectionXml"))
+            this.mnuExportSelectionXml = new ActionButton(builder.GetRawOwnedObject("mnuExportSelectionXml"))
             {
                 ActionState = ActionStateManager.ExportSelectionState
             };
-            this.mnuExportAll = new ActionButton(builder.GetRawObject("mnuExportAll"))
+            this.mnuExportAll = new ActionButton(builder.GetRawOwnedObject("mnuExportAll"))
             {
                 ActionState = ActionStateManager.ExportAllConnectionsState
             };
-            this.mnuExportAllXml = new ActionButton(builder.GetRawObject("mnuExportAllXml"))
+            this.mnuExportAllXml = new ActionButton(builder.GetRawOwnedObject("mnuExportAllXml"))
             {
                 ActionState = ActionStateManager.ExportAllConnectionsState
             };

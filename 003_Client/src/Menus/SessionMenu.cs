@@ -92,77 +92,77 @@ namespace Client.Menus
             }
         }
 
-        private SessionMenu(Connection connection, Builder builder) : base(builder.GetObject("SessionMenu").Handle)
+        private SessionMenu(Connection connection, Builder builder) : base(builder.GetRawOwnedObject("SessionMenu"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);
 
             this.connection = connection;
 
-            this.mnuClose = new ActionButton(builder.GetRawObject("mnuClose"))
+            this.mnuClose = new ActionButton(builder.GetRawOwnedObject("mnuClose"))
             {
                 ActionState = ActionStateManager.CloseSessionState
             };
-            this.mnuOpen = new ActionButton(builder.GetRawObject("mnuOpen"))
+            this.mnuOpen = new ActionButton(builder.GetRawOwnedObject("mnuOpen"))
             {
                 ActionState = ActionStateManager.OpenSessionState
             };
-            this.mnuCustomOpen = new ActionButton(builder.GetRawObject("mnuCustomOpen"))
+            this.mnuCustomOpen = new ActionButton(builder.GetRawOwnedObject("mnuCustomOpen"))
             {
                 ActionState = ActionStateManager.CustomOpenSessionState
             };
-            this.mnuOpenFullScreenConnection = new ActionButton(builder.GetRawObject("mnuOpenFullScreenConnection"))
+            this.mnuOpenFullScreenConnection = new ActionButton(builder.GetRawOwnedObject("mnuOpenFullScreenConnection"))
             {
                 ActionState = ActionStateManager.OpenFullscreenState
             };
-            this.mnuOpenEmbeddedConnection = new ActionButton(builder.GetRawObject("mnuOpenEmbeddedConnection"))
+            this.mnuOpenEmbeddedConnection = new ActionButton(builder.GetRawOwnedObject("mnuOpenEmbeddedConnection"))
             {
                 ActionState = ActionStateManager.OpenEmbeddedState
             };
             // Wraps the same builder object as the mnuDeleteWidget field, so changing the label
             // above changes this button.
-            this.mnuDelete = new ActionButton(builder.GetRawObject("mnuDeleteWidget"))
+            this.mnuDelete = new ActionButton(builder.GetRawOwnedObject("mnuDeleteWidget"))
             {
                 ActionState = ActionStateManager.DeleteConnectionState
             };
-            this.mnuCloneConnection = new ActionButton(builder.GetRawObject("mnuCloneConnection"))
+            this.mnuCloneConnection = new ActionButton(builder.GetRawOwnedObject("mnuCloneConnection"))
             {
                 ActionState = ActionStateManager.CloneConnectionState
             };
             // Both add items share the add-entry state, so they are enabled and disabled together.
-            this.mnuAdd = new ActionButton(builder.GetRawObject("mnuAdd"))
+            this.mnuAdd = new ActionButton(builder.GetRawOwnedObject("mnuAdd"))
             {
                 ActionState = ActionStateManager.AddEntryState
             };
-            this.mnuAddEntry = new ActionButton(builder.GetRawObject("mnuAddEntry"))
+            this.mnuAddEntry = new ActionButton(builder.GetRawOwnedObject("mnuAddEntry"))
             {
                 ActionState = ActionStateManager.AddEntryState
             };
-            this.mnuEdit = new ActionButton(builder.GetRawObject("mnuEdit"))
+            this.mnuEdit = new ActionButton(builder.GetRawOwnedObject("mnuEdit"))
             {
                 ActionState = ActionStateManager.EditConnetionState
             };
-            this.mnuRename = new ActionButton(builder.GetRawObject("mnuRename"))
+            this.mnuRename = new ActionButton(builder.GetRawOwnedObject("mnuRename"))
             {
                 ActionState = ActionStateManager.RenameConnectionState
             };
-            this.mnuImportConnection = new ActionButton(builder.GetRawObject("mnuImportConnection"))
+            this.mnuImportConnection = new ActionButton(builder.GetRawOwnedObject("mnuImportConnection"))
             {
                 ActionState = ActionStateManager.ImportConnectionState
             };
-            this.mnuExportSelection = new ActionButton(builder.GetRawObject("mnuExportSelection"))
+            this.mnuExportSelection = new ActionButton(builder.GetRawOwnedObject("mnuExportSelection"))
             {
                 ActionState = ActionStateManager.ExportSelectionState
             };
-            this.mnuExportSelectionXml = new ActionButton(builder.GetRawObject("mnuExportSelectionXml"))
+            this.mnuExportSelectionXml = new ActionButton(builder.GetRawOwnedObject("mnuExportSelectionXml"))
             {
                 ActionState = ActionStateManager.ExportSelectionState
             };
-            this.mnuExportAll = new ActionButton(builder.GetRawObject("mnuExportAll"))
+            this.mnuExportAll = new ActionButton(builder.GetRawOwnedObject("mnuExportAll"))
             {
                 ActionState = ActionStateManager.ExportAllConnectionsState
             };
-            this.mnuExportAllXml = new ActionButton(builder.GetRawObject("mnuExportAllXml"))
+            this.mnuExportAllXml = new ActionButton(builder.GetRawOwnedObject("mnuExportAllXml"))
             {
                 ActionState = ActionStateManager.ExportAllConnectionsState
             };

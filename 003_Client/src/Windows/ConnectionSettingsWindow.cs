@@ -36,7 +36,7 @@ namespace Client.Windows
 			IConnectionTypeDescriptor typeDescriptor,
 			bool isNew,
 			Builder builder
-			) : base(builder.GetObject("SettingsWindow").Handle)
+			) : base(builder.GetRawOwnedObject("SettingsWindow"))
 		{
 			this.Connection = connection;
 

@@ -39,7 +39,7 @@ namespace Client.Windows
 
 		private readonly MainMenu mainMenu = new MainMenu();
 
-		private MainWindow (Builder builder) : base (builder.GetObject ("MainWindow").Handle)
+		private MainWindow (Builder builder) : base (builder.GetRawOwnedObject ("MainWindow"))
 		{
 			builder.Autoconnect (this);
 

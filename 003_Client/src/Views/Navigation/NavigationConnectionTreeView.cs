@@ -37,12 +37,12 @@ namespace Client.Views.Navigation
         {
         }
 
-        private NavigationConnectionTreeView(Builder builder) : base(builder.GetObject("MainView").Handle)
+        private NavigationConnectionTreeView(Builder builder) : base(builder.GetRawOwnedObject("MainView"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);
 
-            ConnectionTree = new ConnectionTreeView(builder.GetObject("connectionTree").Handle);
+            ConnectionTree = new ConnectionTreeView(builder.GetRawOwnedObject("connectionTree"));
             ConnectionTree.OnDoubleClick += OnDoubleClick;
             ConnectionTree.OnRightClick += OnRightClick;
             ConnectionTree.OnSelectionChange += OnSelectionChange;

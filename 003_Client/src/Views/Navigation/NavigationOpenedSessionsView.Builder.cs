@@ -9,7 +9,7 @@ namespace Client.Views.Navigation
         /// <summary>
         /// Fills the source list and sets up the refresh timer, which AutoRefresh starts.
         /// </summary>
-        private NavigationOpenedSessionsView(Builder builder) : base(builder.GetObject("MainView").Handle)
+        private NavigationOpenedSessionsView(Builder builder) : base(builder.GetRawOwnedObject("MainView"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

@@ -17,13 +17,13 @@ namespace Client.Views.Navigation
         {
         }
 
-        private NavigationPersonalConnectionTreeView(Builder builder) : base(builder.GetObject("MainView").Handle)
+        private NavigationPersonalConnectionTreeView(Builder builder) : base(builder.GetRawOwnedObject("MainView"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);
 
 
-            ConnectionTree = new ConnectionTreeView(builder.GetObject("connectionTree").Handle)
+            ConnectionTree = new ConnectionTreeView(builder.GetRawOwnedObject("connectionTree"))
             {
                 ViewMode = ConnectionViewMode.Folder
             };

@@ -21,7 +21,7 @@ namespace Client.Views.PasswordGenerator
         {
         }
 
-        private PasswordGeneratorDefaultView(PasswordConfiguration passwordConfiguration, Builder builder) : base(builder.GetObject(nameof(PasswordGeneratorDefaultView)).Handle)
+        private PasswordGeneratorDefaultView(PasswordConfiguration passwordConfiguration, Builder builder) : base(builder.GetRawOwnedObject(nameof(PasswordGeneratorDefaultView)))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

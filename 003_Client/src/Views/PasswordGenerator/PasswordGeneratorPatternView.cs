@@ -25,7 +25,7 @@ namespace Client.Views.PasswordGenerator
         {
         }
 
-        private PasswordGeneratorPatternView(PasswordConfiguration passwordConfiguration, Builder builder) : base(builder.GetObject(nameof(PasswordGeneratorPatternView)).Handle)
+        private PasswordGeneratorPatternView(PasswordConfiguration passwordConfiguration, Builder builder) : base(builder.GetRawOwnedObject(nameof(PasswordGeneratorPatternView)))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

@@ -21,7 +21,7 @@ namespace Client.Views.PasswordGenerator
         {
         }
 
-        private PasswordGeneratorPronounceableView(PasswordConfiguration passwordConfiguration, Builder builder) : base(builder.GetObject(nameof(PasswordGeneratorPronounceableView)).Handle)
+        private PasswordGeneratorPronounceableView(PasswordConfiguration passwordConfiguration, Builder builder) : base(builder.GetRawOwnedObject(nameof(PasswordGeneratorPronounceableView)))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

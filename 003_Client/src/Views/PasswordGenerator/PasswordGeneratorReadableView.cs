@@ -18,7 +18,7 @@ namespace Client.Views.PasswordGenerator
         {
         }
 
-        private PasswordGeneratorReadableView(PasswordConfiguration passwordConfiguration, Builder builder) : base(builder.GetObject(nameof(PasswordGeneratorReadableView)).Handle)
+        private PasswordGeneratorReadableView(PasswordConfiguration passwordConfiguration, Builder builder) : base(builder.GetRawOwnedObject(nameof(PasswordGeneratorReadableView)))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

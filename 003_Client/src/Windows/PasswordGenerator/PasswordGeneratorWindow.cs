@@ -31,7 +31,7 @@ namespace Client.Windows.PasswordGenerator
 		{
 		}
 
-		private PasswordGeneratorWindow(bool returnPassword, Builder builder) : base(builder.GetObject(nameof(PasswordGeneratorWindow)).Handle)
+		private PasswordGeneratorWindow(bool returnPassword, Builder builder) : base(builder.GetRawOwnedObject(nameof(PasswordGeneratorWindow)))
 		{
 			builder.Autoconnect(this);
 			BuilderHelper.Translate(this);

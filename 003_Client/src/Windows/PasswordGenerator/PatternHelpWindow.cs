@@ -20,7 +20,7 @@ namespace Client.Windows.PasswordGenerator
 		{
 		}
 
-		private PatternHelpWindow(Builder builder) : base(builder.GetObject(nameof(PatternHelpWindow)).Handle)
+		private PatternHelpWindow(Builder builder) : base(builder.GetRawOwnedObject(nameof(PatternHelpWindow)))
 		{
 			builder.Autoconnect(this);
 			BuilderHelper.Translate(this);

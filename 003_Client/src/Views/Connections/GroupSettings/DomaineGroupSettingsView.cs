@@ -23,7 +23,7 @@ namespace Client.Views.Connections.GroupSettings
 		}
 
 		private DomaineGroupSettingsView(Daldevel.RemoteDesktopManager.Business.Connection connection, Builder builder)
-			: base(builder.GetObject("MainWidget").Handle)
+			: base(builder.GetRawOwnedObject("MainWidget"))
 		{
 			builder.Autoconnect(this);
 			global::Client.Helpers.BuilderHelper.Translate(this);

@@ -225,7 +225,7 @@ namespace Client.Views.Controls.Dashboard
 		/// Wraps the layout's MainWidget handle; Autoconnect must run before the forwarding
 		/// properties touch the builder fields.
 		/// </summary>
-		private DashboardActionItem(Builder builder) : base(builder.GetObject("MainWidget").Handle)
+		private DashboardActionItem(Builder builder) : base(builder.GetRawOwnedObject("MainWidget"))
 		{
 			builder.Autoconnect(this);
 		}
