@@ -95,7 +95,6 @@ namespace Client.Services
 				dialog.DefaultResponse = ResponseType.Ok;
 				dialog.ShowAll();
 				string text = dialog.Run() == (int)ResponseType.Ok ? entry.Text : null;
-				dialog.Destroy();
 				return text;
 			}
 		}

@@ -64,11 +64,16 @@ namespace Client.Windows
 				this.options.AutoCloseTabOnDisconnect = this.chkAutoCloseTab.Active;
 				this.options.LoadSubConnectionInTreeView = this.chkSubConnections.Active;
 				this.options.ShowTreeViewGroupLast = this.chkGroupLast.Active;
+				this.options.RefreshBeforeEdit = this.chkRefreshBeforeEdit.Active;
+				this.options.RDPLogOffWhenDisconnecting = this.chkRdpLogOff.Active;
+				this.options.IncludeOnlyFavoriteOnlyInFilter = this.chkFavoritesOnly.Active;
+				this.options.DisableSmartAutoExpandFilter = this.chkNoSmartExpand.Active;
 				this.options.UpdateUrl = this.txtUpdateUrl.Text.Trim();
 				OptionManager.SaveOptions(false);
 				UIManager.FrmMain?.RefreshView(false);
 			}
-			this.Destroy();
+			// Dispose, not Destroy: the window was made in code (see UIManager).
+			this.Dispose();
 		}
 	}
 }

@@ -9,7 +9,9 @@ namespace Daldevel.RemoteDesktopManager.Managers
 {
 	/// <summary>
 	/// The main window and the message dialogs of the client. Buttons of the three-button dialog
-	/// answer by position: the first Yes, the second No, the third Cancel.
+	/// answer by position: the first Yes, the second No, the third Cancel. A dialog made in code is
+	/// ended by its Dispose (the using), which destroys it; GtkSharp's Destroy() would free it under
+	/// the wrapper, and the wrapper's later release then aborts the program.
 	/// </summary>
 	public static class UIManager
 	{
@@ -44,7 +46,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				dialog.AddButton(noText, ResponseType.No);
 				dialog.AddButton(cancelText, ResponseType.Cancel);
 				ResponseType response = (ResponseType)dialog.Run();
-				dialog.Destroy();
 				switch (response)
 				{
 					case ResponseType.Yes:
@@ -76,7 +77,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			using (AboutDialog dialog = new AboutDialog { ProgramName = ApplicationManager.ApplicationName, Version = Services.Local.UpdateService.CurrentVersion.ToString(), TransientFor = FrmMain as Window })
 			{
 				dialog.Run();
-				dialog.Destroy();
 			}
 		}
 
@@ -91,7 +91,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			{
 				dialog.SecondaryText = details;
 				ResponseType response = (ResponseType)dialog.Run();
-				dialog.Destroy();
 				return response;
 			}
 		}
