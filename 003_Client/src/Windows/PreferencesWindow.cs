@@ -13,6 +13,7 @@ namespace Client.Windows
 		private readonly Options options = OptionManager.Options;
 		private readonly CheckButton chkConfirmExit;
 		private readonly CheckButton chkCheckOpened;
+		private readonly CheckButton chkCheckCheckedOut;
 		private readonly CheckButton chkReOpenLast;
 		private readonly CheckButton chkCheckForUpdate;
 		private readonly CheckButton chkAutoFocusTab;
@@ -20,6 +21,10 @@ namespace Client.Windows
 		private readonly CheckButton chkAutoCloseTab;
 		private readonly CheckButton chkSubConnections;
 		private readonly CheckButton chkGroupLast;
+		private readonly CheckButton chkRefreshBeforeEdit;
+		private readonly CheckButton chkRdpLogOff;
+		private readonly CheckButton chkFavoritesOnly;
+		private readonly CheckButton chkNoSmartExpand;
 		private readonly Entry txtUpdateUrl;
 
 		public PreferencesWindow() : base("Preferences", UIManager.FrmMain as Window, DialogFlags.Modal)
@@ -27,6 +32,7 @@ namespace Client.Windows
 			Box box = new Box(Orientation.Vertical, 4) { BorderWidth = 12 };
 			this.chkConfirmExit = Add(box, "Confirm on exit", this.options.ConfirmExit);
 			this.chkCheckOpened = Add(box, "Warn about opened sessions on exit", this.options.CheckOpenedConnectionOnClose);
+			this.chkCheckCheckedOut = Add(box, "Warn about checked-out entries on exit", this.options.CheckCheckedOutConnectionOnClose);
 			this.chkReOpenLast = Add(box, "Reopen the last data source", this.options.ReOpenLastDatasource);
 			this.chkCheckForUpdate = Add(box, "Check for updates at startup", this.options.CheckForUpdateAtStartup);
 			this.chkAutoFocusTab = Add(box, "Focus the tab of the selected entry", this.options.AutoFocusTabOnItemSelect);
@@ -34,6 +40,10 @@ namespace Client.Windows
 			this.chkAutoCloseTab = Add(box, "Close the tab when a session disconnects", this.options.AutoCloseTabOnDisconnect);
 			this.chkSubConnections = Add(box, "Show sub-entries in the tree", this.options.LoadSubConnectionInTreeView);
 			this.chkGroupLast = Add(box, "Show folders after entries", this.options.ShowTreeViewGroupLast);
+			this.chkRefreshBeforeEdit = Add(box, "Refresh an entry before editing it", this.options.RefreshBeforeEdit);
+			this.chkRdpLogOff = Add(box, "Log off RDP sessions when disconnecting", this.options.RDPLogOffWhenDisconnecting);
+			this.chkFavoritesOnly = Add(box, "Search only the favorites", this.options.IncludeOnlyFavoriteOnlyInFilter);
+			this.chkNoSmartExpand = Add(box, "Disable smart folder expansion when searching", this.options.DisableSmartAutoExpandFilter);
 			box.PackStart(new Label("Update manifest address") { Xalign = 0 }, false, false, 0);
 			this.txtUpdateUrl = new Entry { Text = this.options.UpdateUrl ?? string.Empty, WidthChars = 50 };
 			box.PackStart(this.txtUpdateUrl, false, false, 0);
@@ -57,6 +67,7 @@ namespace Client.Windows
 			{
 				this.options.ConfirmExit = this.chkConfirmExit.Active;
 				this.options.CheckOpenedConnectionOnClose = this.chkCheckOpened.Active;
+				this.options.CheckCheckedOutConnectionOnClose = this.chkCheckCheckedOut.Active;
 				this.options.ReOpenLastDatasource = this.chkReOpenLast.Active;
 				this.options.CheckForUpdateAtStartup = this.chkCheckForUpdate.Active;
 				this.options.AutoFocusTabOnItemSelect = this.chkAutoFocusTab.Active;
