@@ -15,7 +15,15 @@ namespace Daldevel.RemoteDesktopManager.Managers
         public static void OpenUrl(string url, string campaign = null)
         {
             string opener = Environment.GetEnvironmentVariable("RDM_URL_OPENER");
-            Process.Start(new ProcessStartInfo(string.IsNullOrEmpty(opener) ? "xdg-open" : opener, url) { UseShellExecute = false });
+            try
+            {
+                Process.Start(new ProcessStartInfo(string.IsNullOrEmpty(opener) ? "xdg-open" : opener, url) { UseShellExecute = false });
+            }
+            catch (Exception ex)
+            {
+                // A missing opener is logged and told; the program goes on.
+                LogManager.HandleException(ex);
+            }
         }
     }
 }

@@ -39,7 +39,8 @@ namespace Client.Windows.PasswordGenerator
 				string[] parts = line.Split(new[] { '\t' }, 2);
 				var element = new Label { Xalign = 0, Selectable = true };
 				element.Markup = "<tt>" + GLib.Markup.EscapeText(parts[0]) + "</tt>";
-				var meaning = new Label(parts.Length > 1 ? parts[1] : string.Empty) { Xalign = 0 };
+				// Text, not the Label(string) constructor, which would take "_" as a mnemonic mark.
+				var meaning = new Label { Text = parts.Length > 1 ? parts[1] : string.Empty, Xalign = 0 };
 				syntaxGrid.Attach(element, 0, row, 1, 1);
 				syntaxGrid.Attach(meaning, 1, row, 1, 1);
 				row++;
