@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Managers;
 using Gtk;
@@ -34,15 +33,14 @@ namespace Client.Views.Controls
 		}
 
 		/// <summary>
-		/// Takes a reference for this wrapper on the builder's (unowned) widget. A wrapper made
-		/// before keeps working on the widget but gives up its toggle reference and its place as
-		/// the widget's wrapper: two wrappers of one widget would each hold a toggle reference,
-		/// which GLib refuses when the widget is released.
+		/// A wrapper made before (to connect the widget's signals) keeps working on the widget but
+		/// gives up its toggle reference and its place as the widget's wrapper: two wrappers of one
+		/// widget would each hold a toggle reference, which GLib refuses when the widget is
+		/// released.
 		/// </summary>
 		private static IntPtr Adopt(IntPtr raw)
 		{
 			GLib.Object existing = GLib.Object.TryGetObject(raw);
-			g_object_ref(raw);
 			if (existing == null)
 			{
 				return raw;
@@ -58,8 +56,5 @@ namespace Client.Views.Controls
 			toggleRef?.Dispose();
 			return raw;
 		}
-
-		[DllImport("libgobject-2.0.so.0")]
-		private static extern IntPtr g_object_ref(IntPtr raw);
 	}
 }
