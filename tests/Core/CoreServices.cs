@@ -29,6 +29,7 @@ namespace Tests.Core
             ServiceContainer.Register(typeof(IOfflineService), new OfflineService());
             ServiceContainer.Register(typeof(IConnectionTypeService), new ConnectionTypeService());
             ServiceContainer.Register(typeof(ICredentialTypeService), new CredentialTypeService());
+            ServiceContainer.Register(typeof(IImportExportService), new ImportExportService());
             return folder;
         }
     }

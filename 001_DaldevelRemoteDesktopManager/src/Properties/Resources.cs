@@ -61,6 +61,8 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string OverwriteTheExistingFile => "Overwrite the existing file.";
         public static string PleaseChooseEitherToCreateASubConnectionOfXOrANewSession => "Please choose either to create a sub connection of {0} or a new session.";
         public static string TheEntryXHasShortcutsItIsInYDifferentGroupsYouHaveToChooseToDeleteTheSelectedEntryOrAllOfThem => "The entry {0} has shortcuts it is in {1} different groups you have to choose to delete the selected entry or all of them.";
+        public static string TheFileHoldsNoExportedEntries => "The file holds no exported entries.";
+        public static string TheMasterKeyIsWrong => "The master key is wrong: it does not open this file.";
         public static string TheLogFileAlreadyExistsWhatDoYouWantToDo => "The log file already exists what do you want to do.";
         public static string TheSessionXIsCurrentlyBeingEditedByY => "The session {0} is currently being edited by {1}";
         public static string ThisGroupContains => "This group contains.";

@@ -71,9 +71,52 @@ namespace Client.Services
 
 		public void ShowPackDataSource() => UIManager.ShowWarningMessage(Daldevel.RemoteDesktopManager.Properties.UIResources.lblFeatureNotSupported);
 
+		/// <summary>
+		/// A save chooser for the file, with the include-credentials switch and an optional master
+		/// key typed twice below it; the callback gets the choice, or Canceled.
+		/// </summary>
 		public void ShowSelectExportMode(bool isXml, string fileName, Action<ExportModeResult> callback)
 		{
-			callback(new ExportModeResult { Canceled = true });
+			ExportModeResult result = new ExportModeResult { Canceled = true };
+			string extension = isXml ? ".xml" : ApplicationManager.Descriptor.DefaultExtension;
+			using (FileChooserDialog chooser = new FileChooserDialog("Export", UIManager.FrmMain as Window, FileChooserAction.Save, "Cancel", ResponseType.Cancel, "Export", ResponseType.Accept))
+			{
+				chooser.DoOverwriteConfirmation = true;
+				chooser.CurrentName = fileName ?? string.Empty;
+				FileFilter filter = new FileFilter { Name = "*" + extension };
+				filter.AddPattern("*" + extension);
+				chooser.AddFilter(filter);
+				Switch swCredentials = new Switch { Halign = Align.Start };
+				Entry txtMasterKey = new Entry { Visibility = false };
+				Entry txtConfirmation = new Entry { Visibility = false };
+				Grid grid = new Grid { RowSpacing = 6, ColumnSpacing = 6 };
+				grid.Attach(new Label("Include credentials") { Xalign = 0 }, 0, 0, 1, 1);
+				grid.Attach(swCredentials, 1, 0, 1, 1);
+				grid.Attach(new Label("Master key (optional)") { Xalign = 0 }, 0, 1, 1, 1);
+				grid.Attach(txtMasterKey, 1, 1, 1, 1);
+				grid.Attach(new Label("Confirm master key") { Xalign = 0 }, 0, 2, 1, 1);
+				grid.Attach(txtConfirmation, 1, 2, 1, 1);
+				grid.ShowAll();
+				chooser.ExtraWidget = grid;
+				while (chooser.Run() == (int)ResponseType.Accept)
+				{
+					if (txtMasterKey.Text != txtConfirmation.Text)
+					{
+						UIManager.ShowWarningMessage("The master key and its confirmation differ.");
+						continue;
+					}
+					string name = chooser.Filename;
+					result = new ExportModeResult
+					{
+						FileName = System.IO.Path.HasExtension(name) ? name : name + extension,
+						IncludeCredentials = swCredentials.Active,
+						MasterKey = txtMasterKey.Text
+					};
+					break;
+				}
+				chooser.Destroy();
+			}
+			callback(result);
 		}
 
 		public string ShowRegister(bool enterprise) => AskText(enterprise ? "Register (Enterprise)" : "Register", "Serial", false);

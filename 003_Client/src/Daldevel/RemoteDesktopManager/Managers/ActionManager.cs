@@ -758,15 +758,14 @@ namespace Daldevel.RemoteDesktopManager.Managers
             if (connectionsNoChild.Length == 0)
                 return;
 
-            // Password variables are turned off on the live entries before export, and this change
-            // is not reverted.
-            connectionsNoChild.ForEach(c => c.AllowPasswordVariable = false);
-
             UIService.ShowSelectExportMode(isXml, String.Empty, result =>
             {
                 if (result.Canceled)
                     return;
 
+                // Password variables are turned off on the live entries for the export, and this
+                // change is not reverted.
+                connectionsNoChild.ForEach(c => c.AllowPasswordVariable = false);
                 ImportExportService.ExportToRDMFile(result.FileName, connectionsNoChild, result.IncludeCredentials, true, false, result.MasterKey.ToSecureString());
             });
         }
