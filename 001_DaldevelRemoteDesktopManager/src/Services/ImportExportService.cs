@@ -57,7 +57,20 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
             File.WriteAllText(fileName, xml, Encoding.UTF8);
         }
 
-        public bool IsEncrypted(string fileName) => IsEncryptedXml(File.ReadAllText(fileName, Encoding.UTF8));
+        /// <summary>
+        /// A file that cannot be read is not encrypted; reading it in ImportFromFile tells why.
+        /// </summary>
+        public bool IsEncrypted(string fileName)
+        {
+            try
+            {
+                return IsEncryptedXml(File.ReadAllText(fileName, Encoding.UTF8));
+            }
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+            {
+                return false;
+            }
+        }
 
         public Connection[] ImportFromFile(string fileName, SecureString masterKey)
         {

@@ -73,9 +73,9 @@ namespace Client.Windows
 		public Connection CurrentConnection => UIManager.ViewMode == ViewMode.PersonalConnectionTree ? this.personalConnectionTreeView?.ConnectionTree.CurrentConnection : this.connectionTreeView?.ConnectionTree.CurrentConnection;
 		public Connection[] CurrentConnections { get; }
 		/// <summary>
-		/// When the shared tree does not exist yet, this returns an empty array instead of null.
+		/// When the tree of the current vault does not exist yet, this returns an empty array instead of null.
 		/// </summary>
-		public Connection[] CurrentConnectionsWithGroups => this.connectionTreeView?.ConnectionTree.CurrentConnectionsWithGroups ?? new Connection[0];
+		public Connection[] CurrentConnectionsWithGroups => (UIManager.ViewMode == ViewMode.PersonalConnectionTree ? this.personalConnectionTreeView?.ConnectionTree.CurrentConnectionsWithGroups : this.connectionTreeView?.ConnectionTree.CurrentConnectionsWithGroups) ?? new Connection[0];
 		public Connection CurrentConnectionWithGroup { get; }
 		public Connection CurrentFocusedConnection { get; }
 		public string CurrentGroup => UIManager.ViewMode == ViewMode.PersonalConnectionTree ? this.personalConnectionTreeView?.ConnectionTree.CurrentGroup : this.connectionTreeView?.ConnectionTree.CurrentGroup;

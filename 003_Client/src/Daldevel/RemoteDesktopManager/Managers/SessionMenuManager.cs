@@ -60,7 +60,6 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			{
 				ConnectionManager.DataSource.EndBatch();
 			}
-			ConnectionManager.RefreshConnections();
 			UIManager.FrmMain.RefreshView(false);
 		}
 	}
