@@ -22,7 +22,14 @@ namespace Daldevel.RemoteDesktopManager
         RDPConfigured,
         SSHShell,
         Telnet,
-        Mac
+        Mac,
+        MoshShell,
+        FTP,
+        SFTP,
+        PuTTYClient,
+        SCP,
+        WebDAV,
+        TelnetShell = Telnet
     }
 
     /// <summary>
@@ -107,12 +114,56 @@ namespace Daldevel.RemoteDesktopManager
         RemoteDesktopManagerServer
     }
 
+    /// <summary>
+    /// Kind of a data entry. DataEntry is the name the credential resolvers give the plain user
+    /// name and password kind.
+    /// </summary>
     public enum DataEntryConnectionType
     {
         Website,
         UserPassword,
         InternetServer,
-        Wifi
+        Wifi,
+        DriverLicense,
+        Membership,
+        SocialSecurityNumber,
+        DataEntry = UserPassword
+    }
+
+    public enum DataEntryCategory
+    {
+        General,
+        Personal
+    }
+
+    /// <summary>
+    /// How far a credential resolver may go. Full, Authentify and always_connect are the names
+    /// other resolvers give Prompt: each allows a prompt.
+    /// </summary>
+    public enum CredentialResolveMode
+    {
+        Prompt,
+        None,
+        Silent,
+        Full = Prompt,
+        Authentify = Prompt,
+        always_connect = Prompt
+    }
+
+    /// <summary>
+    /// Which part of the entry the resolved credentials are for. DataEntry is the name some
+    /// resolvers give LocalDataEntry.
+    /// </summary>
+    public enum CredentialRepositoryDestination
+    {
+        None,
+        LocalConnection,
+        LocalDataEntry,
+        VPN,
+        Embedded,
+        Gateway,
+        ToolsSecondaryCredential,
+        DataEntry = LocalDataEntry
     }
 
     public enum ConnectionStringDataSourceType

@@ -39,6 +39,10 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string CredentialConnectionID { get; set; }
 
+        public string CredentialDynamicValue { get; set; }
+
+        public string PersonalConnectionID { get; set; }
+
         public string CommandLine { get; set; }
 
         public string Description { get; set; }
@@ -59,6 +63,16 @@ namespace Daldevel.RemoteDesktopManager.Business
         public VNCConfiguration VNC { get; set; } = new VNCConfiguration();
 
         public TerminalConfiguration Terminal { get; set; } = new TerminalConfiguration();
+
+        public VPNConfiguration VPN { get; set; } = new VPNConfiguration();
+
+        public PrivateKeyConfiguration Ftp { get; set; } = new PrivateKeyConfiguration();
+
+        public PrivateKeyConfiguration Putty { get; set; } = new PrivateKeyConfiguration();
+
+        public PrivateKeyConfiguration Scp { get; set; } = new PrivateKeyConfiguration();
+
+        public PrivateKeyConfiguration WebDav { get; set; } = new PrivateKeyConfiguration();
 
         public GroupDetails GroupDetails { get; set; } = new GroupDetails();
 
@@ -230,6 +244,8 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string GatewayCredentialConnectionID { get; set; }
 
+        public string GatewayPersonalConnectionID { get; set; }
+
         public bool RDPLogOffWhenDisconnecting { get; set; }
     }
 
@@ -299,6 +315,50 @@ namespace Daldevel.RemoteDesktopManager.Business
         public int AfterConnectMacroDelay { get; set; }
 
         public bool AfterConnectMacroEnterAfterCommand { get; set; }
+
+        /// <summary>
+        /// Takes the key file of a private key credential. PrivateKeyData is cleared: with data the
+        /// session would take the file for its own temporary copy and delete it on close.
+        /// </summary>
+        public void SetPrivateKey(DataPrivateKey privateKey)
+        {
+            this.PrivateKeyData = null;
+            this.PrivateKeyFileName = privateKey?.PrivateKeyFileName;
+        }
+    }
+
+    /// <summary>
+    /// The VPN part of an entry: what its credentials are resolved from.
+    /// </summary>
+    [Serializable]
+    public class VPNConfiguration
+    {
+        public string CredentialDynamicValue { get; set; }
+
+        public string PersonalConnectionID { get; set; }
+    }
+
+    /// <summary>
+    /// The private key of the file transfer and PuTTY session kinds, which the private key
+    /// credential sets; this client opens none of those kinds.
+    /// </summary>
+    [Serializable]
+    public class PrivateKeyConfiguration
+    {
+        public string PrivateKeyFileName { get; set; }
+
+        public void SetPrivateKey(DataPrivateKey privateKey)
+        {
+            this.PrivateKeyFileName = privateKey?.PrivateKeyFileName;
+        }
+    }
+
+    /// <summary>
+    /// A private key as a credential entry hands it to a session.
+    /// </summary>
+    public class DataPrivateKey
+    {
+        public string PrivateKeyFileName { get; set; }
     }
 
     [Serializable]
@@ -331,6 +391,29 @@ namespace Daldevel.RemoteDesktopManager.Business
         public string Domain { get; set; }
 
         public string Password { get; set; }
+
+        /// <summary>
+        /// Asks for the user name, domain and password each time instead of using those stored.
+        /// </summary>
+        public bool PromptForPassword { get; set; }
+
+        public bool PromptForCredential { get; set; }
+
+        public string PrivateKeyFileName { get; set; }
+
+        public string PrivateKeyOverrideUsername { get; set; }
+
+        public string PrivateKeyOverridePassword { get; set; }
+
+        public string APIID { get; set; }
+
+        public string APIKey { get; set; }
+
+        public string AuthAnvilPasswordServerPasswordGuid { get; set; }
+
+        public string CredentialManagerEntry { get; set; }
+
+        public DataPrivateKey ToPrivateKey() => new DataPrivateKey { PrivateKeyFileName = this.PrivateKeyFileName };
     }
 
     [Serializable]
@@ -349,6 +432,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         public bool WebPasswordForAdministrator { get; set; }
 
         public string UserName { get; set; }
+
+        public string Domain { get; set; }
 
         public string Password { get; set; }
 
@@ -370,11 +455,27 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string PersonalConnectionID { get; set; }
 
+        public string CredentialDynamicValue { get; set; }
+
+        public string WalletDriverLicense { get; set; }
+
+        public string WalletMembership { get; set; }
+
+        public string WalletSocialSecurityNumber { get; set; }
+
         public DataEntryConnectionType CommonConnectionType() => this.ConnectionType;
 
         public string CommonConnectionSubType() => this.ConnectionSubType;
 
         public bool HasType(DataEntryConnectionType type) => this.ConnectionType == type;
+
+        /// <summary>
+        /// This data entry when it is of that kind and sub-kind; an entry holds one kind only.
+        /// </summary>
+        public DataEntryConnection Find(DataEntryConnectionType type, string subType)
+        {
+            return this.HasType(type) && (this.ConnectionSubType ?? string.Empty) == (subType ?? string.Empty) ? this : null;
+        }
     }
 
     [Serializable]
@@ -383,6 +484,8 @@ namespace Daldevel.RemoteDesktopManager.Business
         public SessionToolType ConnectionType { get; set; }
 
         public string ConnectionSubType { get; set; } = string.Empty;
+
+        public string PersonalConnectionID { get; set; }
     }
 
     [Serializable]
@@ -414,7 +517,8 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         Default,
         Prompt,
-        PrivateKey
+        PrivateKey,
+        WindowsVault
     }
 
     public enum VNCEncoding

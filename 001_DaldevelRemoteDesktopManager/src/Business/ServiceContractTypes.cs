@@ -51,8 +51,8 @@ namespace Daldevel.RemoteDesktopManager.Business
     public class ConnectionWatcher { }
     public class ConnectionPlayList { }
     public class SecurityConnection { }
-    public class DataPrivateKey { }
     public class ReportDescriptor { }
+    public class HtmlExportParameters { }
     public class InheritedRoleInfo { }
     public class VpnResult { }
     public class OtpResult { }

@@ -29,7 +29,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
             new DataEntryConnectionTypeDescriptor(DataEntryConnectionType.Website, "Web site"),
             new DataEntryConnectionTypeDescriptor(DataEntryConnectionType.UserPassword, "Username / Password"),
             new DataEntryConnectionTypeDescriptor(DataEntryConnectionType.InternetServer, "Email account"),
-            new DataEntryConnectionTypeDescriptor(DataEntryConnectionType.Wifi, "Wi-Fi")
+            new DataEntryConnectionTypeDescriptor(DataEntryConnectionType.Wifi, "Wi-Fi"),
+            new DataEntryDriverLicenseConnectionTypeDescriptor(),
+            new DataEntryMembershipConnectionTypeDescriptor(),
+            new DataEntrySocialSecurityNumberConnectionTypeDescriptor()
         };
 
         public static IConnectionTypeDescriptor Find(DataEntryConnectionType dataEntryType, string subType) => Descriptors.FirstOrDefault(d => d.DataEntryType == dataEntryType);

@@ -11,7 +11,7 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
         public static readonly IConnectionTypeDescriptor[] Sessions =
         {
             new ConnectionTypeDescriptor(ConnectionType.RDPConfigured, "RDP (Microsoft Remote Desktop)", true),
-            new ConnectionTypeDescriptor(ConnectionType.SSHShell, "SSH Shell", true),
+            new ConnectionTypeDescriptor(ConnectionType.SSHShell, "SSH Shell", true, true),
             new ConnectionTypeDescriptor(ConnectionType.Telnet, "Telnet", true),
             new ConnectionTypeDescriptor(ConnectionType.Mac, "Apple Remote Desktop", true)
         };
@@ -20,6 +20,8 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
         {
             return Sessions.FirstOrDefault(d => d.ConnectionType == connectionType);
         }
+
+        public IConnectionTypeDescriptor Find(Connection connection) => this.GetDescriptor(connection);
 
         public IConnectionTypeDescriptor GetDescriptor(Connection connection)
         {

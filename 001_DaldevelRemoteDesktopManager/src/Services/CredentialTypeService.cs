@@ -12,7 +12,8 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
     {
         public static readonly CredentialResolverConnectionTypeDescriptor[] Descriptors =
         {
-            new CredentialResolverConnectionTypeDescriptor(CredentialResolverConnectionType.Default, "Username / Password")
+            new CredentialResolverConnectionTypeDescriptor(CredentialResolverConnectionType.Default, "Username / Password"),
+            new PrivateKeyCredentialResolverConnectionTypeDescriptor()
         };
 
         public CredentialResolverConnectionTypeDescriptor Find(CredentialResolverConnectionType credentialType, string subType)
@@ -40,6 +41,22 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
             }
             Connection credential = Kernel.ConnectionService.FindConnection(id);
             return credential?.ConnectionType == ConnectionType.Credential ? credential : null;
+        }
+
+        public CredentialResolver ResolveCredentials(Connection credentialConnection, Connection owner, CredentialRepositoryDestination destination, CredentialResolveMode mode)
+        {
+            CredentialResolverConnectionTypeDescriptor descriptor = this.Find(credentialConnection);
+            if (descriptor == null)
+            {
+                return null;
+            }
+            // Resolvers may write dynamic values into the credentials they are given: a copy keeps
+            // the stored entry as it is.
+            CredentialsConnection credentials = credentialConnection.Clone(true, false).Credentials;
+            CredentialResolver resolver = descriptor.CreateResolver(credentials);
+            resolver.CredentialResolveMode = mode;
+            resolver.InjectDynamicValue(credentials, owner, destination);
+            return resolver.Execute(credentials, owner, destination) ? resolver : null;
         }
     }
 }

@@ -7,6 +7,8 @@ namespace Daldevel.RemoteDesktopManager.Services
     /// </summary>
     public interface IConnectionTypeService : IService
     {
+        IConnectionTypeDescriptor Find(Connection connection);
+
         IConnectionTypeDescriptor GetDescriptor(Connection connection);
 
         bool IsSupported(Connection connection);

@@ -10,5 +10,11 @@ namespace Daldevel.RemoteDesktopManager.Services
         CredentialResolverConnectionTypeDescriptor Find(Connection connection);
 
         Connection GetInheritedCredentialConnection(Connection connection);
+
+        /// <summary>
+        /// Resolves the credentials of a credential entry for the owner entry, through the resolver
+        /// of the entry's kind; null when the kind is unknown or the resolver fails.
+        /// </summary>
+        CredentialResolver ResolveCredentials(Connection credentialConnection, Connection owner, CredentialRepositoryDestination destination, CredentialResolveMode mode);
     }
 }

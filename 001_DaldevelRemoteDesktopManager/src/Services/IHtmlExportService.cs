@@ -1,3 +1,6 @@
+using System.Text;
+using Daldevel.RemoteDesktopManager.Business;
+
 namespace Daldevel.RemoteDesktopManager.Services
 {
     /// <summary>
@@ -5,5 +8,10 @@ namespace Daldevel.RemoteDesktopManager.Services
     /// </summary>
     public interface IHtmlExportService : IService
     {
+        void WriteItemContentStart(string htmlStyleName, StringBuilder div);
+
+        void WriteItemContentEnd(StringBuilder div);
+
+        void WriteRowPassword(string className, string label, string value, HtmlExportParameters parameters, StringBuilder body, bool allowRevealPassword = false, bool htmlEncode = true, bool preserveLineBreaks = false);
     }
 }

@@ -27,15 +27,31 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         void ShowErrorMessage(string message, string details);
 
+        /// <summary>
+        /// Silent: shown without stopping the caller, and logged.
+        /// </summary>
+        void ShowErrorMessage(string message, bool silent);
+
+        void ShowErrorMessage(string message, string details, bool silent);
+
+        void ShowMessage(string message);
+
         void ShowSilentErrorMessage(string message);
 
         void ShowValidationMessage(string message);
 
         void ShowWarningMessage(string message);
 
+        void ShowWarningMessage(string message, bool silent);
+
         DialogResult ShowYesNoCancelMessage(IImage image, string message, string yesText, string noText, string cancelText, string details = null);
 
         string ShowLoginPassword();
+
+        /// <summary>
+        /// Asks for the user name, domain and password, the fields filled with those given.
+        /// </summary>
+        IUserLoginResult ShowUserLogin(string userName, string domain, string password);
 
         string ShowVaultLogin(string name, IImage image);
 

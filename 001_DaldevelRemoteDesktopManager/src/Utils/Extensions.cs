@@ -17,6 +17,10 @@ namespace Daldevel.Utils
         /// Removes the dots at the end, as in a menu label that opens a dialog.
         /// </summary>
         public static string TrimDots(this string value) => value?.TrimEnd('.', '\u2026').TrimEnd();
+
+        public static SecureString ToSecureString(string value) => Extensions.ToSecureString(value);
+
+        public static string FromSecureString(SecureString value) => Extensions.FromSecureString(value);
     }
 
     public static class Extensions
