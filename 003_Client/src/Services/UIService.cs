@@ -15,7 +15,7 @@ namespace Client.Services
 	/// <summary>
 	/// The dialogs of the client for the core; the message boxes are UIManager's.
 	/// </summary>
-	public class UIService : IUIService
+	public partial class UIService : IUIService
 	{
 		public IMainForm FrmMain => UIManager.FrmMain;
 
