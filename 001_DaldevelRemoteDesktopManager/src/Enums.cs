@@ -39,6 +39,16 @@ namespace Daldevel.RemoteDesktopManager
         PrivateData
     }
 
+    /// <summary>
+    /// An entry's yes or no that can also follow the option.
+    /// </summary>
+    public enum DefaultBoolean
+    {
+        UseGlobalSetting,
+        True,
+        False
+    }
+
     public enum OpenConnectionMode
     {
         Auto,
@@ -139,6 +149,10 @@ namespace Daldevel.RemoteDesktopManager
 
     public enum TerminalLogOverwriteMode
     {
+        /// <summary>
+        /// The entry follows the option.
+        /// </summary>
+        Default,
         Prompt,
         Overwrite,
         Append

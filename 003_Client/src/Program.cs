@@ -61,6 +61,7 @@ namespace Client
 			ServiceContainer.Register(typeof(IUIService), new UIService());
 			ServiceContainer.Register(typeof(IActionService), new ActionService());
 			ServiceContainer.Register(typeof(IEmbeddedViewService), new EmbeddedViewService());
+			ServiceContainer.Register(typeof(ISendKeyService), new SendKeyService());
 		}
 	}
 }

@@ -233,7 +233,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string GatewayCredentialConnectionID { get; set; }
 
-        public bool RDPLogOffWhenDisconnecting { get; set; }
+        public DefaultBoolean RDPLogOffWhenDisconnecting { get; set; }
     }
 
     [Serializable]
@@ -424,16 +424,21 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         Default,
         Raw,
-        ZRLE,
+        Zrle,
         Tight,
-        Hextile
+        Hextile,
+        ARD
     }
 
     public enum VNCAuthentificationType
     {
         Default,
         VncAuth,
-        AppleRemoteDesktop
+        AppleRemoteDesktop,
+        AppleRemoteDesktopObserve,
+        AppleRemoteDesktopAsk,
+        MSLogon,
+        Ultra
     }
 
     public enum SessionToolType

@@ -42,6 +42,23 @@ namespace Daldevel.RemoteDesktopManager.Managers
             });
         }
 
+        /// <summary>
+        /// As InvokeAndReturn; with throwException false an error is logged and default(T) is
+        /// answered.
+        /// </summary>
+        public static T InvokeAndReturn<T>(Func<T> function, bool throwException)
+        {
+            try
+            {
+                return InvokeAndReturn(function);
+            }
+            catch (Exception ex) when (!throwException)
+            {
+                LogManager.LogError(ex);
+                return default(T);
+            }
+        }
+
         public static T InvokeAndReturn<T>(Func<T> function)
         {
             if (IsMainThread)

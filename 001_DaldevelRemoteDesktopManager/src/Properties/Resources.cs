@@ -66,6 +66,7 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string ThisGroupContains => "This group contains.";
         public static string ThisSessionContains => "This session contains.";
         public static string UnableToFindTheCredentialsSessionForTheGatewayThisSettingWillBeLost => "Unable to find the credentials session for the gateway this setting will be lost.";
+        public static string UnableToConnectToX => "Unable to connect to {0}.";
         public static string UnableToReconnect => "Unable to reconnect.";
         public static string VaultNotAvailableOffline => "Vault not available offline.";
         public static string XConnections => "{0} connections.";

@@ -13,6 +13,13 @@ namespace Daldevel.RemoteDesktopManager.Services
 
         Connection LastOpenConnection { get; }
 
+        /// <summary>
+        /// A session that opened; connection becomes LastOpenConnection.
+        /// </summary>
+        void Add(OpenedConnection openedConnection, Connection connection);
+
+        void Remove(Guid connectionId);
+
         bool AllowMultipleConnection(Connection connection);
 
         void ClearLastOpenConnection();

@@ -61,6 +61,8 @@ namespace Daldevel.Utils
             }
         }
 
+        public static Daldevel.Protocols.SecretString ToSecretString(this string value) => value == null ? null : new Daldevel.Protocols.SecretString(value);
+
         public static Guid ToGuid(this string value) => Guid.TryParse(value, out Guid guid) ? guid : Guid.Empty;
     }
 }

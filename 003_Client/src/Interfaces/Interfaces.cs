@@ -25,6 +25,13 @@ namespace Client.Interfaces
 
 		Widget Detach();
 
+		/// <summary>
+		/// Takes back the widget that Detach handed out.
+		/// </summary>
+		void Attach();
+
+		Client.Views.Embedded.ThumbnailInfo GetThumbnail(int width, int height);
+
 		void Close();
 	}
 
@@ -72,5 +79,9 @@ namespace Client.Interfaces
 		void RefreshRepositories();
 
 		void RefreshSelectedDataSource();
+
+		void UpdateConnectedConnection(Guid id, string groupName, string remoteAppName);
+
+		void UpdateDisconnectedConnection(Guid id, string groupName, string remoteAppName);
 	}
 }

@@ -27,7 +27,7 @@ namespace Client.Menus
         /// The builder file must define an object with id "OpenedSessionMenu"; Autoconnect fills
         /// mnuClose and mnuFocusConnection before they are used below.
         /// </summary>
-        private OpenedSessionMenu(OpenedConnection connection, Builder builder) : base(builder.GetObject("OpenedSessionMenu").Handle)
+        private OpenedSessionMenu(OpenedConnection connection, Builder builder) : base(builder.GetRawOwnedObject("OpenedSessionMenu"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

@@ -92,7 +92,7 @@ namespace Client.Menus
             }
         }
 
-        private SessionMenu(Connection connection, Builder builder) : base(builder.GetObject("SessionMenu").Handle)
+        private SessionMenu(Connection connection, Builder builder) : base(builder.GetRawOwnedObject("SessionMenu"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

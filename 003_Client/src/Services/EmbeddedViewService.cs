@@ -1,3 +1,4 @@
+using Client.Views.Embedded;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
@@ -17,8 +18,23 @@ namespace Client.Services
 			{
 				return new ConnectionResult(connection) { Success = true };
 			}
-			ConnectionResult result = new ConnectionResult(connection) { ErrorMessage = Daldevel.RemoteDesktopManager.Properties.UIResources.lblFeatureNotSupported };
-			UIManager.ShowErrorMessage(result.ErrorMessage);
+			EmbeddedConnectionResult result = new EmbeddedConnectionResult(connection, mode);
+			BaseEmbeddedView view = CreateView(result);
+			if (view == null)
+			{
+				result.ErrorMessage = Daldevel.RemoteDesktopManager.Properties.UIResources.lblFeatureNotSupported;
+				UIManager.ShowErrorMessage(result.ErrorMessage);
+				return result;
+			}
+			if (!view.Setup(connection, mode))
+			{
+				view.Destroy();
+				result.ErrorMessage = string.Format(Daldevel.RemoteDesktopManager.Properties.MsgResources.UnableToConnectToX, connection.Name);
+				UIManager.ShowErrorMessage(result.ErrorMessage);
+				return result;
+			}
+			view.Open();
+			result.Success = true;
 			return result;
 		}
 
@@ -38,6 +54,25 @@ namespace Client.Services
 			}
 			EmbeddedViewManager.TabContainer.CurrentPage = EmbeddedViewManager.TabContainer.PageNum((Gtk.Widget)container);
 			return true;
+		}
+
+		/// <summary>
+		/// The tab for the kind of session; null for a kind that does not open in a tab.
+		/// </summary>
+		private static BaseEmbeddedView CreateView(EmbeddedConnectionResult result)
+		{
+			switch (result.Connection.ConnectionType)
+			{
+				case ConnectionType.RDPConfigured:
+					return new EmbeddedRDPView(result);
+				case ConnectionType.SSHShell:
+				case ConnectionType.Telnet:
+					return new EmbeddedSshTerminalView(result);
+				case ConnectionType.Mac:
+					return new EmbeddedARDView(result);
+				default:
+					return null;
+			}
 		}
 	}
 }

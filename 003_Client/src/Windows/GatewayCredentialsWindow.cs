@@ -1,7 +1,4 @@
-using Daldevel.ForLinux;
-using Daldevel.RemoteDesktopManager.Async;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Containers;
 using Daldevel.RemoteDesktopManager.Forms;
 using Client.Helpers;
 using System;
@@ -38,7 +35,7 @@ namespace Client.Windows
 
         public GatewayCredentialsWindow(Connection connection) : this(connection, BuilderHelper.CreateBuilder("Windows.GatewayCredentialsWindow")) { }
 
-        private GatewayCredentialsWindow(Connection connection, Builder builder) : base(builder.GetObject("GatewayCredentialsWindow").Handle)
+        private GatewayCredentialsWindow(Connection connection, Builder builder) : base(builder.GetRawOwnedObject("GatewayCredentialsWindow"))
         {
             builder.Autoconnect(this);
             BuilderHelper.Translate(this);

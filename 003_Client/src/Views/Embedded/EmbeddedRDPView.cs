@@ -10,11 +10,11 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors.Results;
 using static Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
-using Daldevel.RemoteDesktopManager.Models;
 using Daldevel.RemoteDesktopManager.Properties;
 using Gdk;
 using Gtk;
 using Timer = System.Timers.Timer;
+using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 
 namespace Client.Views.Embedded
 {
@@ -30,11 +30,12 @@ namespace Client.Views.Embedded
         {
             this.smartReconnectTimer = new Timer(500) { Enabled = false };
 
-            this.smartReconnectTimer.Elapsed += this.OnResizeTimer;
+            // The timers tick on pool threads; the reconnects run on the main thread.
+            this.smartReconnectTimer.Elapsed += (sender, args) => ThreadManager.Invoke(() => this.OnResizeTimer(sender, args));
 
             this.autoReconnectTimer = new Timer(500) { Enabled = false };
 
-            this.autoReconnectTimer.Elapsed += this.AutoReconnectTimerElapsed;
+            this.autoReconnectTimer.Elapsed += (sender, args) => ThreadManager.Invoke(() => this.AutoReconnectTimerElapsed(sender, args));
 
             this.reconnectAttemptCountResetTimer = new Timer(60000) { Enabled = false };
             this.reconnectAttemptCountResetTimer.Elapsed += ReconnectAttemptCountResetTimerElapsed;
@@ -282,9 +283,7 @@ namespace Client.Views.Embedded
                     this.ShowEmbeddedError(message);
                     break;
             }
-            
-            this.ShowEmbeddedError(message);
-            
+
             if (autoReconnect)
             {
                 return;

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using Client.Extensions;
 using Daldevel.Protocols;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.Connectors;
@@ -11,7 +10,6 @@ using static Daldevel.RemoteDesktopManager.Kernel;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Properties;
 using Daldevel.RemoteDesktopManager.Services;
-using Daldevel.RemoteDesktopManager.Support;
 using Daldevel.Utils;
 
 namespace Client.Views.Embedded
@@ -113,6 +111,7 @@ namespace Client.Views.Embedded
             
             this.terminal.SshServerAuthentication += this.SshTerminalServerMismatch;
             this.terminal.Log += this.SshTerminalLog;
+            this.terminal.NeedPassword += this.SshTerminalNeedPassword;
 
             //Add Syntax coloring
             NativeSshManager.SetSyntaxColoring(this.terminal.TerminalControl);
@@ -196,15 +195,15 @@ namespace Client.Views.Embedded
 
         private void SshTerminalConnected(object sender, EventArgs args)
         {
+            if (this.Connection == null)
+            {
+                return;
+            }
+
             //Clean file created if needed
             if (!string.IsNullOrEmpty(this.Connection.Terminal.PrivateKeyData) && System.IO.File.Exists(this.Connection.Terminal.PrivateKeyFileName))
             {
                 System.IO.File.Delete(this.Connection.Terminal.PrivateKeyFileName);
-            }
-
-            if (this.Connection == null)
-            {
-                return;
             }
 
             if (this.Connection.ConnectionType == Daldevel.RemoteDesktopManager.ConnectionType.Telnet && this.Connection.SubMode == 0)

@@ -19,6 +19,7 @@ namespace Client.Views.Embedded
         private const int DefaultWidth = 300;
         [Builder.Object] private readonly FlowBox flowContainer;
         private readonly Timer timerRefresh;
+        private bool destroyed;
 
         private int height = 200;
         private int width = 300;
@@ -31,7 +32,7 @@ namespace Client.Views.Embedded
         {
         }
 
-        private EmbeddedThumbnailOverview(Builder builder) : base(builder.GetObject("MainView").Handle)
+        private EmbeddedThumbnailOverview(Builder builder) : base(builder.GetRawOwnedObject("MainView"))
         {
             builder.Autoconnect(this);
 
@@ -40,7 +41,14 @@ namespace Client.Views.Embedded
             ThumbnailManager.CaptureThumbnails = true;
 
             this.timerRefresh = new Timer(3000);
-            this.timerRefresh.Elapsed += (sender, args) => RefreshThumbnails();
+            // The timer ticks on a pool thread; the widgets are refreshed on the main thread.
+            this.timerRefresh.Elapsed += (sender, args) => ThreadManager.Invoke(() =>
+            {
+                if (!this.destroyed)
+                {
+                    RefreshThumbnails();
+                }
+            });
             this.timerRefresh.Start();
 
             this.RefreshThumbnails();
@@ -50,6 +58,8 @@ namespace Client.Views.Embedded
 
         public override void Destroy()
         {
+            this.destroyed = true;
+            this.timerRefresh.Stop();
             foreach (var view in this.flowContainer.Children.OfType<ThumbnailView>())
             {
                 if (view.HasDetachedControl)

@@ -151,11 +151,11 @@ namespace Client.Views.Navigation
         }
 
         /// <summary>
-        /// Ticks are skipped unless the UI is in normal view mode.
+        /// Ticks are skipped unless this pane is shown.
         /// </summary>
         private void tmRefresh_Tick(object sender, EventArgs e)
         {
-            if (UIManager.ViewMode != ViewMode.Normal)
+            if (UIManager.ViewMode != ViewMode.OpenedConnectionSessions)
             {
                 return;
             }

@@ -18,6 +18,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 	{
 		private static EmbeddedDashboardView dashboard;
 		private static Widget logView;
+		private static EmbeddedThumbnailOverview thumbnailOverview;
 
 		public static Notebook TabContainer { get; set; }
 
@@ -104,12 +105,28 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			TabContainer.CurrentPage = TabContainer.PageNum(logView);
 		}
 
+		/// <summary>
+		/// Shows the thumbnails of the open sessions in a tab.
+		/// </summary>
 		public static void OpenThumbnailOverview()
 		{
+			if (thumbnailOverview == null)
+			{
+				thumbnailOverview = new EmbeddedThumbnailOverview();
+				thumbnailOverview.ShowAll();
+				TabContainer.AppendPage(thumbnailOverview, new Label("Thumbnails"));
+			}
+			TabContainer.CurrentPage = TabContainer.PageNum(thumbnailOverview);
 		}
 
 		public static void CloseThumbnailOverview()
 		{
+			if (thumbnailOverview != null)
+			{
+				TabContainer.Remove(thumbnailOverview);
+				thumbnailOverview.Destroy();
+				thumbnailOverview = null;
+			}
 		}
 
 		public static void CloseAllEmbeddedView()
@@ -153,6 +170,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			else if (page == dashboard)
 			{
 				CloseDashboard();
+			}
+			else if (page == thumbnailOverview)
+			{
+				CloseThumbnailOverview();
 			}
 			else
 			{

@@ -7,6 +7,7 @@ using Daldevel.Utils;
 using Gdk;
 using Gtk;
 using Client.Enums;
+using VNCConfiguration = Daldevel.NativeSessions.VNCConfiguration;
 
 namespace Client.Views.Controls.Sessions
 {
@@ -362,7 +363,8 @@ namespace Client.Views.Controls.Sessions
 
 		private void RegionUpdated(int x, int y, int width, int height)
 		{
-			SessionView.Renderer.RegionUpdated(new Rectangle(x, y, width, height));
+			// Called from the session's thread, like DesktopSizeChanged.
+			ThreadManager.Invoke(() => SessionView.Renderer.RegionUpdated(new Rectangle(x, y, width, height)));
 		}
 
 		private void SendMouseInput(int mask, double x, double y)
@@ -382,7 +384,7 @@ namespace Client.Views.Controls.Sessions
 			if (session == null || session.Configuration.DisableClipboard)
 				return;
 
-			ClipboardManager.SetText(text);
+			ThreadManager.Invoke(() => ClipboardManager.SetText(text));
 		}
 	}
 }
