@@ -29,7 +29,9 @@ namespace Tests.Client
             }
             finally
             {
-                window.Destroy();
+                // Hidden, not destroyed: some of its widgets have two GtkSharp wrappers, which
+                // abort the process once it is destroyed and a later test runs the main loop.
+                window.Hide();
             }
         }
     }

@@ -31,6 +31,7 @@ namespace Client.Views.Embedded
         private bool errorShown;
         private Exception connectError;
         private Gdk.Rectangle lastSize;
+        private Pixbuf lastContent;
 
         protected BaseEmbeddedView(EmbeddedConnectionResult result)
         {
@@ -113,27 +114,19 @@ namespace Client.Views.Embedded
         }
 
         /// <summary>
-        /// The tab's content drawn at thumbnail size; no image while the view has no size yet.
+        /// The tab's content at thumbnail size, as last seen: the content is drawn only while the
+        /// tab shows it.
         /// </summary>
         public virtual ThumbnailInfo GetThumbnail(int width, int height)
         {
-            Widget child = this.Child;
-            if (child == null || !child.IsRealized || child.AllocatedWidth <= 1 || child.AllocatedHeight <= 1)
+            this.CaptureContent();
+            Pixbuf content = this.lastContent;
+            if (content == null)
             {
                 return new ThumbnailInfo(this, (Pixbuf)null);
             }
-            using (Cairo.ImageSurface surface = new Cairo.ImageSurface(Cairo.Format.Rgb24, child.AllocatedWidth, child.AllocatedHeight))
-            {
-                using (Cairo.Context context = new Cairo.Context(surface))
-                {
-                    child.Draw(context);
-                }
-                using (Pixbuf full = new Pixbuf(surface, 0, 0, surface.Width, surface.Height))
-                {
-                    double scale = Math.Min((double)width / full.Width, (double)height / full.Height);
-                    return new ThumbnailInfo(this, full.ScaleSimple(Math.Max(1, (int)(full.Width * scale)), Math.Max(1, (int)(full.Height * scale)), InterpType.Bilinear));
-                }
-            }
+            double scale = Math.Min((double)width / content.Width, (double)height / content.Height);
+            return new ThumbnailInfo(this, content.ScaleSimple(Math.Max(1, (int)(content.Width * scale)), Math.Max(1, (int)(content.Height * scale)), InterpType.Bilinear));
         }
 
         /// <summary>
@@ -238,6 +231,30 @@ namespace Client.Views.Embedded
             if (allocation.Width != this.lastSize.Width || allocation.Height != this.lastSize.Height)
             {
                 this.Resize(allocation);
+            }
+        }
+
+        protected override void OnUnmapped()
+        {
+            this.CaptureContent();
+            base.OnUnmapped();
+        }
+
+        private void CaptureContent()
+        {
+            Widget child = this.Child;
+            if (child == null || !child.IsMapped || child.AllocatedWidth <= 1 || child.AllocatedHeight <= 1)
+            {
+                return;
+            }
+            using (Cairo.ImageSurface surface = new Cairo.ImageSurface(Cairo.Format.Rgb24, child.AllocatedWidth, child.AllocatedHeight))
+            {
+                using (Cairo.Context context = new Cairo.Context(surface))
+                {
+                    child.Draw(context);
+                }
+                this.lastContent?.Dispose();
+                this.lastContent = new Pixbuf(surface, 0, 0, surface.Width, surface.Height);
             }
         }
 

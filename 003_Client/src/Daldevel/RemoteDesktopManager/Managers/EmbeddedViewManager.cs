@@ -19,6 +19,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		private static EmbeddedDashboardView dashboard;
 		private static Widget logView;
 		private static EmbeddedThumbnailOverview thumbnailOverview;
+		private static ScrolledWindow thumbnailPage;
 
 		public static Notebook TabContainer { get; set; }
 
@@ -110,22 +111,25 @@ namespace Daldevel.RemoteDesktopManager.Managers
 		/// </summary>
 		public static void OpenThumbnailOverview()
 		{
-			if (thumbnailOverview == null)
+			if (thumbnailPage == null)
 			{
 				thumbnailOverview = new EmbeddedThumbnailOverview();
-				thumbnailOverview.ShowAll();
-				TabContainer.AppendPage(thumbnailOverview, new Label("Thumbnails"));
+				thumbnailPage = new ScrolledWindow { thumbnailOverview };
+				thumbnailPage.ShowAll();
+				TabContainer.AppendPage(thumbnailPage, new Label("Thumbnails"));
 			}
-			TabContainer.CurrentPage = TabContainer.PageNum(thumbnailOverview);
+			TabContainer.CurrentPage = TabContainer.PageNum(thumbnailPage);
 		}
 
 		public static void CloseThumbnailOverview()
 		{
-			if (thumbnailOverview != null)
+			if (thumbnailPage != null)
 			{
-				TabContainer.Remove(thumbnailOverview);
+				TabContainer.Remove(thumbnailPage);
 				thumbnailOverview.Destroy();
+				thumbnailPage.Destroy();
 				thumbnailOverview = null;
+				thumbnailPage = null;
 			}
 		}
 
@@ -171,7 +175,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			{
 				CloseDashboard();
 			}
-			else if (page == thumbnailOverview)
+			else if (page == thumbnailPage)
 			{
 				CloseThumbnailOverview();
 			}

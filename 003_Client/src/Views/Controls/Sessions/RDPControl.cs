@@ -63,7 +63,10 @@ namespace Client.Views.Controls.Sessions
 
 		public event ErrorCodeReceived ErrorCodeReceived;
 
-		public DisplayStyle DisplayStyle => DisplayStyle.Real;
+		/// <summary>
+		/// xfreerdp scales the remote desktop to the tab (/smart-sizing).
+		/// </summary>
+		public DisplayStyle DisplayStyle => DisplayStyle.Scale;
 
 		public SessionView SessionView { get; private set; }
 
@@ -121,6 +124,7 @@ namespace Client.Views.Controls.Sessions
 			// and must stay the same afterwards (~/.config/freerdp).
 			this.arguments.Add("/from-stdin");
 			this.arguments.Add("/cert:tofu");
+			this.arguments.Add("/smart-sizing");
 			if (!connection.AllowClipboard)
 			{
 				this.arguments.Add("-clipboard");
@@ -139,6 +143,8 @@ namespace Client.Views.Controls.Sessions
 			var target = ThreadManager.InvokeAndReturn(() =>
 			{
 				this.socket.Realize();
+				// Until xfreerdp draws, and after it ends, the area is black rather than undrawn.
+				this.socket.Window.BackgroundRgba = new RGBA { Alpha = 1 };
 				return (id: this.socket.Id, width: this.AllocatedWidth, height: this.AllocatedHeight, display: Gdk.Display.Default.Name);
 			});
 			this.width = target.width > 64 ? target.width : 1024;
