@@ -223,6 +223,7 @@ namespace Client.Windows
 
 			this.navigationStack.SetVisibleChildFull(this.openedSessionsView.GetType().ToString(), StackTransitionType.None);
 			UIManager.ViewMode = ViewMode.OpenedConnectionSessions;
+			this.openedSessionsView.RefreshOpenedSessions();
 		}
 
 		private void OnNavPersonalVault(object sender, EventArgs args)

@@ -114,8 +114,7 @@ namespace Client.Views.Embedded
         }
 
         /// <summary>
-        /// The tab's content at thumbnail size, as last seen: the content is drawn only while the
-        /// tab shows it.
+        /// The tab's content at thumbnail size, as last seen while the tab showed it.
         /// </summary>
         public virtual ThumbnailInfo GetThumbnail(int width, int height)
         {
@@ -223,6 +222,13 @@ namespace Client.Views.Embedded
                 this.StartConnect();
                 return false;
             });
+            // The content can be drawn only while the tab shows it: keep the last look for the
+            // thumbnails.
+            GLib.Timeout.Add(3000, () =>
+            {
+                this.CaptureContent();
+                return !this.closed;
+            });
         }
 
         protected override void OnSizeAllocated(Gdk.Rectangle allocation)
@@ -234,16 +240,10 @@ namespace Client.Views.Embedded
             }
         }
 
-        protected override void OnUnmapped()
-        {
-            this.CaptureContent();
-            base.OnUnmapped();
-        }
-
         private void CaptureContent()
         {
             Widget child = this.Child;
-            if (child == null || !child.IsMapped || child.AllocatedWidth <= 1 || child.AllocatedHeight <= 1)
+            if (this.closed || child == null || !child.IsMapped || child.AllocatedWidth <= 1 || child.AllocatedHeight <= 1)
             {
                 return;
             }
