@@ -1,5 +1,3 @@
-using Daldevel.RemoteDesktopManager.Managers;
-
 namespace Daldevel.RemoteDesktopManager.Business.Connectors
 {
     /// <summary>

@@ -258,7 +258,7 @@ namespace Client.Views.Controls.Sessions
 		/// <summary>
 		/// The FreeRDP error code that an exit code of xfreerdp stands for.
 		/// </summary>
-		public static int ToErrorCode(int exitCode)
+		private static int ToErrorCode(int exitCode)
 		{
 			if (exitCode >= 1 && exitCode <= 12)
 			{
