@@ -43,6 +43,16 @@ namespace Daldevel.RemoteDesktopManager
         OpenedConnectionSessions
     }
 
+    /// <summary>
+    /// An entry's yes or no that can also follow the option.
+    /// </summary>
+    public enum DefaultBoolean
+    {
+        UseGlobalSetting,
+        True,
+        False
+    }
+
     public enum OpenConnectionMode
     {
         Auto,
@@ -187,6 +197,10 @@ namespace Daldevel.RemoteDesktopManager
 
     public enum TerminalLogOverwriteMode
     {
+        /// <summary>
+        /// The entry follows the option.
+        /// </summary>
+        Default,
         Prompt,
         Overwrite,
         Append

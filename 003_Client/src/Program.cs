@@ -62,6 +62,7 @@ namespace Client
 			ServiceContainer.Register(typeof(IActionService), new ActionService());
 			ServiceContainer.Register(typeof(IEmbeddedViewService), new EmbeddedViewService());
 			ServiceContainer.Register(typeof(IImportExportService), new ImportExportService());
+			ServiceContainer.Register(typeof(ISendKeyService), new SendKeyService());
 		}
 	}
 }

@@ -249,7 +249,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public string GatewayPersonalConnectionID { get; set; }
 
-        public bool RDPLogOffWhenDisconnecting { get; set; }
+        public DefaultBoolean RDPLogOffWhenDisconnecting { get; set; }
     }
 
     [Serializable]
@@ -528,16 +528,21 @@ namespace Daldevel.RemoteDesktopManager.Business
     {
         Default,
         Raw,
-        ZRLE,
+        Zrle,
         Tight,
-        Hextile
+        Hextile,
+        ARD
     }
 
     public enum VNCAuthentificationType
     {
         Default,
         VncAuth,
-        AppleRemoteDesktop
+        AppleRemoteDesktop,
+        AppleRemoteDesktopObserve,
+        AppleRemoteDesktopAsk,
+        MSLogon,
+        Ultra
     }
 
     public enum SessionToolType

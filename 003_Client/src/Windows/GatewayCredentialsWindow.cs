@@ -1,7 +1,4 @@
-using Daldevel.ForLinux;
-using Daldevel.RemoteDesktopManager.Async;
 using Daldevel.RemoteDesktopManager.Business;
-using Daldevel.RemoteDesktopManager.Containers;
 using Daldevel.RemoteDesktopManager.Forms;
 using Client.Helpers;
 using System;

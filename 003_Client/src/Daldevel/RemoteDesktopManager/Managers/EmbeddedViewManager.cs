@@ -18,6 +18,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
 	{
 		private static EmbeddedDashboardView dashboard;
 		private static Widget logView;
+		private static EmbeddedThumbnailOverview thumbnailOverview;
+		private static ScrolledWindow thumbnailPage;
 
 		private static Notebook tabContainer;
 
@@ -122,12 +124,31 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			TabContainer.CurrentPage = TabContainer.PageNum(logView);
 		}
 
+		/// <summary>
+		/// Shows the thumbnails of the open sessions in a tab.
+		/// </summary>
 		public static void OpenThumbnailOverview()
 		{
+			if (thumbnailPage == null)
+			{
+				thumbnailOverview = new EmbeddedThumbnailOverview();
+				thumbnailPage = new ScrolledWindow { thumbnailOverview };
+				thumbnailPage.ShowAll();
+				TabContainer.AppendPage(thumbnailPage, new Label("Thumbnails"));
+			}
+			TabContainer.CurrentPage = TabContainer.PageNum(thumbnailPage);
 		}
 
 		public static void CloseThumbnailOverview()
 		{
+			if (thumbnailPage != null)
+			{
+				TabContainer.Remove(thumbnailPage);
+				thumbnailOverview.Destroy();
+				thumbnailPage.Destroy();
+				thumbnailOverview = null;
+				thumbnailPage = null;
+			}
 		}
 
 		public static void CloseAllEmbeddedView()
@@ -171,6 +192,10 @@ namespace Daldevel.RemoteDesktopManager.Managers
 			else if (page == dashboard)
 			{
 				CloseDashboard();
+			}
+			else if (page == thumbnailPage)
+			{
+				CloseThumbnailOverview();
 			}
 			else
 			{
