@@ -29,7 +29,7 @@ namespace Tests.Client
         {
             GLib.Timeout.Add(20, () =>
             {
-                T dialog = Gtk.Window.ListToplevels().OfType<T>().FirstOrDefault(w => w.Visible && w.Modal);
+                T dialog = Gtk.Window.ListToplevels().OfType<T>().FirstOrDefault(w => w.GetType() == typeof(T) && w.Visible && w.Modal);
                 if (dialog == null)
                 {
                     return true;
@@ -69,6 +69,17 @@ namespace Tests.Client
         /// Clicks the button with that label below the widget.
         /// </summary>
         public static void Click(Widget widget, string label) => Find<Button>(widget).First(b => b.Label == label).Click();
+
+        /// <summary>
+        /// The field on the row of that label in a settings page.
+        /// </summary>
+        public static Entry Field(Widget widget, string label)
+        {
+            Label caption = Find<Label>(widget).First(l => l.Text == label);
+            Grid grid = (Grid)caption.Parent;
+            int row = (int)grid.ChildGetProperty(caption, "top-attach").Val;
+            return (Entry)grid.GetChildAt(1, row);
+        }
 
         public void Dispose()
         {

@@ -31,10 +31,9 @@ namespace Tests.Client
                 });
                 ClientSession.When<ConnectionSettingsWindow>(window =>
                 {
-                    Entry[] fields = ClientSession.Find<Entry>(window).ToArray();
-                    fields[0].Text = "web01";
-                    fields[1].Text = "Servers\\Linux";
-                    fields[2].Text = "web01.local";
+                    ClientSession.Field(window, "Name").Text = "web01";
+                    ClientSession.Field(window, "Folder").Text = "Servers\\Linux";
+                    ClientSession.Field(window, "Host").Text = "web01.local";
                     ClientSession.Click(window, "Save");
                 });
                 ActionManager.AddConnection(null, true);

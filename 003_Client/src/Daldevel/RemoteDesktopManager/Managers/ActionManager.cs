@@ -991,13 +991,13 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         {
                             string message = String.Format(MsgResources.TheEntryXHasShortcutsItIsInYDifferentGroupsYouHaveToChooseToDeleteTheSelectedEntryOrAllOfThem, conn.Name, conn.Groups.Length);
                             System.Windows.Forms.DialogResult result = UIService.ShowYesNoCancelMessage(null, message, "Delete them all", "Cancel", "Delete only this entry");
-                            // None is the third button, "Delete only this entry", which removes
-                            // just this shortcut. Cancel deletes nothing.
-                            if (result == System.Windows.Forms.DialogResult.None)
+                            // Cancel is the third button, "Delete only this entry", which removes
+                            // just this shortcut; Yes, the first, deletes them all; No deletes nothing.
+                            if (result == System.Windows.Forms.DialogResult.Cancel)
                             {
                                 ConnectionManager.DeleteConnectionShortcut(ConnectionManager.DataSource, conn);
                             }
-                            else if (result == System.Windows.Forms.DialogResult.OK)
+                            else if (result == System.Windows.Forms.DialogResult.Yes)
                             {
                                 ConnectionManager.DeleteConnection(ConnectionManager.DataSource, conn);
                             }

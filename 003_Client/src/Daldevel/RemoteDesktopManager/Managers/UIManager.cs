@@ -9,7 +9,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 {
 	/// <summary>
 	/// The main window and the message dialogs of the client. Buttons of the three-button dialog
-	/// answer by position: the first Yes, the second No, the third Cancel. A dialog made in code is
+	/// answer by position: the first Yes, the second No, the third Cancel; closing it answers No. A dialog made in code is
 	/// ended by its Dispose (the using), which destroys it; GtkSharp's Destroy() would free it under
 	/// the wrapper, and the wrapper's later release then aborts the program.
 	/// </summary>
@@ -50,10 +50,12 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				{
 					case ResponseType.Yes:
 						return DialogResult.Yes;
-					case ResponseType.No:
-						return DialogResult.No;
-					default:
+					case ResponseType.Cancel:
 						return DialogResult.Cancel;
+					default:
+						// No, or the dialog closed: the second button, which every caller uses to
+						// back out.
+						return DialogResult.No;
 				}
 			}
 		}

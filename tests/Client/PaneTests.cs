@@ -1,0 +1,140 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Client.Views.Controls;
+using Client.Windows;
+using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
+using Daldevel.RemoteDesktopManager.Managers;
+using Gtk;
+using Xunit;
+
+namespace Tests.Client
+{
+    /// <summary>
+    /// The data sources and the navigation panes of the started client.
+    /// </summary>
+    public class PaneTests
+    {
+        [Fact]
+        public void TheDataSourceListSwitchesTheTreeToTheOtherSource()
+        {
+            using (ClientSession session = new ClientSession())
+            {
+                BaseConnectionDataSource second = AddDataSource(session, "Second", "desktop", string.Empty);
+
+                ComboBox sources = ClientSession.Find<ComboBox>(session.Window).First(c => c.Model.IterNChildren() == 2);
+                sources.Active = 1;
+
+                Assert.Equal(second.ID, ConnectionManager.DataSource.ID);
+                Assert.Contains("desktop", Names(SharedTree(session)));
+            }
+        }
+
+        [Fact]
+        public void DataSourcesWindowAddsASourceAndMakesItCurrent()
+        {
+            using (ClientSession session = new ClientSession())
+            {
+                string file = Path.Combine(session.Folder, "added.xml");
+                ClientSession.When<DataSourceOptionsWindow>(window =>
+                {
+                    ClientSession.When<Dialog>(edit =>
+                    {
+                        ClientSession.Field(edit, "Name").Text = "Added";
+                        ClientSession.Field(edit, "File").Text = file;
+                        edit.Respond(ResponseType.Accept);
+                    });
+                    ClientSession.Click(window, "Add");
+                    window.Respond(ResponseType.Accept);
+                });
+                ActionManager.EditDataSource();
+
+                Assert.Equal(new[] { "Local data source", "Added" }, OptionManager.Options.DataSourceList.Select(d => d.Name));
+                Assert.Equal("Added", ConnectionManager.DataSource.Name);
+                Assert.Equal(file, ((BaseXmlConnectionDataSource)ConnectionManager.DataSource).FileName);
+            }
+        }
+
+        [Fact]
+        public void TheSearchBoxNarrowsTheTreeAndClearingItRestoresTheFolders()
+        {
+            using (ClientSession session = new ClientSession())
+            {
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, ConnectionManager.CreateNewConnection("Servers", "web01", ConnectionType.SSHShell));
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, ConnectionManager.CreateNewConnection("Servers", "db01", ConnectionType.SSHShell));
+                session.Window.LoadAllConnectionView(false);
+                ConnectionTreeView tree = SharedTree(session);
+                int expandedBefore = Expanded(tree);
+
+                session.Window.Filter = "web";
+                session.Window.ApplyFilter();
+                Assert.DoesNotContain("db01", VisibleNames(tree));
+                Assert.Contains("web01", VisibleNames(tree));
+
+                session.Window.Filter = string.Empty;
+                session.Window.ApplyFilter();
+                Assert.Contains("db01", VisibleNames(tree));
+                Assert.Equal(expandedBefore, Expanded(tree));
+            }
+        }
+
+        [Fact]
+        public void MyVaultLoadsWhenShownAndKeepsItsOwnEntries()
+        {
+            using (ClientSession session = new ClientSession())
+            {
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, ConnectionManager.CreateNewConnection(string.Empty, "shared", ConnectionType.SSHShell));
+                ClientSession.Find<RadioButton>(session.Window).First(b => b.Label == "My vault").Active = true;
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, ConnectionManager.CreateNewConnection(string.Empty, "mine", ConnectionType.SSHShell));
+                session.Window.RefreshView(false);
+
+                ConnectionTreeView personal = ClientSession.Find<ConnectionTreeView>(session.Window).Last();
+                Assert.Contains("mine", Names(personal));
+                Assert.DoesNotContain("shared", Names(personal));
+                Assert.DoesNotContain("mine", ConnectionManager.Connections.Select(c => c.Name));
+            }
+        }
+
+        private static BaseConnectionDataSource AddDataSource(ClientSession session, string name, string entry, string group)
+        {
+            var dataSource = new BaseXmlConnectionDataSource { Name = name, FileName = Path.Combine(session.Folder, name + ".xml") };
+            dataSource.SaveConnection(ConnectionManager.CreateNewConnection(group, entry, ConnectionType.RDPConfigured));
+            OptionManager.Options.DataSourceList.Add(dataSource);
+            session.Window.RefreshDataSources();
+            return dataSource;
+        }
+
+        private static ConnectionTreeView SharedTree(ClientSession session) => ClientSession.Find<ConnectionTreeView>(session.Window).First();
+
+        private static List<string> Names(TreeView tree) => Rows(tree.Model, (model, iter) => true);
+
+        private static List<string> VisibleNames(ConnectionTreeView tree) => Rows(tree.Model, (model, iter) => true);
+
+        private static List<string> Rows(ITreeModel model, System.Func<ITreeModel, TreeIter, bool> keep)
+        {
+            var names = new List<string>();
+            model.Foreach((m, path, iter) =>
+            {
+                if (keep(m, iter))
+                {
+                    names.Add((string)m.GetValue(iter, 1));
+                }
+                return false;
+            });
+            return names;
+        }
+
+        private static int Expanded(TreeView tree)
+        {
+            int count = 0;
+            tree.Model.Foreach((model, path, iter) =>
+            {
+                count += tree.GetRowExpanded(path) ? 1 : 0;
+                return false;
+            });
+            return count;
+        }
+    }
+}
