@@ -65,6 +65,38 @@ namespace Tests.Client
         }
 
         [Fact]
+        public void EditRenameAndDuplicateSaveTheirChangesToTheDataSource()
+        {
+            using (ClientSession session = new ClientSession())
+            {
+                Connection entry = ConnectionManager.CreateNewConnection("Servers", "web", ConnectionType.SSHShell);
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+
+                ClientSession.When<ConnectionSettingsWindow>(window =>
+                {
+                    ClientSession.Field(window, "Host").Text = "web.local";
+                    ClientSession.Click(window, "Save");
+                });
+                Assert.True(ActionManager.EditConnection(ConnectionManager.FindConnection(entry.ID)));
+
+                ClientSession.When<EnterNewNameDialog>(dialog =>
+                {
+                    ClientSession.Find<Entry>(dialog).Single().Text = "web2";
+                    dialog.Respond(ResponseType.Yes);
+                });
+                ActionManager.RenameConnection(ConnectionManager.FindConnection(entry.ID));
+
+                ClientSession.When<ConnectionSettingsWindow>(window => ClientSession.Click(window, "Save"));
+                ActionManager.Clone(ConnectionManager.FindConnection(entry.ID));
+
+                Connection[] saved = new BaseXmlConnectionDataSource { FileName = ((BaseXmlConnectionDataSource)ConnectionManager.DataSource).FileName }.GetConnections();
+                Assert.Equal(new[] { "web2", "web2 (copy)" }, saved.Select(c => c.Name).OrderBy(n => n));
+                Assert.All(saved, c => Assert.Equal("web.local", c.Host));
+                Assert.NotEqual(saved[0].ID, saved[1].ID);
+            }
+        }
+
+        [Fact]
         public void DeleteAsksThenRemovesTheEntryFromTheDataSource()
         {
             using (new ClientSession())
