@@ -13,6 +13,7 @@ using Gtk;
 
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Client.Views.Controls
 {
@@ -373,9 +374,9 @@ namespace Client.Views.Controls
                 }
             }
 
-            // This reverses the caller's array in place.
+            // A reversed copy is loaded; the caller's array is left as it is.
             if (OptionManager.Options.ShowTreeViewGroupLast)
-                Array.Reverse(connections);
+                connections = connections.Reverse().ToArray();
 
             foreach (var conn in connections)
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Security;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.Utils;
@@ -13,7 +14,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 	{
 		/// <summary>
 		/// Asks for a file of exported entries, and its master key when it has one, then adds its
-		/// entries to the current data source with new identifiers.
+		/// entries to the vault shown, with new identifiers.
 		/// </summary>
 		public static void DoImport()
 		{
@@ -48,12 +49,23 @@ namespace Daldevel.RemoteDesktopManager.Managers
 				UIManager.ShowErrorMessage(ex.Message);
 				return;
 			}
+			// The entries get new identifiers; links between them (a session's credential entry)
+			// follow. They go to the vault shown.
+			Connection[] copies = connections.Select(c => c.Clone(false, true)).ToArray();
+			for (int i = 0; i < connections.Length; i++)
+			{
+				foreach (Connection copy in copies.Where(c => c.CredentialConnectionID == connections[i].ID.ToString()))
+				{
+					copy.CredentialConnectionID = copies[i].ID.ToString();
+				}
+			}
+			ConnectionDataSourceDestination destination = PrivateConnectionManager.IsCurrent ? ConnectionDataSourceDestination.PrivateConnections : ConnectionDataSourceDestination.RootConnections;
 			ConnectionManager.DataSource.BeginBatch();
 			try
 			{
-				foreach (Connection connection in connections)
+				foreach (Connection copy in copies)
 				{
-					ConnectionManager.SaveConnection(ConnectionManager.DataSource, connection.Clone(false, true), null, ConnectionDataSourceDestination.RootConnections, false);
+					ConnectionManager.SaveConnection(ConnectionManager.DataSource, copy, null, destination, false);
 				}
 			}
 			finally
