@@ -114,5 +114,23 @@ namespace Tests.Client
                 Assert.Null(ConnectionManager.FindConnection(entry.ID));
             }
         }
+
+        [Fact]
+        public void DeletingAFolderRemovesWhatLiesBelowItOnly()
+        {
+            using (new ClientSession())
+            {
+                Connection folder = ConnectionManager.CreateNewConnection("A", "A", ConnectionType.Group);
+                foreach (Connection entry in new[] { folder, ConnectionManager.CreateNewConnection("A", "in", ConnectionType.SSHShell), ConnectionManager.CreateNewConnection("A\\B", "deeper", ConnectionType.SSHShell), ConnectionManager.CreateNewConnection("AB", "beside", ConnectionType.SSHShell) })
+                {
+                    ConnectionManager.AddConnection(ConnectionManager.DataSource, entry);
+                }
+
+                ClientSession.Answer(ResponseType.Yes);
+                ActionManager.RemoveConnection(ConnectionManager.FindConnection(folder.ID));
+
+                Assert.Equal(new[] { "beside" }, ConnectionManager.Connections.Select(c => c.Name));
+            }
+        }
     }
 }
