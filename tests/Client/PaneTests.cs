@@ -8,6 +8,7 @@ using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
 using Gtk;
+using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 using Xunit;
 
 namespace Tests.Client
@@ -70,13 +71,33 @@ namespace Tests.Client
 
                 session.Window.Filter = "web";
                 session.Window.ApplyFilter();
-                Assert.DoesNotContain("db01", VisibleNames(tree));
-                Assert.Contains("web01", VisibleNames(tree));
+                Assert.DoesNotContain("db01", Names(tree));
+                Assert.Contains("web01", Names(tree));
 
                 session.Window.Filter = string.Empty;
                 session.Window.ApplyFilter();
-                Assert.Contains("db01", VisibleNames(tree));
+                Assert.Contains("db01", Names(tree));
                 Assert.Equal(expandedBefore, Expanded(tree));
+            }
+        }
+
+        [Fact]
+        public void TheExpandedFoldersAreKeptFromOneRunToTheNext()
+        {
+            using (ClientSession session = new ClientSession())
+            {
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, ConnectionManager.CreateNewConnection("Servers\\Linux", "web01", ConnectionType.SSHShell));
+                session.Window.LoadAllConnectionView(false);
+                SharedTree(session).ExpandAll();
+                int expanded = Expanded(SharedTree(session));
+                session.Window.SaveTreeState();
+                OptionManager.SaveOptions(false);
+                session.Window.Destroy();
+                UIManager.FrmMain = null;
+
+                MainWindow next = global::Client.Program.Start();
+                Assert.Equal(expanded, Expanded(ClientSession.Find<ConnectionTreeView>(next).First()));
+                next.Destroy();
             }
         }
 
@@ -108,19 +129,15 @@ namespace Tests.Client
 
         private static ConnectionTreeView SharedTree(ClientSession session) => ClientSession.Find<ConnectionTreeView>(session.Window).First();
 
-        private static List<string> Names(TreeView tree) => Rows(tree.Model, (model, iter) => true);
-
-        private static List<string> VisibleNames(ConnectionTreeView tree) => Rows(tree.Model, (model, iter) => true);
-
-        private static List<string> Rows(ITreeModel model, System.Func<ITreeModel, TreeIter, bool> keep)
+        /// <summary>
+        /// The names of the rows the tree shows (its model filters out the hidden ones).
+        /// </summary>
+        private static List<string> Names(TreeView tree)
         {
             var names = new List<string>();
-            model.Foreach((m, path, iter) =>
+            tree.Model.Foreach((model, path, iter) =>
             {
-                if (keep(m, iter))
-                {
-                    names.Add((string)m.GetValue(iter, 1));
-                }
+                names.Add((string)model.GetValue(iter, 1));
                 return false;
             });
             return names;

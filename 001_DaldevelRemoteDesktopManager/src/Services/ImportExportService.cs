@@ -132,6 +132,7 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
             connection.RDP.GatewayPassword = null;
             connection.VNC.Password = null;
             connection.VNC.MsPassword = null;
+            connection.Terminal.PrivateKeyData = null;
             DataEntryConnection entry = connection.DataEntry;
             entry.Password = null;
             entry.WebPassword = null;

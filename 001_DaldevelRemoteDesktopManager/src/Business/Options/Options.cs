@@ -62,6 +62,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
 
         public Guid[] LastOpenedConnections { get; set; } = new Guid[0];
 
+        /// <summary>
+        /// The expanded rows of each tree, kept from one run to the next.
+        /// </summary>
+        public List<TreeState> TreeStates { get; set; } = new List<TreeState>();
+
         public RepositoryLocation RepositoryLocation { get; set; } = RepositoryLocation.NavigationPane;
 
         public TerminalOptions Terminal { get; set; } = new TerminalOptions();
@@ -81,5 +86,13 @@ namespace Daldevel.RemoteDesktopManager.Business.Options
     public class TerminalOptions
     {
         public TerminalLogOverwriteMode LogOverwriteMode { get; set; } = TerminalLogOverwriteMode.Prompt;
+    }
+
+    [Serializable]
+    public class TreeState
+    {
+        public string Key { get; set; }
+
+        public string[] Expanded { get; set; }
     }
 }

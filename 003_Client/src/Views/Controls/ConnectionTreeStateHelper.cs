@@ -1,35 +1,42 @@
 using System.Collections.Generic;
+using System.Linq;
 using Daldevel.RemoteDesktopManager.Business;
+using Daldevel.RemoteDesktopManager.Business.Options;
+using Daldevel.RemoteDesktopManager.Managers;
 using Gtk;
 
 namespace Client.Views.Controls
 {
 	/// <summary>
-	/// Remembers which folders of a tree are expanded, by folder path, so a reload or a cleared
-	/// filter shows them expanded again.
+	/// Remembers which rows of a tree are expanded, by folder path, in the options, so a reload, a
+	/// cleared filter or the next run shows them expanded again. Each tree and data source has its
+	/// own state.
 	/// </summary>
 	public class ConnectionTreeStateHelper
 	{
 		private readonly ConnectionTreeView tree;
-		private HashSet<string> expanded;
 
 		public ConnectionTreeStateHelper(ConnectionTreeView tree)
 		{
 			this.tree = tree;
 		}
 
+		private string Key => this.tree.Name + "|" + DataSourceManager.DataSource?.ID;
+
 		public void SaveState()
 		{
-			HashSet<string> paths = new HashSet<string>();
+			List<string> paths = new List<string>();
 			this.tree.Model?.Foreach((model, path, iter) =>
 			{
 				if (this.tree.GetRowExpanded(path))
 				{
-					paths.Add(Key(model, iter));
+					paths.Add(RowKey(model, iter));
 				}
 				return false;
 			});
-			this.expanded = paths;
+			List<TreeState> states = OptionManager.Options.TreeStates;
+			states.RemoveAll(s => s.Key == this.Key);
+			states.Add(new TreeState { Key = this.Key, Expanded = paths.ToArray() });
 		}
 
 		/// <summary>
@@ -37,14 +44,16 @@ namespace Client.Views.Controls
 		/// </summary>
 		public bool LoadState()
 		{
-			if (this.expanded == null)
+			TreeState state = OptionManager.Options.TreeStates.FirstOrDefault(s => s.Key == this.Key);
+			if (state == null)
 			{
 				return false;
 			}
+			HashSet<string> expanded = new HashSet<string>(state.Expanded ?? new string[0]);
 			this.tree.CollapseAll();
 			this.tree.Model?.Foreach((model, path, iter) =>
 			{
-				if (this.expanded.Contains(Key(model, iter)))
+				if (expanded.Contains(RowKey(model, iter)))
 				{
 					this.tree.ExpandToPath(path);
 				}
@@ -53,7 +62,7 @@ namespace Client.Views.Controls
 			return true;
 		}
 
-		private static string Key(ITreeModel model, TreeIter iter)
+		private static string RowKey(ITreeModel model, TreeIter iter)
 		{
 			switch (model.GetValue(iter, ConnectionTreeView.CONN_TREE_COLUMN_TAG))
 			{
