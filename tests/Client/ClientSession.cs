@@ -81,9 +81,12 @@ namespace Tests.Client
             return (Entry)grid.GetChildAt(1, row);
         }
 
+        /// <summary>
+        /// Closes the main window of the last start, which a test may have made by starting again.
+        /// </summary>
         public void Dispose()
         {
-            this.Window.Destroy();
+            ((Gtk.Window)Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain ?? this.Window).Destroy();
             Daldevel.RemoteDesktopManager.Managers.UIManager.FrmMain = null;
         }
     }

@@ -97,7 +97,6 @@ namespace Tests.Client
 
                 MainWindow next = global::Client.Program.Start();
                 Assert.Equal(expanded, Expanded(ClientSession.Find<ConnectionTreeView>(next).First()));
-                next.Destroy();
             }
         }
 

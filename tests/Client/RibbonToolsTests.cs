@@ -186,33 +186,16 @@ namespace Tests.Client
             });
         }
 
-        /// <summary>
-        /// Starts the client over fresh folders; the start's update check is left off, as its
-        /// default address is not on this machine.
-        /// </summary>
         private static void Run(Action<MainWindow> job)
         {
-            CoreServices.Register();
-            OptionManager.Options.CheckForUpdateAtStartup = false;
-            OptionManager.SaveOptions(false);
-            MainWindow window = Program.Start();
-            try
+            using (ClientSession session = new ClientSession())
             {
-                job(window);
-            }
-            finally
-            {
-                Stop((Window)UIManager.FrmMain);
+                job(session.Window);
             }
         }
 
-        /// <summary>
-        /// The program keeps its main window and dashboard in statics, as it has one main window:
-        /// they are let go with the window.
-        /// </summary>
         private static void Stop(Window window)
         {
-            EmbeddedViewManager.CloseDashboard();
             window.Destroy();
             UIManager.FrmMain = null;
         }

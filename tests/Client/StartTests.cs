@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using Client;
 using Client.Windows;
 using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business.Options;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services.Local;
 using Tests.Core;
@@ -21,7 +23,7 @@ namespace Tests.Client
                 Assert.Same(window, UIManager.FrmMain);
                 Assert.Equal(ViewMode.ConnectionTree, UIManager.ViewMode);
                 Assert.Equal("Local data source", ConnectionManager.DataSource.Name);
-                Assert.True(File.Exists(OptionService.OptionsFileName));
+                Assert.Equal("Local data source", ((Options)new OptionService().Options).DataSourceList.Single().Name);
                 Assert.True(ConnectionManager.IsReady);
                 Assert.Equal(1, EmbeddedViewManager.TabContainer.NPages);
                 Assert.True(Kernel.UIService.MainFormReady);

@@ -18,6 +18,10 @@ namespace Tests.Core
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(folder, "config"));
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(folder, "data"));
             global::Client.Program.RegisterServices();
+            // The start's update check would ask the default address, which is not on this
+            // machine; the update test serves its own manifest.
+            Daldevel.RemoteDesktopManager.Managers.OptionManager.Options.CheckForUpdateAtStartup = false;
+            Daldevel.RemoteDesktopManager.Managers.OptionManager.SaveOptions(false);
             return folder;
         }
     }
