@@ -4,6 +4,7 @@ using System.Linq;
 using Client;
 using Client.Windows;
 using Daldevel.RemoteDesktopManager;
+using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Business.Options;
 using Daldevel.RemoteDesktopManager.Managers;
 using Daldevel.RemoteDesktopManager.Services.Local;
@@ -23,7 +24,9 @@ namespace Tests.Client
                 Assert.Same(window, UIManager.FrmMain);
                 Assert.Equal(ViewMode.ConnectionTree, UIManager.ViewMode);
                 Assert.Equal("Local data source", ConnectionManager.DataSource.Name);
-                Assert.Equal("Local data source", ((Options)new OptionService().Options).DataSourceList.Single().Name);
+                var saved = (BaseXmlConnectionDataSource)((Options)new OptionService().Options).DataSourceList.Single();
+                Assert.Equal("Local data source", saved.Name);
+                Assert.True(File.Exists(saved.FileName));
                 Assert.True(ConnectionManager.IsReady);
                 Assert.Equal(1, EmbeddedViewManager.TabContainer.NPages);
                 Assert.True(Kernel.UIService.MainFormReady);

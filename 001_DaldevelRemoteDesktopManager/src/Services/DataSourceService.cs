@@ -29,11 +29,14 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
         {
             if (OptionManager.Options.DataSourceList.Count == 0)
             {
-                OptionManager.Options.DataSourceList.Add(new BaseXmlConnectionDataSource
+                BaseXmlConnectionDataSource dataSource = new BaseXmlConnectionDataSource
                 {
                     Name = "Local data source",
                     FileName = Path.Combine(DataFolder, Consts.NEW_XML_CONNECTION_FILE_NAME)
-                });
+                };
+                // Writes the file, empty, so the source exists on disk from the first start.
+                dataSource.SaveConnection(null);
+                OptionManager.Options.DataSourceList.Add(dataSource);
                 OptionManager.SaveOptions(false);
             }
             BaseConnectionDataSource last = OptionManager.Options.ReOpenLastDatasource
