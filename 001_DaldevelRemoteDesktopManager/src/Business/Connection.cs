@@ -180,6 +180,11 @@ namespace Daldevel.RemoteDesktopManager.Business
         }
 
         /// <summary>
+        /// Whether the entry stands in that folder or below it: an entry of "AB" is not in "A".
+        /// </summary>
+        public bool IsInFolder(string folder) => this.Group == folder || (this.Group ?? string.Empty).StartsWith(folder + "\\", StringComparison.Ordinal);
+
+        /// <summary>
         /// Moves the entry when its folder is oldValue or lies below it; answers whether it moved.
         /// </summary>
         public bool ReplaceGroup(string oldValue, string newValue)

@@ -31,7 +31,6 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
                     // The main window shows the entries of the new current source.
                     form.RefreshSelectedDataSource();
                     form.LoadAllConnectionView(false);
-                    form.SetControlStates();
                     form.RefreshDashboard();
                 }
             }
@@ -69,7 +68,7 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
 
         public Connection[] FindConnectionsInGroup(string group)
         {
-            return this.connections.Where(c => c.Group == group || (c.Group ?? string.Empty).StartsWith(group + "\\", StringComparison.Ordinal)).ToArray();
+            return this.connections.Where(c => c.IsInFolder(group)).ToArray();
         }
 
         public void SaveConnection(BaseConnectionDataSource dataSource, Connection connection, Connection original, ConnectionDataSourceDestination destination, bool refresh)

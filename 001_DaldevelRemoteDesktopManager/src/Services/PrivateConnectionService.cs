@@ -52,10 +52,11 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
 
         public Connection FindConnectionGroup(string groupName, bool allowNull = true)
         {
-            Connection found = this.Connections.FirstOrDefault(c => c.ConnectionType == ConnectionType.Group && c.Group == groupName);
+            Connection found = this.FindConnectionGroups(groupName).FirstOrDefault();
             if (found == null && !allowNull)
             {
-                found = new Connection { ConnectionType = ConnectionType.Group, Group = groupName, Name = groupName?.Split('\\').Last(), IsPrivate = true };
+                found = Kernel.ConnectionService.CreateVirtualGroupConnection(groupName);
+                found.IsPrivate = true;
             }
             return found;
         }
@@ -66,7 +67,7 @@ namespace Daldevel.RemoteDesktopManager.Services.Local
 
         public Connection[] FindConnectionsInGroup(string groupName)
         {
-            return this.Connections.Where(c => c.Group == groupName || (c.Group ?? string.Empty).StartsWith(groupName + "\\", StringComparison.Ordinal)).ToArray();
+            return this.Connections.Where(c => c.IsInFolder(groupName)).ToArray();
         }
 
         public string GetPrivateConnectionCacheID() => this.PrivateDataSource.ID.ToString();

@@ -78,8 +78,6 @@ namespace Client.Interfaces
 
 		void RefreshRepositories();
 
-		void RefreshSelectedDataSource();
-
 		void UpdateConnectedConnection(Guid id, string groupName, string remoteAppName);
 
 		void UpdateDisconnectedConnection(Guid id, string groupName, string remoteAppName);
