@@ -82,6 +82,27 @@ namespace Tests.Client
         }
 
         /// <summary>
+        /// Runs the main loop until the condition holds or the seconds pass.
+        /// </summary>
+        public static bool Pump(Func<bool> condition, int seconds)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (DateTime.Now < end)
+            {
+                while (Application.EventsPending())
+                {
+                    Application.RunIteration(false);
+                }
+                if (condition())
+                {
+                    return true;
+                }
+                System.Threading.Thread.Sleep(50);
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Closes the main window of the last start, which a test may have made by starting again.
         /// </summary>
         public void Dispose()

@@ -60,7 +60,7 @@ namespace Tests.Client
             Run(window =>
             {
                 PreferencesWindow preferences = new PreferencesWindow();
-                Find<CheckButton>(preferences, c => c.Label == "Confirm on exit").Active = false;
+                ClientSession.Find<CheckButton>(preferences).First(c => c.Label == "Confirm on exit").Active = false;
                 preferences.Respond(ResponseType.Accept);
                 Stop(window);
 
@@ -79,7 +79,7 @@ namespace Tests.Client
                 Widget page = EmbeddedViewManager.TabContainer.CurrentPageWidget;
                 Assert.Contains("ribbon tools: a line of the log", ((TextView)((ScrolledWindow)page).Child).Buffer.Text);
                 // The tab's close button, as the user closes it.
-                Find<Button>((Container)EmbeddedViewManager.TabContainer.GetTabLabel(page), b => true).Click();
+                ClientSession.Find<Button>((Container)EmbeddedViewManager.TabContainer.GetTabLabel(page)).First().Click();
             });
         }
 
@@ -110,7 +110,7 @@ namespace Tests.Client
                 try
                 {
                     ActionManager.ShowHelp();
-                    Pump(() => File.Exists(record));
+                    ClientSession.Pump(() => File.Exists(record), 20);
                     Assert.Equal(ApplicationManager.Descriptor.WebSiteHelp, File.ReadAllText(record).Trim());
                 }
                 finally
@@ -130,7 +130,7 @@ namespace Tests.Client
                 Answer(
                     dialog =>
                     {
-                        Find<Entry>(dialog, e => true).Text = "ABCD-1234-EFGH-5678";
+                        ClientSession.Find<Entry>(dialog).First().Text = "ABCD-1234-EFGH-5678";
                         dialog.Respond(ResponseType.Ok);
                     },
                     dialog =>
@@ -202,7 +202,7 @@ namespace Tests.Client
 
         private static string GeneratePassword()
         {
-            Answer(dialog => Find<Button>(dialog, b => b.Label == "_OK").Click());
+            Answer(dialog => ClientSession.Find<Button>(dialog).First(b => b.Label == "_OK").Click());
             return UIManager.ShowPasswordGenerator(true);
         }
 
@@ -215,7 +215,7 @@ namespace Tests.Client
                 dialog.Respond(ResponseType.Close);
             });
             ActionManager.CheckForUpdate(false);
-            Pump(() => message != null);
+            ClientSession.Pump(() => message != null, 20);
             return message;
         }
 
@@ -263,31 +263,6 @@ namespace Tests.Client
             });
         }
 
-        private static void Pump(Func<bool> done)
-        {
-            DateTime end = DateTime.Now.AddSeconds(20);
-            while (!done() && DateTime.Now < end)
-            {
-                while (Gtk.Application.EventsPending())
-                {
-                    Gtk.Application.RunIteration();
-                }
-                Thread.Sleep(10);
-            }
-        }
-
-        private static T Find<T>(Container container, Func<T, bool> match) where T : Widget
-        {
-            foreach (Widget child in container.Children)
-            {
-                T found = child is T widget && match(widget) ? widget : child is Container inner ? Find(inner, match) : null;
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
-        }
 
         /// <summary>
         /// Serves the manifest on 127.0.0.1 at a free port.

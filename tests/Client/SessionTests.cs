@@ -53,12 +53,12 @@ namespace Tests.Client
                         HostUserName = Environment.UserName, CommandLine = "touch " + marker,
                         Terminal = { PrivateKeyFileName = Path.Combine(folder, "key") }
                     });
-                    Assert.True(Pump(() => IsListening(port), 10));
+                    Assert.True(ClientSession.Pump(() => IsListening(port), 10));
 
                     ActionManager.OpenConnection(entry);
                     Assert.NotNull(EmbeddedViewManager.FindSessionTab(entry));
                     Assert.True(OpenedConnectionManager.IsOpened(entry));
-                    Assert.True(Pump(() => File.Exists(marker), 30), "the command line was not typed into the logged-in terminal");
+                    Assert.True(ClientSession.Pump(() => File.Exists(marker), 30), "the command line was not typed into the logged-in terminal");
 
                     ActionManager.CloseConnection(entry);
                     Assert.Null(EmbeddedViewManager.FindSessionTab(entry));
@@ -84,11 +84,11 @@ namespace Tests.Client
                 try
                 {
                     Connection entry = AddEntry(new Connection { Name = "mac", ConnectionType = ConnectionType.Mac, VNC = { Host = "127.0.0.1", Port = port, Password = "vncpass" } });
-                    Assert.True(Pump(() => IsListening(port), 10));
+                    Assert.True(ClientSession.Pump(() => IsListening(port), 10));
 
                     ActionManager.OpenConnection(entry);
                     var view = (BaseEmbeddedView)EmbeddedViewManager.FindSessionTab(entry);
-                    Assert.True(Pump(() => view.IsConnected && view.GetThumbnail(300, 200).Image != null, 20), "no remote screen");
+                    Assert.True(ClientSession.Pump(() => view.IsConnected && view.GetThumbnail(300, 200).Image != null, 20), "no remote screen");
 
                     OpenedConnectionManager.OpenedConnections.Single().Close();
                     Assert.Null(EmbeddedViewManager.FindSessionTab(entry));
@@ -109,7 +109,7 @@ namespace Tests.Client
             RunRdp(folder, "secret1", view =>
             {
                 // A wrong password shows its error within a second or two.
-                Assert.False(Pump(() => ShownError(view) != null, 5), ShownError(view));
+                Assert.False(ClientSession.Pump(() => ShownError(view) != null, 5), ShownError(view));
                 Assert.True(view.IsConnected);
                 Assert.True(HasLightPixel(view.GetThumbnail(300, 200).Image), "no remote screen");
             });
@@ -121,7 +121,7 @@ namespace Tests.Client
             string folder = CoreServices.Register();
             RunRdp(folder, "wrong", view =>
             {
-                Assert.True(Pump(() => ShownError(view) != null, 30), "no error shown");
+                Assert.True(ClientSession.Pump(() => ShownError(view) != null, 30), "no error shown");
                 Assert.DoesNotContain(string.Format(MsgResources.UnableToConnectToX, "rdp"), ShownError(view));
             });
         }
@@ -141,7 +141,7 @@ namespace Tests.Client
                 {
                     Connection credential = AddEntry(new Connection { Name = "credential", ConnectionType = ConnectionType.Credential, Credentials = { UserName = "rdpuser", Password = password } });
                     Connection entry = AddEntry(new Connection { Name = "rdp", ConnectionType = ConnectionType.RDPConfigured, Host = "127.0.0.1", HostPort = port, HostPassword = "not this one", CredentialConnectionID = credential.ID.ToString() });
-                    Assert.True(Pump(() => IsListening(port), 10));
+                    Assert.True(ClientSession.Pump(() => IsListening(port), 10));
 
                     ActionManager.OpenConnection(entry);
                     check((BaseEmbeddedView)EmbeddedViewManager.FindSessionTab(entry));
@@ -156,9 +156,8 @@ namespace Tests.Client
         }
 
         /// <summary>
-        /// The start's services and data source, and a window whose notebook holds the session
-        /// tabs. The main window is left out: some of its widgets have two GtkSharp wrappers, which
-        /// abort the process once it is destroyed and they are collected.
+        /// The start's services and data source, and a plain window whose notebook holds the
+        /// session tabs.
         /// </summary>
         private static Window StartTabs()
         {
@@ -178,27 +177,6 @@ namespace Tests.Client
         {
             Kernel.ConnectionService.AddConnection(ConnectionManager.DataSource, entry);
             return ConnectionManager.FindConnection(entry.ID);
-        }
-
-        /// <summary>
-        /// Runs the main loop until the condition holds or the seconds pass.
-        /// </summary>
-        private static bool Pump(Func<bool> condition, int seconds)
-        {
-            DateTime end = DateTime.Now.AddSeconds(seconds);
-            while (DateTime.Now < end)
-            {
-                while (Application.EventsPending())
-                {
-                    Application.RunIteration(false);
-                }
-                if (condition())
-                {
-                    return true;
-                }
-                Thread.Sleep(50);
-            }
-            return false;
         }
 
         private static string ShownError(Widget widget)
