@@ -65,6 +65,19 @@ namespace Tests.Client
         }
 
         [Fact]
+        public void ClosingTheSettingsWindowOfANewEntrySavesNothing()
+        {
+            using (new ClientSession())
+            {
+                ClientSession.When<AddConnectionWindow>(window => window.Respond(ResponseType.Accept));
+                ClientSession.When<ConnectionSettingsWindow>(window => ((Window)window).Close());
+                ActionManager.AddConnection(null, true);
+
+                Assert.Empty(ConnectionManager.Connections);
+            }
+        }
+
+        [Fact]
         public void EditRenameAndDuplicateSaveTheirChangesToTheDataSource()
         {
             using (ClientSession session = new ClientSession())
@@ -93,6 +106,67 @@ namespace Tests.Client
                 Assert.Equal(new[] { "web2", "web2 (copy)" }, saved.Select(c => c.Name).OrderBy(n => n));
                 Assert.All(saved, c => Assert.Equal("web.local", c.Host));
                 Assert.NotEqual(saved[0].ID, saved[1].ID);
+            }
+        }
+
+        [Fact]
+        public void RenamingAFolderRenamesItsEntryAndMovesWhatLiesBelowIt()
+        {
+            using (new ClientSession())
+            {
+                Connection folder = AddFolder("Prod\\DB");
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, ConnectionManager.CreateNewConnection("Prod\\DB", "db01", ConnectionType.SSHShell));
+
+                ClientSession.When<EnterNewNameDialog>(dialog =>
+                {
+                    ClientSession.Find<Entry>(dialog).Single().Text = "Databases";
+                    dialog.Respond(ResponseType.Yes);
+                });
+                ActionManager.RenameConnection(folder);
+
+                Connection renamed = ConnectionManager.FindConnection(folder.ID);
+                Assert.Equal("Databases", renamed.Name);
+                Assert.Equal("Prod\\Databases", renamed.Group);
+                Assert.Equal("Prod\\Databases", ConnectionManager.Connections.Single(c => c.Name == "db01").Group);
+            }
+        }
+
+        [Fact]
+        public void DuplicatingAFolderPutsTheCopyBesideIt()
+        {
+            using (new ClientSession())
+            {
+                Connection folder = AddFolder("Prod\\DB");
+
+                ClientSession.When<ConnectionSettingsWindow>(window => ClientSession.Click(window, "Save"));
+                ActionManager.Clone(folder);
+
+                Assert.Equal("Prod\\DB (copy)", ConnectionManager.Connections.Single(c => c.ID != folder.ID).Group);
+            }
+        }
+
+        [Fact]
+        public void DeletingAFolderCountsTheEntriesBelowItOnly()
+        {
+            using (new ClientSession())
+            {
+                Connection folder = AddFolder("Prod");
+                AddFolder("PreProd");
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, ConnectionManager.CreateNewConnection("Prod", "in", ConnectionType.SSHShell));
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, ConnectionManager.CreateNewConnection("PreProd", "beside", ConnectionType.SSHShell));
+                folder = ConnectionManager.FindConnection(folder.ID);
+
+                var menu = new global::Client.Menus.SessionMenu(folder);
+                Assert.EndsWith("(1 entry.)", ((MenuItem)typeof(global::Client.Menus.SessionMenu).GetField("mnuDeleteWidget", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu)).Label);
+
+                string question = null;
+                ClientSession.When<MessageDialog>(dialog =>
+                {
+                    question = dialog.Text;
+                    dialog.Respond(ResponseType.No);
+                });
+                ActionManager.RemoveConnection(folder);
+                Assert.Contains("1 session", question);
             }
         }
 
@@ -131,6 +205,13 @@ namespace Tests.Client
 
                 Assert.Equal(new[] { "beside" }, ConnectionManager.Connections.Select(c => c.Name));
             }
+        }
+
+        private static Connection AddFolder(string path)
+        {
+            Connection folder = ConnectionManager.CreateNewConnection(path, path.Split('\\').Last(), ConnectionType.Group);
+            ConnectionManager.AddConnection(ConnectionManager.DataSource, folder);
+            return ConnectionManager.FindConnection(folder.ID);
         }
     }
 }

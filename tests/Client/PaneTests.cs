@@ -101,6 +101,39 @@ namespace Tests.Client
         }
 
         [Fact]
+        public void SwitchingToAnotherSourceAndBackKeepsTheExpandedFolders()
+        {
+            using (ClientSession session = new ClientSession())
+            {
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, ConnectionManager.CreateNewConnection("Servers", "web01", ConnectionType.SSHShell));
+                AddDataSource(session, "Second", "desktop", string.Empty);
+                session.Window.LoadAllConnectionView(false);
+                SharedTree(session).ExpandAll();
+                int expanded = Expanded(SharedTree(session));
+
+                ComboBox sources = ClientSession.Find<ComboBox>(session.Window).First(c => c.Model.IterNChildren() == 2);
+                sources.Active = 1;
+                sources.Active = 0;
+
+                Assert.Equal(expanded, Expanded(SharedTree(session)));
+            }
+        }
+
+        [Fact]
+        public void WithFoldersLastEachLevelShowsItsEntriesBeforeItsFolders()
+        {
+            using (ClientSession session = new ClientSession())
+            {
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, ConnectionManager.CreateNewConnection("Servers", "web01", ConnectionType.SSHShell));
+                ConnectionManager.AddConnection(ConnectionManager.DataSource, ConnectionManager.CreateNewConnection(string.Empty, "db01", ConnectionType.SSHShell));
+                OptionManager.Options.ShowTreeViewGroupLast = true;
+                session.Window.LoadAllConnectionView(false);
+
+                Assert.Equal(new[] { "db01", "Servers", "web01" }, Names(SharedTree(session)).Skip(1));
+            }
+        }
+
+        [Fact]
         public void MyVaultLoadsWhenShownAndKeepsItsOwnEntries()
         {
             using (ClientSession session = new ClientSession())

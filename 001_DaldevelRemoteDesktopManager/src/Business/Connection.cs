@@ -186,6 +186,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         /// <summary>
         /// Moves the entry when its folder is oldValue or lies below it; answers whether it moved.
+        /// The folder entry of oldValue itself takes the last part of newValue as its name.
         /// </summary>
         public bool ReplaceGroup(string oldValue, string newValue)
         {
@@ -196,6 +197,10 @@ namespace Daldevel.RemoteDesktopManager.Business
             if (this.Group == oldValue)
             {
                 this.Group = newValue;
+                if (this.ConnectionType == ConnectionType.Group)
+                {
+                    this.Name = newValue.Split('\\').Last();
+                }
                 return true;
             }
             if (this.Group.StartsWith(oldValue + "\\", StringComparison.Ordinal))

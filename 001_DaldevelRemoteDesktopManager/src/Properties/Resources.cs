@@ -80,10 +80,10 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string UnableToConnectToX => "Unable to connect to {0}.";
         public static string UnableToReconnect => "Unable to reconnect.";
         public static string VaultNotAvailableOffline => "Vault not available offline.";
-        public static string XConnections => "{0} connections.";
+        public static string XConnections => "{0} connections";
         public static string XEntries => "{0} entries.";
         public static string XEntry => "{0} entry.";
-        public static string XSubConnections => "{0} sub connections.";
+        public static string XSubConnections => "{0} sub connections";
         public static string YouWillLoseAllYourOfflineModificationsDoYouWantToContinue => "You will lose all your offline modifications do you want to continue.";
         public static string YoureAboutToClearYourOfflineCacheAreYouSureYouWantToContinue => "Youre about to clear your offline cache are you sure you want to continue.";
     }

@@ -66,11 +66,9 @@ namespace Client.Menus
                     continue;
                 }
 
-                // Any entry whose group path contains the folder's group counts as a child,
-                // including deeper descendants. This is a substring match, so a sibling group
-                // whose path contains this name also counts. For example, a group "A" would count
-                // an entry in "AB".
-                if (connect2.Group.Contains(connection.Group))
+                // Any entry in the folder counts as a child, including deeper descendants; an
+                // entry in a sibling folder "AB" does not count for a folder "A".
+                if (connect2.IsInFolder(connection.Group))
                 {
                     childSelection.Add(connect2);
                 }

@@ -41,6 +41,7 @@ namespace Client.Windows
 			this.Connection = connection;
 
 			builder.Autoconnect (this);
+			this.DeleteEvent += this.OnClose;
 
 			BuilderHelper.Translate(this);
 
@@ -126,6 +127,20 @@ namespace Client.Windows
 				this.Respond(ResponseType.Accept);
 				this.Hide();
 			}
+		}
+
+		/// <summary>
+		/// Closing the window, or Escape, answers Cancel as the Cancel button does. It runs before
+		/// Run's own handler, which would answer DeleteEvent.
+		/// </summary>
+		[GLib.ConnectBefore]
+		private void OnClose (
+			object sender,
+			DeleteEventArgs args
+			)
+		{
+			this.Respond(ResponseType.Cancel);
+			args.RetVal = true;
 		}
 
 		private void OnCancel (

@@ -81,6 +81,8 @@ namespace Client.Windows
 				this.options.DisableSmartAutoExpandFilter = this.chkNoSmartExpand.Active;
 				this.options.UpdateUrl = this.txtUpdateUrl.Text.Trim();
 				OptionManager.SaveOptions(false);
+				// The tree is loaded again, as its order and sub-entries follow the options.
+				UIManager.FrmMain?.LoadAllConnectionView(true);
 				UIManager.FrmMain?.RefreshView(false);
 			}
 			// Dispose, not Destroy: the window was made in code (see UIManager).

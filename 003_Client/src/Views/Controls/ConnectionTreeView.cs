@@ -398,6 +398,9 @@ namespace Client.Views.Controls
                 }
             }
 
+            if (OptionManager.Options.ShowTreeViewGroupLast)
+                this.MoveGroupsLast(this.SessionsRoot);
+
             // If no saved expand state could be applied, the root is expanded instead.
             if (this.ViewMode != ConnectionViewMode.Favorites && !this.ConnectionTreeStateHelper.LoadState())
                 this.ExpandRoot();
@@ -599,6 +602,36 @@ namespace Client.Views.Controls
                 this.AssignGroupValues(treeNode, connectionGroup);
 
             return treeNode;
+        }
+
+        /// <summary>
+        /// Puts the folder rows of each level below parent after the entry rows of that level,
+        /// each kind keeping its order.
+        /// </summary>
+        private void MoveGroupsLast(TreeIter parent)
+        {
+            var store = this.ConnectionStore;
+            var firstGroup = TreeIter.Zero;
+            var entriesAfter = new List<TreeIter>();
+
+            if (!store.IterChildren(out var child, parent))
+                return;
+
+            do
+            {
+                if (store.GetValue(child, CONN_TREE_COLUMN_TAG) is StringTag)
+                {
+                    if (firstGroup.Equals(TreeIter.Zero))
+                        firstGroup = child;
+                    this.MoveGroupsLast(child);
+                }
+                else if (!firstGroup.Equals(TreeIter.Zero))
+                    entriesAfter.Add(child);
+            }
+            while (store.IterNext(ref child));
+
+            foreach (var entry in entriesAfter)
+                store.MoveBefore(entry, firstGroup);
         }
 
         private TreeIter FindTreeNodeSubGroup(TreeIter root, string groupName, string text)

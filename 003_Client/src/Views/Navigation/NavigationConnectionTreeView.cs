@@ -174,7 +174,9 @@ namespace Client.Views.Navigation
             }
 
             var ds = (BaseConnectionDataSource)((ListStore)dataSourceList.Model).GetValue(iter, DATASOURCE_LIST_COLUMN_DATASOURCE);
-            // The previously loaded data is cleared before the new source is assigned.
+            // The old source's expanded folders are kept, and its loaded data is cleared, before
+            // the new source is assigned.
+            this.ConnectionTree.SaveTreeState();
             ConnectionManager.ClearLoadedDataSource();
             ConnectionManager.DataSource = ds;
         }

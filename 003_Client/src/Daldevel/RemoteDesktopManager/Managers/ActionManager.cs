@@ -423,7 +423,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             Connection clone = ConnectionManager.CloneConnection(connection, cloneSubEntries);
             // A cloned folder's Group ends with its own name, so the last segment is dropped to
             // place the copy beside the original. Example: "A\B\C" becomes "A\B", and a single "C"
-            // becomes empty.
+            // becomes empty. The copy's settings open as those of a new entry, whose Group is the
+            // folder that holds it.
             if(clone.ConnectionType == ConnectionType.Group)
             {
                 if(!String.IsNullOrEmpty(clone.Group))
@@ -434,7 +435,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 }
             }
             clone.Name = ConnectionManager.FormatDuplicateConnectionLabel(clone.Name);
-            ConnectionSettingsWindow window = new ConnectionSettingsWindow(clone, ConnectionTypeManager.GetDescriptor(clone), false);
+            ConnectionSettingsWindow window = new ConnectionSettingsWindow(clone, ConnectionTypeManager.GetDescriptor(clone), true);
             try
             {
                 if (window.Run() != (int)ResponseType.Accept)
@@ -703,6 +704,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
                     }
                     if (newCurrentDS != null)
                     {
+                        UIManager.FrmMain.SaveTreeState();
                         ConnectionManager.DataSource = newCurrentDS;
                     }
                 }
@@ -1591,9 +1593,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             List<string> connsDescr = new List<string>();
             if (includeConnections)
             {
-                // Counts entries in the folder using a substring test on the group path, so paths
-                // merely containing this folder's path are counted too.
-                connsFound = (UIService.ViewMode == ViewMode.PersonalConnectionTree ? PrivateConnectionManager.Connections : ConnectionManager.Connections).Where(conn => conn.ID != connection.ID && conn.Group.Contains(connection.Group)).ToList();
+                // Counts the entries in the folder or below it, as the delete removes them.
+                connsFound = (UIService.ViewMode == ViewMode.PersonalConnectionTree ? PrivateConnectionManager.Connections : ConnectionManager.Connections).Where(conn => conn.ID != connection.ID && conn.IsInFolder(connection.Group)).ToList();
                 int connInGrpCount = connsFound.Count;
                 if (connInGrpCount == 1)
                 {

@@ -142,9 +142,9 @@ namespace Client.Views.Controls.Sessions
 			this.StopProcess();
 			var target = ThreadManager.InvokeAndReturn(() =>
 			{
+				// Shown again after an ended session hid it.
+				this.socket.Show();
 				this.socket.Realize();
-				// Until xfreerdp draws, and after it ends, the area is black rather than undrawn.
-				this.socket.Window.BackgroundRgba = new RGBA { Alpha = 1 };
 				return (id: this.socket.Id, width: this.AllocatedWidth, height: this.AllocatedHeight, display: Gdk.Display.Default.Name);
 			});
 			this.width = target.width > 64 ? target.width : 1024;
@@ -312,7 +312,8 @@ namespace Client.Views.Controls.Sessions
 
 		/// <summary>
 		/// Raises ErrorCodeReceived on the main thread while the session still counts as running,
-		/// then marks it ended; answers the code.
+		/// then marks it ended and hides the socket, whose X window keeps the last pixels drawn
+		/// in it; answers the code.
 		/// </summary>
 		private int RaiseEnded(int code)
 		{
@@ -325,6 +326,7 @@ namespace Client.Views.Controls.Sessions
 				finally
 				{
 					this.running = false;
+					this.socket.Hide();
 				}
 			}, true);
 			return code;
