@@ -142,8 +142,9 @@ namespace Client.Views.Controls.Sessions
 			this.StopProcess();
 			var target = ThreadManager.InvokeAndReturn(() =>
 			{
-				// Shown again after an ended session hid it.
-				this.socket.Show();
+				// Hidden until xfreerdp's window shows up in it, as its X window keeps the pixels
+				// last drawn there.
+				this.socket.Hide();
 				this.socket.Realize();
 				return (id: this.socket.Id, width: this.AllocatedWidth, height: this.AllocatedHeight, display: Gdk.Display.Default.Name);
 			});
@@ -182,6 +183,7 @@ namespace Client.Views.Controls.Sessions
 			{
 				if (HasChildWindow(target.display, target.id))
 				{
+					ThreadManager.Invoke(this.socket.Show, true);
 					new Thread(() => this.WatchExit(started)) { IsBackground = true, Name = "xfreerdp " + started.Id }.Start();
 					return 0;
 				}
