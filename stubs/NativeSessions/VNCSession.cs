@@ -375,6 +375,8 @@ namespace Daldevel.NativeSessions
                 {
                     var c = client;
                     var ready = Native.WaitForMessage(c, 100000);
+                    if (ready < 0 && Marshal.GetLastWin32Error() == 4) // EINTR: the wait was only interrupted
+                        continue;
                     if (ready < 0)
                         break;
                     if (ready == 0)
@@ -616,7 +618,7 @@ namespace Daldevel.NativeSessions
         [DllImport(Lib)]
         internal static extern void rfbClientCleanup(IntPtr client);
 
-        [DllImport(Lib)]
+        [DllImport(Lib, SetLastError = true)]
         internal static extern int WaitForMessage(IntPtr client, uint usecs);
 
         [DllImport(Lib)]

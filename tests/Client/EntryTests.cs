@@ -166,7 +166,7 @@ namespace Tests.Client
                     dialog.Respond(ResponseType.No);
                 });
                 ActionManager.RemoveConnection(folder);
-                Assert.Contains("1 session", question);
+                Assert.Contains("This group contains 1 session.", question);
             }
         }
 

@@ -73,8 +73,8 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string TheMasterKeyIsWrong => "The master key is wrong: it does not open this file.";
         public static string TheLogFileAlreadyExistsWhatDoYouWantToDo => "The log file already exists what do you want to do.";
         public static string TheSessionXIsCurrentlyBeingEditedByY => "The session {0} is currently being edited by {1}";
-        public static string ThisGroupContains => "This group contains.";
-        public static string ThisSessionContains => "This session contains.";
+        public static string ThisGroupContains => "This group contains ";
+        public static string ThisSessionContains => "This session contains ";
         public static string UnableToFindTheEntryInAppleKeychain => "Unable to find the entry in the Apple Keychain.";
         public static string UnableToFindTheCredentialsSessionForTheGatewayThisSettingWillBeLost => "Unable to find the credentials session for the gateway this setting will be lost.";
         public static string UnableToConnectToX => "Unable to connect to {0}.";
