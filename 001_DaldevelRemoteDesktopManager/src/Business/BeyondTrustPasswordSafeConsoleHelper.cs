@@ -384,11 +384,11 @@ namespace Daldevel.RemoteDesktopManager.Business
             if (!filteredRequests.Any())
                 return null;
 
-            // The sort is ascending, so this returns the matching request with the earliest
-            // RequestReleaseDate. Requests with no release date (null) sort before any dated ones.
+            // The sort is descending, so this returns the matching request with the latest
+            // RequestReleaseDate. Requests with no release date (null) sort after any dated ones.
             // The comparison uses exact string equality, which matches only because
             // RefreshRequests stores the IDs as integer strings.
-            return filteredRequests.OrderBy(r => r.RequestReleaseDate).First();
+            return filteredRequests.OrderByDescending(r => r.RequestReleaseDate).First();
         }
 
         /// <summary>
@@ -460,10 +460,11 @@ namespace Daldevel.RemoteDesktopManager.Business
                                 item.SystemID = jAccount["SystemId"].Value<string>();
                                 item.AccountID = jAccount["AccountId"].Value<string>();
                                 // The platform is looked up by exact ID string in the cache that
-                                // RefreshPlatforms has just filled.
-                                var platform = GetPlatform(jAccount["PlatformID"].Value<string>());
-                                item.Platform = platform.Name;
-                                item.DefaultAccessType = platform.DefaultSessionType;
+                                // RefreshPlatforms has just filled. A missing or uncached platform
+                                // leaves both platform fields null.
+                                var platform = GetPlatform(jAccount["PlatformID"]?.Value<string>());
+                                item.Platform = platform?.Name;
+                                item.DefaultAccessType = platform?.DefaultSessionType;
 
                                 // The port is -1 when the system is not cached or its port is
                                 // empty.
@@ -679,7 +680,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                             if (jRequest["AccountNameFull"] != null)
                                 item.AccountNameFull = jRequest["AccountNameFull"].Value<string>();
                             // The date fields become null when the JSON value is null, which is
-                            // what lets the ordering in GetLatestRequest put them first.
+                            // what lets the ordering in GetLatestRequest put them last.
                             if (jRequest["RequestReleaseDate"] != null)
                                 item.RequestReleaseDate = jRequest["RequestReleaseDate"].Value<DateTime?>();
                             if (jRequest["ApprovedDate"] != null)

@@ -35,7 +35,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return;
             }
 
-            credentialConnection.AuthAnvilPasswordServerPasswordGuid = owner.CredentialDynamicValue;
+            credentialConnection.AuthAnvilPasswordServerPasswordGuid = credentialDynamicValue;
             // With a selected password GUID the prompt is switched off so the chosen value is
             // used.
             credentialConnection.PromptForCredential = false;

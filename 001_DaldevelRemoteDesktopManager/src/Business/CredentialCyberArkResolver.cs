@@ -186,6 +186,8 @@ namespace Daldevel.RemoteDesktopManager.Business
             {
                 credentialConnection.CyberArkSafeName = parts[0];
                 credentialConnection.CyberArkKeywords = parts[1];
+                // Execute prefers a stored account ID, so it is cleared for the search to run.
+                credentialConnection.CyberArkAccountID = string.Empty;
             }
             else
             {

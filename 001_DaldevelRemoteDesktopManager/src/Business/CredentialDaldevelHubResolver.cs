@@ -86,7 +86,15 @@ namespace Daldevel.RemoteDesktopManager.Business
 			}
 			catch (Exception ex)
 			{
+				// User cancels pass through unchanged; any other error is shown, then turned into
+				// a cancel so the connection stops.
+				if (ex is UserCancelConnectionException)
+				{
+					throw;
+				}
+
 				Managers.LogManager.LogDebug(ex);
+				ShowErrorMessage(Properties.MsgResources.UnableToRetrieveCredentialsPleaseCheckTheApplicationLogsForMoreInformation + "\r\n\r\n" + ex.Message);
 
 				throw new UserCancelConnectionException();
 			}

@@ -60,8 +60,8 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return false;
             }
 
-            // Any exception from opening the vault or looking up the entry is swallowed and
-            // reported only as false.
+            // Any exception from opening the vault or looking up the entry is logged, its message
+            // shown, and reported as false.
             try
             {
                 Vault loaded = Vault.Open(username, password, uki, new DashlaneUI());
@@ -93,8 +93,10 @@ namespace Daldevel.RemoteDesktopManager.Business
                 Password = cred.Password;
                 return true;
             }
-            catch
+            catch (Exception ex)
             {
+                Managers.LogManager.LogDebug(ex);
+                ShowErrorMessage(ex.Message);
                 return false;
             }
         }
@@ -102,7 +104,7 @@ namespace Daldevel.RemoteDesktopManager.Business
         public override bool HasPromptForCredentials(Connection connection)
         {
             if (!string.IsNullOrEmpty(connection.CredentialDynamicValue)) return false;
-            return credentialsConnection.PromptForPassword || credentialsConnection.PassPortalPromptForOrganizationPassphrase || credentialsConnection.PassPortalPromptWithPasswordList;
+            return credentialsConnection.DashlaneAlwaysPromptWithList;
         }
 
         public override void InjectDynamicValue(CredentialsConnection credentialConnection, Connection owner, CredentialRepositoryDestination destination)

@@ -284,7 +284,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                         // value is not empty.
                         PasswordManagerAccess.OnePassword.Account.Field domain = account.Fields.FirstOrDefault(f => f.Name == credentialConnection.OnePasswordWebDomainField);
 
-                        if (!string.IsNullOrEmpty(domain.Value))
+                        if (domain != null && !string.IsNullOrEmpty(domain.Value))
                         {
                             this.Domain = domain.Value;
                         }

@@ -33,7 +33,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 // role they hold.
                 var passwordList = SecurityManager.IsAdministrator
                     ? credentialConnection.PasswordList
-                    : credentialConnection.PasswordList.Where(x => x.Roles == null || x.Roles.Length == 0 || SecurityRoleManager.UserHasRole(x.Roles, SecurityManager.UserInfoIDValue, SecurityManager.CurrentLoggedUserName));
+                    : credentialConnection.PasswordList?.Where(x => x.Roles == null || x.Roles.Length == 0 || SecurityRoleManager.UserHasRole(x.Roles, SecurityManager.UserInfoIDValue, SecurityManager.CurrentLoggedUserName));
 
                 if (passwordList == null)
                 {

@@ -39,7 +39,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 {
                     if (!reader.Proxy.IsSecretIdExists(credentialConnection.SecretServerSecretId))
                     {
-                        Kernel.UIService.ShowErrorMessage(MsgResources.CredentialNotFound, false);
+                        ShowErrorMessage(MsgResources.CredentialNotFound);
                         return false;
                     }
                 }
@@ -49,7 +49,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                     secretId = reader.Proxy.GetIDByName(secretName);
                     if (string.IsNullOrEmpty(secretId))
                     {
-                        Kernel.UIService.ShowErrorMessage(string.Format(MsgResources.UnableToFindSecretNameX, secretName), false);
+                        ShowErrorMessage(string.Format(MsgResources.UnableToFindSecretNameX, secretName));
                         return false;
                     }
                 }

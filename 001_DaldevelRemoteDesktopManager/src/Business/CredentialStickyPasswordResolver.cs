@@ -102,13 +102,14 @@ namespace Daldevel.RemoteDesktopManager.Business
 
         public override bool HasPromptForCredentials(Connection connection)
         {
+            // A dynamic value has already chosen the entry, so only the master password prompt
+            // remains.
             if (!string.IsNullOrEmpty(connection.CredentialDynamicValue))
             {
-                return false;
+                return credentialsConnection.StickyPasswordAlwaysPromptForPassword;
             }
 
-            // Either prompt flag means user input, unless a dynamic value has already chosen the
-            // entry.
+            // Either prompt flag means user input.
             return credentialsConnection.StickyPasswordAlwaysPromptForPassword || credentialsConnection.StickyPasswordAlwaysPromptWithList;
         }
 
@@ -128,11 +129,16 @@ namespace Daldevel.RemoteDesktopManager.Business
                 return;
             }
 
-            var accountId = splitted[0];
+            long accountId;
             var credentialUsername = splitted[1];
 
-            // The account ID must be numeric or Convert.ToInt64 throws.
-            credentialConnection.StickyPasswordAccountId = Convert.ToInt64(accountId);
+            // A non-numeric account ID makes the value be ignored.
+            if (!long.TryParse(splitted[0], out accountId))
+            {
+                return;
+            }
+
+            credentialConnection.StickyPasswordAccountId = accountId;
             credentialConnection.StickyPasswordCredentialUsername = credentialUsername;
             credentialConnection.StickyPasswordAlwaysPromptWithList = false;
         }

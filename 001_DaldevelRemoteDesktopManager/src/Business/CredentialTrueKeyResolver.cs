@@ -76,6 +76,7 @@ namespace Daldevel.RemoteDesktopManager.Business
                 });
 
                 mre.WaitOne(); // wait for TK retrieval 
+                mre.Dispose();
             }
 
             return true;

@@ -35,8 +35,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 			string userName;
 			string password;
 			// When either the account-settings user name or password is empty, the settings pane
-			// is shown; declining it counts as a user cancel, which the catch below does not reach
-			// because it is thrown before the try.
+			// is shown; declining it ends the browse without selection.
 			if (c.DPSUseMyAccountSettings)
 			{
 				if (string.IsNullOrEmpty(Daldevel.RemoteDesktopManager.Kernel.DataSourceService.UserSettings.DPSUsername)
@@ -45,7 +44,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 					//Miss some information for authentication show configuration pane
 					if (!Daldevel.RemoteDesktopManager.Kernel.UIService.ShowDPSMyAccountSettings())
 					{
-						throw new UserCancelConnectionException();
+						return new CredentialDynamicParameterBrowseResult(false);
 					}
 				}
 
@@ -65,7 +64,7 @@ namespace Daldevel.RemoteDesktopManager.Business
 			{
 				// A repository ID that does not parse leaves repositoryId as Guid.Empty; no
 				// exception is raised.
-				Guid.TryParse(connection.Credentials.DPSRepositoryID, out Guid repositoryId);
+				Guid.TryParse(c.DPSRepositoryID, out Guid repositoryId);
 				var entry = Daldevel.RemoteDesktopManager.Kernel.UIService.SelectDpsEntry(dataSource, repositoryId);
 				if (entry == null)
 				{

@@ -33,9 +33,9 @@ namespace Daldevel.RemoteDesktopManager.Business
             if (connection == null || !connection.DataEntry.CreditCardExpirationDate.HasValue) { return false; }
             var days = GetExpirationDays(connection);
             if (!days.HasValue) { return false; }
-            // A result of 0 counts as neither expired nor expiring, so a card within the last
-            // partial day raises nothing.
-            if (days < 0) { return true; }
+            // A result of 0 means the date passed within the last partial day, so it counts as
+            // expired.
+            if (days <= 0) { return true; }
             return false;
         }
 

@@ -3,6 +3,7 @@ using static Daldevel.RemoteDesktopManager.Kernel;
 using Newtonsoft.Json.Linq;
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security;
 using System.Text;
@@ -171,15 +172,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
                         if (json["accounts"] == null) { return null; }
 
-                        // Every account whose Safe property equals parameters.Safe overwrites
-                        // AccountId, so when several accounts match, the last one in the response
-                        // wins. The result is still returned when nothing matches, but with
+                        // Only an account whose Name property (the vault object name) equals
+                        // parameters.Object and whose Safe property equals parameters.Safe sets
+                        // AccountId. The result is still returned when nothing matches, but with
                         // GetAccountSuccessful false, which the caller treats as a failure.
                         foreach (var account in JArray.FromObject(json["accounts"]))
                         {
                             if (account["Properties"] != null)
                             {
-                                foreach (var property in JArray.FromObject(account["Properties"]))
+                                var properties = JArray.FromObject(account["Properties"]);
+                                if (!properties.Any(p => p["Key"]?.Value<string>() == "Name" && p["Value"]?.Value<string>() == parameters.Object))
+                                    continue;
+
+                                foreach (var property in properties)
                                 {
                                     if (property["Key"] != null && property["Key"].Value<string>() == "Safe" &&
                                         property["Value"] != null && !string.IsNullOrEmpty(property["Value"].Value<string>()) &&
@@ -242,8 +247,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         {
                             // A WebException whose error body contains this code is treated as
                             // "allowed, but a reason must be given", so it counts as success with
-                            // RequiresReason set; any other error body falls through and the
-                            // method returns null.
+                            // RequiresReason set; any other error is logged and the method
+                            // returns null.
                             if (reader.ReadToEnd().Contains("ITATS097E"))
                             {
                                 result.RequiresReason = true;
@@ -254,6 +259,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         }
                     }
                 }
+
+                LogService.LogSilentError(webEx);
             }
             catch (Exception ex)
             {

@@ -903,7 +903,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
             // A vault whose stored hash has changed since the last unlock is locked again, so a
             // new password must be entered.
-            if (!(rs).LastConfirmedPasswordHash.SequenceEqual((rep).RepositorySettings.MasterPasswordHash))
+            if (!(rs).LastConfirmedPasswordHash.SequenceEqual((rep).RepositorySettings.MasterPasswordHash ?? new byte[0]))
             {
                 (rs).Locked = true;
             }

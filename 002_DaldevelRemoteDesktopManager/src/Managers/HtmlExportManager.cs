@@ -770,19 +770,19 @@ namespace Daldevel.RemoteDesktopManager.Managers
                 return;
             }
 
-            // A Locked state writes an "info" banner with the check-out user and comment, and only
-            // if a check-out record is found. A CheckOut state writes a "warn" banner with the
+            // A CheckOut state writes an "info" banner with the check-out user and comment, and only
+            // if a check-out record is found. A Locked state writes a "warn" banner with the
             // locked-edit text and no user. Other states write nothing.
             switch (connectionState.State)
             {
-                case ConnectionStateType.Locked:
+                case ConnectionStateType.CheckOut:
                     ConnectionStateInformationDetail checkOut = ConnectionManager.DataSource.State.GetCheckOut(connection.ID.ToString(), true);
                     if (checkOut != null)
                     {
                         body.AppendLine(AppendWarningMessage(checkOut.Comment, checkOut.UserID.GetUserNameByUserInfoID(), UIResources.lblCheckedOut, "info"));
                     }
                     break;
-                case ConnectionStateType.CheckOut:
+                case ConnectionStateType.Locked:
                     body.AppendLine(AppendWarningMessage(string.Empty, string.Empty, UIResources.lblLockedEdit, "warn"));
                     break;
             }

@@ -311,11 +311,18 @@ namespace Daldevel.RemoteDesktopManager.Managers
                         LogDebug("Process", "frmPasswordBoxPassPhrase,, user pressed ok");
                         try
                         {
-                            // The typed passphrase is written back to the connection and cached
-                            // before it is known to work; a LoginException here shows a mapped
+                            // The typed passphrase is written back to the connection before it
+                            // is known to work, and cached only once the vault is open; a
+                            // LoginException or a vault that cannot be opened shows a mapped
                             // message and returns null.
                             credentialsConnection.PasswordBoxPassword = result.Passphrase;
                             vault = GetVaultUsingSessionIfAvailable(credentialsConnection.PasswordBoxAccountName, result.Passphrase);
+                            if (vault == null)
+                            {
+                                Kernel.UIService.ShowErrorMessage(GetLoginExceptionMessageFromCode(LoginException.FailureReason.Unknown));
+                                return null;
+                            }
+
                             AddVaultPassword(credentialsConnection.PasswordBoxAccountName, StringUtils.ToSecureString(result.Passphrase));
                             return vault;
                         }

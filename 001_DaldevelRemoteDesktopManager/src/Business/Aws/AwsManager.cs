@@ -70,7 +70,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
             awsErrorInfo = null;
             try
             {
-                new AmazonEC2Client(awsApiCallInfo.AccessKeyId, awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint).AuthorizeSecurityGroupEgressAsync(authorizeSecurityGroupEgressRequest).Wait();
+                new AmazonEC2Client(awsApiCallInfo.AccessKeyId, awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint).AuthorizeSecurityGroupEgressAsync(authorizeSecurityGroupEgressRequest).GetAwaiter().GetResult();
             }
             catch (AmazonEC2Exception e)
             {
@@ -88,7 +88,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
             awsErrorInfo = null;
             try
             {
-                new AmazonEC2Client(awsApiCallInfo.AccessKeyId, awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint).AuthorizeSecurityGroupIngressAsync(authorizeSecurityGroupIngressRequest).Wait();
+                new AmazonEC2Client(awsApiCallInfo.AccessKeyId, awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint).AuthorizeSecurityGroupIngressAsync(authorizeSecurityGroupIngressRequest).GetAwaiter().GetResult();
             }
             catch (AmazonEC2Exception e)
             {
@@ -103,12 +103,14 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
 
         public static void CreateConnection(AwsInstance awsInstance)
         {
-            // RDP is the default. An empty platform switches to SSH, null gets full SSH settings
-            // below, and any other non-"windows" value aborts before anything is added.
+            // RDP is the default. An empty or "linux" platform switches to SSH; these and null get
+            // full SSH settings below, and any other non-"windows" value aborts before anything is
+            // added.
             ConnectionType connectionType = ConnectionType.RDPConfigured;
             switch (awsInstance.Platform)
             {
                 case "":
+                case "linux":
                     connectionType = ConnectionType.PuttySSHShell;
                     break;
             }
@@ -117,9 +119,11 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
 
             switch (awsInstance.Platform)
             {
-                // A null platform is treated as Linux: SSH on port 22 with the "ec2-user" login,
-                // set both on the connection and in its Putty settings.
+                // A null, empty or "linux" platform is treated as Linux: SSH on port 22 with the
+                // "ec2-user" login, set both on the connection and in its Putty settings.
                 case null:
+                case "":
+                case "linux":
                     connection.ConnectionType = ConnectionType.PuttySSHShell;
                     connection.SubMode = (int)PuttyMode.SSH;
                     connection.HostPort = 22;
@@ -216,7 +220,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
 
                 // The private key material is only available in this create response. It is handed
                 // back to the caller and not kept here.
-                CreateKeyPairResponse createKeyPairResponse  = amazonEC2Client.CreateKeyPairAsync(createKeyPairRequest).Result;
+                CreateKeyPairResponse createKeyPairResponse  = amazonEC2Client.CreateKeyPairAsync(createKeyPairRequest).GetAwaiter().GetResult();
 
                 keyMaterial = createKeyPairResponse.KeyPair.KeyMaterial;
 
@@ -251,7 +255,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
 
                 // Returns the new group id, or null on any failure. awsErrorInfo is set only when
                 // the failure is an EC2 service exception.
-                return amazonEC2Client.CreateSecurityGroupAsync(createSecurityGroupRequest).Result.GroupId;
+                return amazonEC2Client.CreateSecurityGroupAsync(createSecurityGroupRequest).GetAwaiter().GetResult().GroupId;
             }
             catch (AmazonEC2Exception e)
             {
@@ -277,7 +281,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                         awsApiCallInfo.Endpoint);
 
                 DescribeAvailabilityZonesRequest request = new DescribeAvailabilityZonesRequest();
-                DescribeAvailabilityZonesResponse describeAvailabilityZonesResponse = amazonEC2Client.DescribeAvailabilityZonesAsync(request).Result;
+                DescribeAvailabilityZonesResponse describeAvailabilityZonesResponse = amazonEC2Client.DescribeAvailabilityZonesAsync(request).GetAwaiter().GetResult();
                 availabilityZoneList.AddRange(describeAvailabilityZonesResponse.AvailabilityZones);
                 
                 return availabilityZoneList;
@@ -317,7 +321,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 // requests and return everything visible to the credentials.
                 request.Owners = ownerList;
 
-                DescribeImagesResponse describeImagesResponse = amazonEC2Client.DescribeImagesAsync(request).Result;
+                DescribeImagesResponse describeImagesResponse = amazonEC2Client.DescribeImagesAsync(request).GetAwaiter().GetResult();
                 amiList.AddRange(describeImagesResponse.Images);
             }
             catch (AmazonEC2Exception e)
@@ -347,7 +351,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 DescribeInstanceStatusRequest describeInstanceStatusRequest = new DescribeInstanceStatusRequest();
                 describeInstanceStatusRequest.InstanceIds = new List<string> { instanceId };
 
-                DescribeInstanceStatusResponse describeInstanceStatusResponse = amazonEC2Client.DescribeInstanceStatusAsync(describeInstanceStatusRequest).Result;
+                DescribeInstanceStatusResponse describeInstanceStatusResponse = amazonEC2Client.DescribeInstanceStatusAsync(describeInstanceStatusRequest).GetAwaiter().GetResult();
                 // Only one instance id is requested, so the first entry is taken. An empty status
                 // list throws here, and the general catch then returns null.
                 return describeInstanceStatusResponse.InstanceStatuses[0];
@@ -377,7 +381,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                         awsApiCallInfo.Endpoint);
 
                 DescribeKeyPairsRequest request = new DescribeKeyPairsRequest();
-                DescribeKeyPairsResponse describeKeyPairsResponse =amazonEC2Client.DescribeKeyPairsAsync(request).Result;
+                DescribeKeyPairsResponse describeKeyPairsResponse =amazonEC2Client.DescribeKeyPairsAsync(request).GetAwaiter().GetResult();
                 keyPairInfoList.AddRange(describeKeyPairsResponse.KeyPairs);
                 return keyPairInfoList;
             }
@@ -411,7 +415,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
 
                 DescribeInstancesRequest describeInstancesRequest = new DescribeInstancesRequest();
                 LogService.LogDebug("DescribeInstances - Before");
-                DescribeInstancesResponse describeInstancesResponse = amazonEC2Client.DescribeInstancesAsync(describeInstancesRequest).Result;
+                DescribeInstancesResponse describeInstancesResponse = amazonEC2Client.DescribeInstancesAsync(describeInstancesRequest).GetAwaiter().GetResult();
                 // A null reservation list returns null, the same value a failure gives, while an
                 // empty list returns an empty list.
                 if (describeInstancesResponse.Reservations == null)
@@ -508,7 +512,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
 
                 DescribeSecurityGroupsRequest request = new DescribeSecurityGroupsRequest();
 
-                DescribeSecurityGroupsResponse describeSecurityGroupsResponse = amazonEC2Client.DescribeSecurityGroupsAsync(request).Result;
+                DescribeSecurityGroupsResponse describeSecurityGroupsResponse = amazonEC2Client.DescribeSecurityGroupsAsync(request).GetAwaiter().GetResult();
                 securityGroupsList.AddRange(describeSecurityGroupsResponse.SecurityGroups);
             }
             catch (AmazonEC2Exception e)
@@ -534,7 +538,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                     new AmazonEC2Client(awsApiCallInfo.AccessKeyId, awsApiCallInfo.SecretAccessKey,
                         awsApiCallInfo.Endpoint);
 
-                RunInstancesResponse runInstancesResponse = amazonEC2Client.RunInstancesAsync(runInstancesRequest).Result;
+                RunInstancesResponse runInstancesResponse = amazonEC2Client.RunInstancesAsync(runInstancesRequest).GetAwaiter().GetResult();
                 // The reservation is returned even when it or its instance list is null. These
                 // cases are only logged.
                 if (runInstancesResponse.Reservation == null)
@@ -638,7 +642,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 RebootInstancesRequest rebootInstancesRequest = new RebootInstancesRequest();
                 rebootInstancesRequest.InstanceIds.Add(instanceId);
 
-                RebootInstancesResponse rebootInstancesResponse = amazonEC2Client.RebootInstancesAsync(rebootInstancesRequest).Result;
+                RebootInstancesResponse rebootInstancesResponse = amazonEC2Client.RebootInstancesAsync(rebootInstancesRequest).GetAwaiter().GetResult();
                 // Success is judged by the presence of a request id.
                 return !string.IsNullOrEmpty(rebootInstancesResponse.ResponseMetadata.RequestId);
             }
@@ -660,7 +664,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
             awsErrorInfo = null;
             try
             {
-                new AmazonEC2Client(awsApiCallInfo.AccessKeyId, awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint).RevokeSecurityGroupIngressAsync(revokeSecurityGroupIngressRequest).Wait();
+                new AmazonEC2Client(awsApiCallInfo.AccessKeyId, awsApiCallInfo.SecretAccessKey, awsApiCallInfo.Endpoint).RevokeSecurityGroupIngressAsync(revokeSecurityGroupIngressRequest).GetAwaiter().GetResult();
             }
             catch (AmazonEC2Exception e)
             {
@@ -710,7 +714,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 StartInstancesRequest startInstancesRequest = new StartInstancesRequest();
                 startInstancesRequest.InstanceIds.Add(instanceId);
 
-                StartInstancesResponse startInstancesResponse = amazonEC2Client.StartInstancesAsync(startInstancesRequest).Result;
+                StartInstancesResponse startInstancesResponse = amazonEC2Client.StartInstancesAsync(startInstancesRequest).GetAwaiter().GetResult();
                 if (startInstancesResponse.StartingInstances.Count == 0)
                 {
                     LogService.LogSilentError("AwsManager.StartInstance started 0 instances");
@@ -747,7 +751,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 StopInstancesRequest stopInstancesRequest = new StopInstancesRequest();
                 stopInstancesRequest.InstanceIds.Add(instanceId);
 
-                StopInstancesResponse stopInstancesResponse = amazonEC2Client.StopInstancesAsync(stopInstancesRequest).Result;
+                StopInstancesResponse stopInstancesResponse = amazonEC2Client.StopInstancesAsync(stopInstancesRequest).GetAwaiter().GetResult();
                 if (stopInstancesResponse.StoppingInstances.Count == 0)
                 {
                     LogService.LogSilentError("AwsManager.StopInstance stopped 0 instances");
@@ -784,7 +788,7 @@ namespace Daldevel.RemoteDesktopManager.Business.Aws
                 TerminateInstancesRequest terminateInstancesRequest = new TerminateInstancesRequest();
                 terminateInstancesRequest.InstanceIds.Add(instanceId);
 
-                TerminateInstancesResponse terminateInstancesResponse = amazonEC2Client.TerminateInstancesAsync(terminateInstancesRequest).Result;
+                TerminateInstancesResponse terminateInstancesResponse = amazonEC2Client.TerminateInstancesAsync(terminateInstancesRequest).GetAwaiter().GetResult();
                 if (terminateInstancesResponse.TerminatingInstances.Count == 0)
                 {
                     LogService.LogSilentError("AwsManager.TerminateInstance terminated 0 instances");

@@ -780,7 +780,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             return FileUtils.ReadAllText(FullFileName);
         }
 
-        private void RefreshFromDaldevelOnlineDrive()
+        private void RefreshFromDaldevelOnlineDrive(bool retryOnForbidden = true)
         {
             if (string.IsNullOrEmpty(DaldevelDriveFileUrl))
             {
@@ -802,7 +802,10 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
                 case HttpStatusCode.Forbidden:
                     daldevelDriveFileUrl = null;
-                    RefreshFromDaldevelOnlineDrive();
+                    if (retryOnForbidden)
+                    {
+                        RefreshFromDaldevelOnlineDrive(false);
+                    }
                     return;
 
                 case HttpStatusCode.OK:
@@ -1002,7 +1005,7 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
 
         }
 
-        private bool UploadToDaldevelOnlineDrive(string content)
+        private bool UploadToDaldevelOnlineDrive(string content, bool retryOnAuthenticationFailure = true)
         {
             if (string.IsNullOrEmpty(content))
             {
@@ -1023,10 +1026,10 @@ namespace Daldevel.RemoteDesktopManager.Business.DataSources
             {
                 LogManager.LogSilentError(ex);
 
-                if (ex.ErrorCode == StorageErrorCode.AuthenticationFailure)
+                if (ex.ErrorCode == StorageErrorCode.AuthenticationFailure && retryOnAuthenticationFailure)
                 {
                     daldevelDriveFileUrl = null;
-                    return UploadToDaldevelOnlineDrive(content);
+                    return UploadToDaldevelOnlineDrive(content, false);
                 }
                 OfflineManager.GoOffline(this, true);
                 return false;
