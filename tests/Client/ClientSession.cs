@@ -45,6 +45,25 @@ namespace Tests.Client
         public static void Answer(ResponseType response) => When<MessageDialog>(dialog => dialog.Respond(response));
 
         /// <summary>
+        /// Answers the next dialogs that the program shows, in order.
+        /// </summary>
+        public static void Answer(params Action<Dialog>[] answers)
+        {
+            int next = 0;
+            Dialog answered = null;
+            GLib.Timeout.Add(50, () =>
+            {
+                Dialog dialog = Gtk.Window.ListToplevels().OfType<Dialog>().FirstOrDefault(d => d.Visible && d != answered);
+                if (dialog != null)
+                {
+                    answered = dialog;
+                    answers[next++](dialog);
+                }
+                return next < answers.Length;
+            });
+        }
+
+        /// <summary>
         /// The widgets of type T below the widget, in order.
         /// </summary>
         public static System.Collections.Generic.IEnumerable<T> Find<T>(Widget widget) where T : Widget

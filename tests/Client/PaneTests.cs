@@ -2,11 +2,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Client.Views.Controls;
+using Client.Views.Navigation;
 using Client.Windows;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
 using Daldevel.RemoteDesktopManager.Business.DataSources;
 using Daldevel.RemoteDesktopManager.Managers;
+using Daldevel.RemoteDesktopManager.Services.Local;
 using Gtk;
 using UIManager = Daldevel.RemoteDesktopManager.Managers.UIManager;
 using Xunit;
@@ -147,6 +149,22 @@ namespace Tests.Client
                 Assert.Contains("mine", Names(personal));
                 Assert.DoesNotContain("shared", Names(personal));
                 Assert.DoesNotContain("mine", ConnectionManager.Connections.Select(c => c.Name));
+            }
+        }
+
+        [Fact]
+        public void TheOpenedSessionsPaneListsASessionWhoseEntryIsNotInTheCurrentSource()
+        {
+            using (ClientSession session = new ClientSession())
+            {
+                ClientSession.Find<RadioButton>(session.Window).First(b => b.Label == "Opened sessions").Active = true;
+                Connection entry = new Connection { Name = "elsewhere" };
+                OpenedConnectionService sessions = (OpenedConnectionService)Kernel.OpenedConnectionService;
+                sessions.Add(new OpenedConnection(entry, () => sessions.Remove(entry.ID)), entry);
+
+                NavigationOpenedSessionsView pane = ClientSession.Find<NavigationOpenedSessionsView>(session.Window).Single();
+                pane.RefreshOpenedSessions();
+                Assert.Equal(new[] { "elsewhere" }, Names(ClientSession.Find<TreeView>(pane).Single()));
             }
         }
 

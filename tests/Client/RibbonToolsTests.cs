@@ -127,7 +127,7 @@ namespace Tests.Client
             Run(window =>
             {
                 string message = null;
-                Answer(
+                ClientSession.Answer(
                     dialog =>
                     {
                         ClientSession.Find<Entry>(dialog).First().Text = "ABCD-1234-EFGH-5678";
@@ -152,11 +152,11 @@ namespace Tests.Client
         {
             Run(window =>
             {
-                Answer(dialog => dialog.Respond(ResponseType.No));
+                ClientSession.Answer(dialog => dialog.Respond(ResponseType.No));
                 Assert.False(ActionManager.QuitApplication());
                 Assert.True(window.Visible);
 
-                Answer(dialog => dialog.Respond(ResponseType.Yes));
+                ClientSession.Answer(dialog => dialog.Respond(ResponseType.Yes));
                 EmbeddedViewManager.CloseDashboard();
                 Assert.True(RunUntilQuit(window));
             });
@@ -171,7 +171,7 @@ namespace Tests.Client
                 OpenedConnectionService sessions = (OpenedConnectionService)Kernel.OpenedConnectionService;
                 sessions.Add(new OpenedConnection(entry, () => sessions.Remove(entry.ID)), entry);
                 string details = null;
-                Answer(dialog =>
+                ClientSession.Answer(dialog =>
                 {
                     details = ((MessageDialog)dialog).SecondaryText;
                     dialog.Respond(ResponseType.Cancel);
@@ -202,14 +202,14 @@ namespace Tests.Client
 
         private static string GeneratePassword()
         {
-            Answer(dialog => ClientSession.Find<Button>(dialog).First(b => b.Label == "_OK").Click());
+            ClientSession.Answer(dialog => ClientSession.Find<Button>(dialog).First(b => b.Label == "_OK").Click());
             return UIManager.ShowPasswordGenerator(true);
         }
 
         private static string CheckForUpdate()
         {
             string message = null;
-            Answer(dialog =>
+            ClientSession.Answer(dialog =>
             {
                 message = ((MessageDialog)dialog).Text;
                 dialog.Respond(ResponseType.Close);
@@ -242,25 +242,6 @@ namespace Tests.Client
                 GLib.Source.Remove(guard);
             }
             return !timedOut;
-        }
-
-        /// <summary>
-        /// Answers the next dialogs that the program shows, in order.
-        /// </summary>
-        private static void Answer(params Action<Dialog>[] answers)
-        {
-            int next = 0;
-            Dialog answered = null;
-            GLib.Timeout.Add(50, () =>
-            {
-                Dialog dialog = Window.ListToplevels().OfType<Dialog>().FirstOrDefault(d => d.Visible && d != answered);
-                if (dialog != null)
-                {
-                    answered = dialog;
-                    answers[next++](dialog);
-                }
-                return next < answers.Length;
-            });
         }
 
 

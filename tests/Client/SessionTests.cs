@@ -4,8 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using Client;
+using Client.Views.Controls.Sessions;
 using Client.Views.Embedded;
 using Daldevel.RemoteDesktopManager;
 using Daldevel.RemoteDesktopManager.Business;
@@ -35,6 +37,8 @@ namespace Tests.Client
             Run(folder, "ssh-keygen", "-q -t ed25519 -N \"\" -f key").WaitForExit();
             File.Copy(Path.Combine(folder, "key.pub"), Path.Combine(folder, "authorized_keys"));
             int port = FreePort();
+            // The server's key is new, so a key that an earlier run recorded for this port goes.
+            Run(folder, "ssh-keygen", $"-R [127.0.0.1]:{port}").WaitForExit();
             File.WriteAllText(Path.Combine(folder, "sshd_config"), $"Port {port}\nListenAddress 127.0.0.1\nHostKey {folder}/host\nAuthorizedKeysFile {folder}/authorized_keys\nStrictModes no\nPasswordAuthentication no\nUsePAM no\nPidFile {folder}/sshd.pid\n");
             // sshd started as root wants its privilege separation folder.
             if (Environment.UserName == "root")
@@ -47,18 +51,41 @@ namespace Tests.Client
                 Window window = StartTabs();
                 try
                 {
+                    string log = Path.Combine(folder, "session.log");
                     Connection entry = AddEntry(new Connection
                     {
                         Name = "ssh", ConnectionType = ConnectionType.SSHShell, Host = "127.0.0.1", HostPort = port,
                         HostUserName = Environment.UserName, CommandLine = "touch " + marker,
-                        Terminal = { PrivateKeyFileName = Path.Combine(folder, "key") }
+                        Terminal = { PrivateKeyFileName = Path.Combine(folder, "key"), EnableLogging = true, LogMode = TerminalLogMode.Text, LogOverwriteMode = TerminalLogOverwriteMode.Prompt, LogPath = log }
                     });
                     Assert.True(ClientSession.Pump(() => IsListening(port), 10));
 
+                    // Cancel at the log question keeps no log; a host key the user does not trust
+                    // ends the session before it logs in.
+                    string hostKeyQuestion = null;
+                    bool disconnected = false;
+                    ClientSession.Answer(dialog => dialog.Respond(ResponseType.Cancel), dialog =>
+                    {
+                        hostKeyQuestion = ((MessageDialog)dialog).Text;
+                        dialog.Respond(ResponseType.No);
+                    }, dialog =>
+                    {
+                        disconnected = true;
+                        dialog.Respond(ResponseType.Close);
+                    });
+                    ActionManager.OpenConnection(entry);
+                    Assert.True(ClientSession.Pump(() => disconnected, 30), "no host key question");
+                    Assert.Contains("127.0.0.1", hostKeyQuestion);
+                    Assert.False(File.Exists(marker));
+                    Assert.False(File.Exists(log));
+                    ActionManager.CloseConnection(entry);
+
+                    ClientSession.Answer(dialog => dialog.Respond(ResponseType.No), dialog => dialog.Respond(ResponseType.Yes));
                     ActionManager.OpenConnection(entry);
                     Assert.NotNull(EmbeddedViewManager.FindSessionTab(entry));
                     Assert.True(OpenedConnectionManager.IsOpened(entry));
                     Assert.True(ClientSession.Pump(() => File.Exists(marker), 30), "the command line was not typed into the logged-in terminal");
+                    Assert.True(File.Exists(log));
 
                     ActionManager.CloseConnection(entry);
                     Assert.Null(EmbeddedViewManager.FindSessionTab(entry));
@@ -78,17 +105,27 @@ namespace Tests.Client
             string folder = CoreServices.Register();
             Run(folder, "x11vnc", "-storepasswd vncpass passwd").WaitForExit();
             int port = FreePort();
-            using (Process vnc = Run(folder, "x11vnc", $"-rfbport {port} -localhost -noipv6 -rfbauth {folder}/passwd -forever -q"))
+            using (Process vnc = Run(folder, "x11vnc", $"-rfbport {port} -localhost -noipv6 -rfbauth {folder}/passwd -forever -q -viewonly"))
             {
                 Window window = StartTabs();
                 try
                 {
-                    Connection entry = AddEntry(new Connection { Name = "mac", ConnectionType = ConnectionType.Mac, VNC = { Host = "127.0.0.1", Port = port, Password = "vncpass" } });
+                    Connection entry = AddEntry(new Connection { Name = "mac", ConnectionType = ConnectionType.Mac, VNC = { Host = "127.0.0.1", Port = port, Password = "vncpass", EmulateThreeButton = true } });
                     Assert.True(ClientSession.Pump(() => IsListening(port), 10));
 
                     ActionManager.OpenConnection(entry);
                     var view = (BaseEmbeddedView)EmbeddedViewManager.FindSessionTab(entry);
                     Assert.True(ClientSession.Pump(() => view.IsConnected && view.GetThumbnail(300, 200).Image != null, 20), "no remote screen");
+
+                    // Right held, then left (the emulated middle button), right let go first: no
+                    // button stays held.
+                    VNCControl control = ClientSession.Find<VNCControl>(view).Single();
+                    foreach (var (handler, button) in new[] { ("OnButtonPressEvent", 3u), ("OnButtonPressEvent", 1u), ("OnButtonReleaseEvent", 3u), ("OnButtonReleaseEvent", 1u) })
+                    {
+                        var click = new Gdk.EventButton(Gdk.EventHelper.New(handler == "OnButtonPressEvent" ? Gdk.EventType.ButtonPress : Gdk.EventType.ButtonRelease).Handle) { Button = button };
+                        typeof(VNCControl).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { click });
+                    }
+                    Assert.Equal(0, typeof(VNCControl).GetField("mouseMask", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control));
 
                     OpenedConnectionManager.OpenedConnections.Single().Close();
                     Assert.Null(EmbeddedViewManager.FindSessionTab(entry));

@@ -71,6 +71,7 @@ namespace Daldevel.RemoteDesktopManager.Properties
         public static string TheEntryXHasShortcutsItIsInYDifferentGroupsYouHaveToChooseToDeleteTheSelectedEntryOrAllOfThem => "The entry {0} has shortcuts it is in {1} different groups you have to choose to delete the selected entry or all of them.";
         public static string TheFileHoldsNoExportedEntries => "The file holds no exported entries.";
         public static string TheMasterKeyIsWrong => "The master key is wrong: it does not open this file.";
+        public static string TheHostKeyOfXIsUnknownOrHasChangedY => "The host key of {0} is unknown or has changed: {1}\nDo you trust it and connect?";
         public static string TheLogFileAlreadyExistsWhatDoYouWantToDo => "The log file already exists what do you want to do.";
         public static string TheSessionXIsCurrentlyBeingEditedByY => "The session {0} is currently being edited by {1}";
         public static string ThisGroupContains => "This group contains ";

@@ -95,6 +95,8 @@ namespace Client.Views.Embedded
         public override void Disconnect()
         {
             base.Disconnect();
+            this.autoReconnectTimer.Stop();
+            this.reconnectAttemptCountResetTimer.Stop();
             this.CloseClient();
             this.control?.Disconnect();
         }

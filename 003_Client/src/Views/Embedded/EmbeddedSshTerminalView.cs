@@ -86,11 +86,13 @@ namespace Client.Views.Embedded
 
                     if (overwriteMode == Daldevel.RemoteDesktopManager.TerminalLogOverwriteMode.Prompt)
                     {
-                        shouldOverwrite = UIService.ShowYesNoCancelMessage(null,
+                        DialogResult answer = UIService.ShowYesNoCancelMessage(null,
                                               MsgResources.TheLogFileAlreadyExistsWhatDoYouWantToDo,
                                               MsgResources.OverwriteTheExistingFile,
-                                              MsgResources.AppendToTheExistingFile, MsgResources.Cancel, null) ==
-                                          DialogResult.Yes;
+                                              MsgResources.AppendToTheExistingFile, MsgResources.Cancel, null);
+                        shouldOverwrite = answer == DialogResult.Yes;
+                        // Cancel turns the log off for this session.
+                        this.loggingEnabled = answer != DialogResult.Cancel;
                     }
                     else if (overwriteMode == Daldevel.RemoteDesktopManager.TerminalLogOverwriteMode.Append)
                     {
@@ -294,7 +296,15 @@ namespace Client.Views.Embedded
 
         private SshServerAuthenticationResponse SshTerminalServerMismatch(object sender, SshServerAuthenticationCode code, string fingerprint)
         {
-            return SshServerAuthenticationResponse.IgnoreAndContinue;
+            if (this.AlwaysAcceptFingerprint)
+            {
+                return SshServerAuthenticationResponse.IgnoreAndContinue;
+            }
+
+            // An unknown or changed host key goes on only when the user trusts its fingerprint.
+            return ThreadManager.InvokeAndReturn(() => UIManager.ShowConfirmationMessage(string.Format(MsgResources.TheHostKeyOfXIsUnknownOrHasChangedY, this.Connection.Host, fingerprint)), false)
+                ? SshServerAuthenticationResponse.IgnoreAndContinue
+                : SshServerAuthenticationResponse.Abort;
         }
 
         private void UnregisterCallbacks()

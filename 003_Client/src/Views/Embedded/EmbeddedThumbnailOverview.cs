@@ -59,7 +59,7 @@ namespace Client.Views.Embedded
         public override void Destroy()
         {
             this.destroyed = true;
-            this.timerRefresh.Stop();
+            this.timerRefresh.Dispose();
             foreach (var view in this.flowContainer.Children.OfType<ThumbnailView>())
             {
                 if (view.HasDetachedControl)

@@ -96,12 +96,11 @@ namespace Client.Views.Navigation
 
             foreach (var openedConnection in OpenedConnectionManager.OpenedConnections)
             {
-                // The found connection is dereferenced directly for its image, so an opened
-                // connection with no match would throw here.
+                // An opened connection with no match in the current data source has no image.
                 var conn = ConnectionManager.FindConnection(openedConnection.ConnectionID);
 
                 store.AppendValues(
-                    conn.LargeImage.ToPixbuf(),
+                    conn?.LargeImage.ToPixbuf(),
                     openedConnection.Title,
                     openedConnection.StartTime.ToString(CultureInfo.InvariantCulture),
                     ImageResources.StatusEmbeddedSmall.ToPixbuf(),

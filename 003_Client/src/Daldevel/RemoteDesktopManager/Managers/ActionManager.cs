@@ -291,9 +291,8 @@ namespace Daldevel.RemoteDesktopManager.Managers
             //Is a Session with the check out feature
             if (ConnectionStateManager.ConnectionStateInformations != null)
             {
-                // Matches any state record for the entry. The Select maps each record to a bool,
-                // so the count does not filter on the Used state.
-                if (ConnectionStateManager.ConnectionStateInformations.Where(c => c.ConnectionID == connectionToCheckForCheckIn.ID).Select(d => d.State == ConnectionStateType.Used).ToArray().Length != 0)
+                // Matches the entry's state records in the Used state.
+                if (ConnectionStateManager.ConnectionStateInformations.Where(c => c.ConnectionID == connectionToCheckForCheckIn.ID).Where(d => d.State == ConnectionStateType.Used).ToArray().Length != 0)
                 {
                     if (ConnectionStateManager.IsAutomaticCheckOut(connection))
                     {

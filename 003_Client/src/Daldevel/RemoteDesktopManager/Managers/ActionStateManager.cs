@@ -56,6 +56,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
         private static ActionState cloneConnectionState;
         private static ActionState deleteConnectionState;
         private static ActionState openSessionState;
+        private static ActionState customOpenSessionState;
         private static ActionState openConnectionState;
         private static ActionState closeSessionState;
         private static ActionState openFullscreenState;
@@ -93,12 +94,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
             IsVisible = (connection) => connection != null && ConnectionDefinitionManager.IsSessionType(connection, true) && !PolicyManager.Policy.DisableOpenWithParameters && !OpenedConnectionManager.IsOpened(connection),
             IsSensitive = (connection) => connection != null && ConnectionTypeService.SupportOpen(connection.ConnectionType, connection.ConnectionSubType)
         });
-        /// <summary>
-        /// This getter reads and fills the openSessionState field, so whichever of OpenSessionState
-        /// and CustomOpenSessionState is read first decides the one instance both return from then
-        /// on.
-        /// </summary>
-        public static ActionState CustomOpenSessionState => openSessionState ?? (openSessionState = new ActionState
+        public static ActionState CustomOpenSessionState => customOpenSessionState ?? (customOpenSessionState = new ActionState
         {
             IsVisible = (connection) => connection != null && ConnectionDefinitionManager.IsSessionType(connection, true) && !PolicyManager.Policy.DisableOpenWithParameters && !OpenedConnectionManager.IsOpened(connection),
         });
@@ -115,7 +111,7 @@ namespace Daldevel.RemoteDesktopManager.Managers
 
         public static ActionState OpenFullscreenState => openFullscreenState ?? (openFullscreenState = new ActionState
         {
-            IsVisible = (connection) => connection != null && !connection.IsExternalRepository && ConnectionTypeManager.SupportFullScreen(connection.ConnectionType, connection.ConnectionSubType) && (!ConnectionStateManager.IsSupported && ConnectionStateManager.ConnectionStateInformations != null && (!ConnectionDefinitionManager.IsGroupType(connection, true) || !ConnectionStateManager.IsNotSupportedCheckOut(connection) || !ConnectionStateManager.IsRequiredCheckOutFulfilled(connection)))
+            IsVisible = (connection) => connection != null && !connection.IsExternalRepository && ConnectionTypeManager.SupportFullScreen(connection.ConnectionType, connection.ConnectionSubType) && (!ConnectionStateManager.IsSupported || ConnectionStateManager.ConnectionStateInformations != null && (!ConnectionDefinitionManager.IsGroupType(connection, true) || !ConnectionStateManager.IsNotSupportedCheckOut(connection) || !ConnectionStateManager.IsRequiredCheckOutFulfilled(connection)))
         });
 
         public static ActionState EditConnetionState => editConnetionState ?? (editConnetionState = new ActionState

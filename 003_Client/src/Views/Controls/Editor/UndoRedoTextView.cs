@@ -55,8 +55,8 @@ namespace Client.Views.Controls.Editor
 
 		public void Redo()
 		{
-			// Same rule as undo: a single entry is the state already shown.
-			if (redoPile.Count <= 1)
+			// Each entry is a state that an undo left.
+			if (redoPile.Count == 0)
 				return;
 
 			isUndoRedo = true;
@@ -65,7 +65,8 @@ namespace Client.Views.Controls.Editor
 			var change = redoPile.Pop();
 			undoPile.Push(change);
 
-			change = redoPile.Peek();
+			// The state pushed back is the new top of the undo stack, the state to restore.
+			change = undoPile.Peek();
 			Buffer.Text = change.Text;
 			Buffer.PlaceCursor(Buffer.GetIterAtOffset(change.OffSet));
 			Vadjustment.Value = change.ScrollPosition;

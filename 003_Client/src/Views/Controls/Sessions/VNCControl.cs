@@ -29,6 +29,10 @@ namespace Client.Views.Controls.Sessions
 		/// it directly.
 		/// </summary>
 		private readonly bool[] mouseDowns = new bool[6];
+		/// <summary>
+		/// The mask that each held button's press sent, so that its release clears the same bits.
+		/// </summary>
+		private readonly int[] mouseDownMasks = new int[6];
 		private int mouseMask;
 		private IVNCSession session;
 		/// <summary>
@@ -181,6 +185,8 @@ namespace Client.Views.Controls.Sessions
 				mouseDowns[(int)evnt.Button] = true;
 
 			var mask = GetMouseButtonMask(evnt.Button);
+			if (evnt.Button > 0 && evnt.Button < 6)
+				mouseDownMasks[(int)evnt.Button] = mask;
 			// The mask accumulates so buttons held together are reported together; for example
 			// left then right gives 1 | 4 = 5.
 			mouseMask |= mask;
@@ -197,7 +203,7 @@ namespace Client.Views.Controls.Sessions
 			if (evnt.Button > 0 && evnt.Button < 6)
 				mouseDowns[(int)evnt.Button] = false;
 
-			var mask = GetMouseButtonMask(evnt.Button);
+			var mask = evnt.Button > 0 && evnt.Button < 6 ? mouseDownMasks[(int)evnt.Button] : GetMouseButtonMask(evnt.Button);
 			mouseMask &= ~mask;
 			SendMouseInput(mouseMask, evnt.X, evnt.Y);
 
@@ -208,7 +214,7 @@ namespace Client.Views.Controls.Sessions
 		{
 			base.OnDestroyed();
 
-			session.Disconnect();
+			Disconnect();
 		}
 
 		protected override bool OnKeyPressEvent(EventKey evnt)
