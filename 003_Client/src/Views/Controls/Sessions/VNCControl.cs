@@ -179,14 +179,14 @@ namespace Client.Views.Controls.Sessions
 				HasFocus = true;
 			}
 
-			// Bounds check guards the six-slot array against button numbers GDK may report beyond
+			var mask = GetMouseButtonMask(evnt.Button);
+			// Bounds check guards the six-slot arrays against button numbers GDK may report beyond
 			// 5.
 			if (evnt.Button > 0 && evnt.Button < 6)
+			{
 				mouseDowns[(int)evnt.Button] = true;
-
-			var mask = GetMouseButtonMask(evnt.Button);
-			if (evnt.Button > 0 && evnt.Button < 6)
 				mouseDownMasks[(int)evnt.Button] = mask;
+			}
 			// The mask accumulates so buttons held together are reported together; for example
 			// left then right gives 1 | 4 = 5.
 			mouseMask |= mask;
