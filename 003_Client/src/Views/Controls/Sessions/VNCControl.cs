@@ -200,10 +200,14 @@ namespace Client.Views.Controls.Sessions
 		// *******************************
 		protected override bool OnButtonReleaseEvent(EventButton evnt)
 		{
+			// A button beyond the six slots sent no mask on press, so its release clears none.
+			var mask = 0;
 			if (evnt.Button > 0 && evnt.Button < 6)
+			{
 				mouseDowns[(int)evnt.Button] = false;
+				mask = mouseDownMasks[(int)evnt.Button];
+			}
 
-			var mask = evnt.Button > 0 && evnt.Button < 6 ? mouseDownMasks[(int)evnt.Button] : GetMouseButtonMask(evnt.Button);
 			mouseMask &= ~mask;
 			SendMouseInput(mouseMask, evnt.X, evnt.Y);
 
